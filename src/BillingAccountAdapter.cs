@@ -38,7 +38,7 @@ namespace Welririx.Cashiering
 					if(((ArrayList) htAccountsAndChildren[ex.ParentKey]).Contains(ex.ChargeKey) == false)
 					{
 						((ArrayList) htAccountsAndChildren[ex.ParentKey]).Add(ex.ChargeKey);
-						Business.IComponent ic=null;
+						Core.Business.IComponent ic=null;
 						res +=baaEXC.FindByKey(ex.ParentKey,out ic);
 						((ICharge)ic).SelectedCharges.Add(ex);
 					}

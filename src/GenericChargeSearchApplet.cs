@@ -91,8 +91,8 @@ namespace Welririx.Cashiering
         public Result InitView(IChargeSetup chargeSetup, IRegisterTransaction regTran)
         {
             Result result = Result.Success;
-            CompList.Add(sChargeSetup, chargeSetup);
-            CompList.Add(sRegTran, regTran);
+            CompList.Add(chargeSetup, sChargeSetup);
+            CompList.Add(regTran, sRegTran);
             string pagepath = string.Empty;
             result += DiscoverPagePath(chargeSetup, out pagepath);
             if (result.IsSuccess && pagepath != string.Empty)

@@ -226,7 +226,7 @@ namespace Welririx.Cashiering
 
                 // Value Navigation Bar Values
                 var navigationBar = this.FindControl<NavigationBar>("nbChargeValues");
-                var items = navigationBar.Items.Cast<Button>();
+                var items = navigationBar.Items.Cast<UI.Web.Controls.Button>();
                 // The buttons depend on the mode. Editing keeps Save and drops Previous, Add and
                 // AddClose. An external display charge keeps only AddClose of these. A standard
                 // charge keeps Previous, Add and AddClose.
@@ -448,7 +448,7 @@ namespace Welririx.Cashiering
                 if (this.Charge.ChargeSetup.SearchDetail.CashieringDetailTypeKey > 1)
                 {
                     result += CallChildApplet("Welririx.Cashiering.GenericChargeSearchApplet",
-                    new EventDelegate(ReturnFromCustomSearch),
+                    new UI.Web.Events.EventDelegate(ReturnFromCustomSearch),
                         this.Charge.ChargeSetup,
                         this.RegisterTransaction);
                 }

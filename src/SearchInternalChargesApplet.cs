@@ -608,7 +608,7 @@ namespace Welririx.Cashiering
 
 			if ( !found ) 
 			{
-				rslt += new Result(1, ResultSeverity.ERROR, "Specify at least one search parameter.");
+				rslt += new Result(1, ResultSeverity.Error, "Specify at least one search parameter.");
 			}
 			
 			return rslt;

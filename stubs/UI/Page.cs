@@ -1,0 +1,329 @@
+// Stand-in for the framework's page: finds its applet by apid, posts values back, calls the rule, applies the queued commands.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using Welririx.Core;
+using Welririx.Core.AccessControl;
+
+namespace Welririx.UI.Web.Controls
+{
+    public class Page : System.Web.UI.Page
+    {
+        readonly List<KeyValuePair<string, Control>> contents = new List<KeyValuePair<string, Control>>();
+        readonly StringBuilder extra = new StringBuilder();
+
+        static decimal ToDecimal(string v)
+        {
+            decimal d;
+            return decimal.TryParse(v, System.Globalization.NumberStyles.Any, null, out d) ? d : 0m;
+        }
+
+        public VisualApplet Applet { get; set; }
+        public string HeaderTitle { get; set; }
+        public string ViewId { get { return Applet == null ? null : Applet.InstanceId; } }
+        public IAccessUser CurrentUser { get { return Applet == null ? null : Applet.CurrentUser; } }
+
+        public string ViewPage
+        {
+            get { return Applet != null && Applet.ViewUrl != null ? Applet.ViewUrl : HttpContext.Current == null ? "" : Request.AppRelativeCurrentExecutionFilePath.TrimStart('~'); }
+        }
+
+        public Result AddCommand(PageCommand cmd)
+        {
+            if (Applet != null)
+                Applet.Commands.Add(cmd);
+            return Result.Success;
+        }
+
+        public Control FindAnyControl(string id)
+        {
+            if (id == null || !HasControls())
+                return null;
+            return All(this).FirstOrDefault(c => c.ID != null && (c.ClientID == id || c.ID == id))
+                ?? All(this).FirstOrDefault(c => c.ID != null && c.ClientID.EndsWith("_" + id));
+        }
+
+        static IEnumerable<Control> All(Control root)
+        {
+            foreach (Control c in root.Controls)
+            {
+                yield return c;
+                foreach (Control d in All(c))
+                    yield return d;
+            }
+        }
+
+        public bool ValidateControls()
+        {
+            bool ok = true;
+            foreach (BoundControl c in All(this).OfType<BoundControl>().Where(x => x.Required && x.Visible && x.Enabled))
+            {
+                if (string.IsNullOrEmpty(Convert.ToString(Applet.VContext.ControlValues[c.ClientID])))
+                {
+                    ok = false;
+                    AddCommand(new CmdSetValidationMsg(c.ClientID, c.ValidationMessage ?? "Required"));
+                }
+            }
+            return ok;
+        }
+
+        public Control LoadContent(string containerId, string url)
+        {
+            if (HttpContext.Current == null || !HasControls())
+                return null;
+            Control box = FindAnyControl(containerId);
+            if (box == null)
+                return null;
+            box.Controls.Clear();
+            Control c = LoadControl("~" + AppletHost.NormalizeUrl("/" + url));
+            c.ID = "sw" + Math.Abs(url.GetHashCode() % 10000);
+            box.Controls.Add(c);
+            contents.RemoveAll(x => x.Key == box.ClientID);
+            contents.Add(new KeyValuePair<string, Control>(box.ClientID, c));
+            return c;
+        }
+
+        protected override void OnInit(EventArgs e)
+        {
+            base.OnInit(e);
+            string apid = Request.QueryString["apid"] ?? Request.Form["apid"] ?? Session["Redirect-apid"] as string;
+            Applet = AppletHost.Get(apid);
+            if (Applet == null)
+            {
+                Response.Redirect("~/Default.aspx", false);
+                Context.ApplicationInstance.CompleteRequest();
+                return;
+            }
+            Session["Redirect-apid"] = apid;
+            Applet.VContext.Page = this;
+            foreach (KeyValuePair<string, string> s in Applet.Swaps.ToList())
+                LoadContent(s.Key, s.Value);
+        }
+
+        protected override void OnLoadComplete(EventArgs e)
+        {
+            base.OnLoadComplete(e);
+            if (Applet == null)
+                return;
+            VisualContext ctx = Applet.VContext;
+            foreach (BoundControl c in All(this).OfType<BoundControl>().Where(x => !string.IsNullOrEmpty(x.Bind)))
+                ctx.Binds[c.ClientID] = c.Bind;
+            Result res = Result.Success;
+            if (!IsPostBack)
+            {
+                res += Applet.RunInitialLoad();
+                Control first = All(Form ?? (Control)this).FirstOrDefault(c => c.ID != null && !(c is LiteralControl));
+                if (first != null)
+                    res += Applet.RunInitialLoad(first.ClientID);
+                foreach (KeyValuePair<string, Control> c in contents.ToList())
+                {
+                    Control inner = All(c.Value).FirstOrDefault(x => x.ID != null);
+                    if (inner != null)
+                        res += Applet.RunInitialLoad(inner.ClientID);
+                }
+            }
+            else
+                res += PostBack(ctx);
+            if (res.HasFailed)
+                AddCommand(new CmdSetPageLevelMsg(null, res.Description, true));
+        }
+
+        Result PostBack(VisualContext ctx)
+        {
+            foreach (BoundControl c in All(this).OfType<BoundControl>())
+            {
+                string v = Request.Form[c.ClientID];
+                Grid g = c as Grid;
+                if (g != null)
+                {
+                    GridState s = g.State;
+                    string sel = Request.Form[c.ClientID + "$sel"];
+                    s.ClearSelection();
+                    foreach (string k in (sel ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                        s.SelectRowByKey(k, true);
+                    s.UpdatedRows.Clear();
+                    foreach (GridState.GridRow r in s.Rows().ToList())
+                    {
+                        System.Data.DataRow row = s.FindRow(r.Key);
+                        bool changed = false;
+                        foreach (GridColumn col in g.Columns.Where(x => x.Editable))
+                        {
+                            string nv = Request.Form[c.ClientID + "$" + r.Key + "$" + col.ID];
+                            if (nv != null && nv != Convert.ToString(row[col.ID]))
+                            {
+                                row[col.ID] = row.Table.Columns[col.ID].DataType == typeof(decimal) ? (object)ToDecimal(nv) : nv;
+                                changed = true;
+                            }
+                        }
+                        if (changed)
+                            s.UpdatedRows.Add(s.ToGridRow(row));
+                    }
+                    continue;
+                }
+                if (v == null || !c.Visible || !c.Enabled)
+                    continue;
+                object val = v;
+                if (c is CheckBox)
+                    val = Request.Form.GetValues(c.ClientID).Contains("true");
+                else if (c is EditBox && ((EditBox)c).FormatType == EditBox.TextFormats.Decimal)
+                    val = ToDecimal(v);
+                c.Value = val;
+                ctx.ControlValues[c.ClientID] = val;
+                if (!string.IsNullOrEmpty(c.Bind) && c.Bind.Contains("."))
+                {
+                    try { Applet.SetComponentProperty(c.Bind, val); }
+                    catch (Exception) { }
+                }
+            }
+            string rule = Request.Form["__wxrule"];
+            string source = Request.Form["__wxsource"];
+            string param = Request.Form["__wxparam"];
+            ctx.SourceID = source;
+            if (string.IsNullOrEmpty(rule))
+                return Result.Success;
+            if (rule == "__box")
+                return Applet.AnswerMessageBox(param);
+            Grid grid = FindAnyControl(source) as Grid;
+            if (grid != null && !string.IsNullOrEmpty(param))
+            {
+                if (Request.Form["__wxparam2"] == "del")
+                    grid.State.DeletedKeys.Add(grid.State.KeyOf(grid.State.FindRow(param)));
+                else
+                    grid.State.SelectRowByKey(param, true);
+            }
+            Button b = FindAnyControl(source) as Button;
+            if (b != null && b.ValidatesPageControls && !Applet.ValidatePageControls())
+                return Result.Success;
+            return string.IsNullOrEmpty(param) ? Applet.CallRule(rule) : Applet.CallRule(rule, param);
+        }
+
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            if (Applet == null)
+                return;
+            AppletWindow top = AppletHost.Top;
+            if (top == null)
+            {
+                Response.Redirect("~/Default.aspx", false);
+                return;
+            }
+            string here = Request.AppRelativeCurrentExecutionFilePath.TrimStart('~');
+            if (top.AppletID != Applet.InstanceId || !string.Equals(top.Url.Split('?')[0], here, StringComparison.OrdinalIgnoreCase))
+            {
+                Response.Redirect("~" + top.Url + (top.Url.Contains("?") ? "&" : "?") + "apid=" + top.AppletID, false);
+                return;
+            }
+            if (HeaderTitle != null)
+                Title = HeaderTitle;
+            VisualContext ctx = Applet.VContext;
+            foreach (BoundControl c in All(this).OfType<BoundControl>().Where(x => !(x is Grid)))
+            {
+                if (ctx.ControlValues.ContainsKey(c.ClientID))
+                    c.Value = ctx.ControlValues[c.ClientID];
+                else if (!string.IsNullOrEmpty(c.Bind) && c.Bind.Contains("."))
+                    c.Value = ControlBinder.Eval(Applet.CompList.GetByID(c.Bind.Split('.')[0]), c.Bind.Substring(c.Bind.IndexOf('.') + 1), false);
+            }
+            foreach (Grid g in All(this).OfType<Grid>().Where(x => !string.IsNullOrEmpty(x.Bind)))
+            {
+                Grid grid = g;
+                string[] p = g.Bind.Split(new[] { '.' }, 2);
+                grid.State.Source = () => grid.ToTable(ControlBinder.Eval(Applet.CompList.GetByID(p[0]), p.Length > 1 ? p[1] : null, false) as System.Collections.IEnumerable);
+                if (grid.State.Data == null)
+                    grid.State.Refresh(true);
+            }
+            List<PageCommand> cmds = Applet.Commands.ToList();
+            Applet.Commands.Clear();
+            foreach (PageCommand cmd in cmds)
+                Apply(cmd);
+            if (Form != null)
+                Form.Controls.Add(new LiteralControl(extra.ToString()));
+            ClientScript.RegisterHiddenField("apid", Applet.InstanceId);
+            ClientScript.RegisterHiddenField("__wxrule", "");
+            ClientScript.RegisterHiddenField("__wxsource", "");
+            ClientScript.RegisterHiddenField("__wxparam", "");
+            ClientScript.RegisterHiddenField("__wxparam2", "");
+            ClientScript.RegisterClientScriptBlock(GetType(), "wx", "function wxRule(r,s,p,q){if(!r)return;var f=document.forms[0];f.__wxrule.value=r;f.__wxsource.value=s||'';f.__wxparam.value=p||'';f.__wxparam2.value=q||'';f.submit();}", true);
+        }
+
+        void Apply(PageCommand cmd)
+        {
+            Control c = cmd.ControlID == null ? null : FindAnyControl(cmd.ControlID);
+            BoundControl b = c as BoundControl;
+            if (cmd is CmdSetControlValue && b != null)
+                b.Value = ((CmdSetControlValue)cmd).Value;
+            else if (cmd is CmdSetControlValue && c is GroupBox)
+                ((GroupBox)c).GroupBoxTitle = Convert.ToString(((CmdSetControlValue)cmd).Value);
+            else if (cmd is CmdSetControlAttribute && c != null)
+            {
+                CmdSetControlAttribute a = (CmdSetControlAttribute)cmd;
+                string name = a.Attribute.ToLowerInvariant();
+                if (name == "visible" || name == "isvisible")
+                    c.Visible = Convert.ToBoolean(a.Value);
+                else if (name == "enabled" && c is WebControl)
+                    ((WebControl)c).Enabled = Convert.ToBoolean(a.Value);
+                else if (name == "labeltext" && b != null)
+                    b.LabelText = Convert.ToString(a.Value);
+            }
+            else if (cmd is CmdSetInternalButtonDisabled && c is WebControl)
+                ((WebControl)c).Enabled = !((CmdSetInternalButtonDisabled)cmd).Disabled;
+            else if (cmd is CmdSetTextTemplateVisibility && c != null)
+                c.Visible = ((CmdSetTextTemplateVisibility)cmd).Visible;
+            else if (cmd is CmdSetValidationMsg && b != null)
+                b.ValidationMessage = ((CmdSetValidationMsg)cmd).Message;
+            else if (cmd is CmdSetValidationMsg || cmd is CmdSetPageLevelMsg)
+                extra.Append("<div class=\"message\">" + HttpUtility.HtmlEncode(cmd is CmdSetValidationMsg ? ((CmdSetValidationMsg)cmd).Message : ((CmdSetPageLevelMsg)cmd).Message) + "</div>");
+            else if (cmd is CmdClearDropDownBox && c is DropDownBox)
+                ((DropDownBox)c).Items.Clear();
+            else if (cmd is CmdAddDropDownSelection && c is DropDownBox)
+                ((DropDownBox)c).AddItem(new DropDownItem(((CmdAddDropDownSelection)cmd).Text, ((CmdAddDropDownSelection)cmd).Value, null));
+            else if (cmd is CmdSetDropDownBoxSelectedValue && c is DropDownBox)
+                ((DropDownBox)c).SelectedValue = ((CmdSetDropDownBoxSelectedValue)cmd).Value;
+            else if (cmd is CmdSetCurrentTab && c is TabPane)
+                ((TabPane)c).CurrentTab = ((CmdSetCurrentTab)cmd).TabID;
+            else if (cmd is CmdShowTab && c is TabPane)
+            {
+                TabPage p = ((TabPane)c).Pages.FirstOrDefault(x => x.ID == ((CmdShowTab)cmd).TabID);
+                if (p != null)
+                    p.Shown = ((CmdShowTab)cmd).Show;
+            }
+            else if (cmd is CmdSetViewTabTitle)
+                HeaderTitle = Title = ((CmdSetViewTabTitle)cmd).Title;
+            else if (cmd is CmdSetFocus && c != null)
+                extra.Append("<script>var e=document.getElementById('" + c.ClientID + "');if(e)e.focus();</script>");
+            else if (cmd is CmdRenderScript)
+                extra.Append("<script>try{" + ((CmdRenderScript)cmd).Script + "}catch(x){}</script>");
+            else if (cmd is CmdShowMessageBox)
+            {
+                CmdShowMessageBox m = (CmdShowMessageBox)cmd;
+                extra.Append("<div class=\"msgbox\"><b>" + HttpUtility.HtmlEncode(m.Title ?? m.Type.ToString()) + "</b><p>" + HttpUtility.HtmlEncode(m.Message).Replace("\n", "<br/>") + "</p>");
+                foreach (string btn in m.Buttons)
+                    extra.Append("<button type=\"button\" onclick=\"wxRule('__box','','" + btn + "')\">" + btn + "</button> ");
+                extra.Append("</div>");
+            }
+            else if (cmd is CmdLoadDeviceClient || cmd is CmdSendDeviceClientCommand)
+                DeviceClient.Handle(this, cmd, extra);
+        }
+    }
+
+    public class InfoViewerPage : Page
+    {
+    }
+
+    public static class DeviceClient
+    {
+        public static Action<Page, PageCommand, StringBuilder> Handler { get; set; }
+
+        public static void Handle(Page page, PageCommand cmd, StringBuilder html)
+        {
+            if (Handler != null)
+                Handler(page, cmd, html);
+            else if (cmd is CmdLoadDeviceClient)
+                page.Applet.CallRule(((CmdLoadDeviceClient)cmd).Callback, true);
+        }
+    }
+}
