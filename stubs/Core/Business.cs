@@ -40,6 +40,13 @@ namespace Welririx.Core.Business
         private readonly Dictionary<string, IComponent> related = new Dictionary<string, IComponent>();
         private bool isLoaded;
 
+        /// <summary>A new component's strings are empty, as those of a row read from the store.</summary>
+        protected Component()
+        {
+            foreach (PropertyInfo p in DataStore.StoredProperties(GetType()))
+                if (p.PropertyType == typeof(string) && p.GetValue(this, null) == null) p.SetValue(this, string.Empty, null);
+        }
+
         protected virtual string KeyName { get { return GetType().Name + "Key"; } }
         public virtual string MonikerName { get { return GetType().FullName; } }
 

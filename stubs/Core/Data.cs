@@ -187,7 +187,7 @@ namespace Welririx.Core.Data
             foreach (PropertyInfo p in DataStore.StoredProperties(type))
             {
                 Type pt = DataStore.IsRelated(p) ? typeof(int) : p.PropertyType;
-                t.Columns.Add(new SchemaColumn { Name = p.Name, CommonId = type.Name + "." + p.Name, DataType = pt == typeof(string) ? "VARCHAR" : pt.Name.ToUpperInvariant() });
+                t.Columns.Add(new SchemaColumn { Name = p.Name, CommonId = p.Name, DataType = pt == typeof(string) ? "VARCHAR" : pt.Name.ToUpperInvariant() });
             }
             return t;
         }

@@ -160,7 +160,11 @@ namespace Welririx.UI.Web
         public VisualDelegate ParentDelegate { get; internal set; }
         public List<VisualDelegate> ChildDelegates { get; } = new List<VisualDelegate>();
         public Dictionary<string, string> Swaps { get; } = new Dictionary<string, string>();
-        public CmdShowMessageBox PendingMessageBox { get; private set; }
+        public CmdShowMessageBox PendingMessageBox
+        {
+            get { return AppletHost.State.Values["__box"] as CmdShowMessageBox; }
+            private set { AppletHost.State.Values["__box"] = value; }
+        }
         public string ViewUrl { get; private set; }
         public bool PerformToWindow { get; set; }
         public Control FirstFocusControl { get; set; }
@@ -171,6 +175,9 @@ namespace Welririx.UI.Web
             {
                 if (VContext != null && VContext.Page != null)
                     return VContext.Page;
+                VisualApplet parent = ParentDelegate == null ? null : AppletHost.Get(ParentDelegate.AppletID);
+                if (parent != null && !AppletHost.State.Windows.Any(w => w.AppletID == InstanceId))
+                    return parent.Page;
                 return page ?? (page = new Page { Applet = this });
             }
         }

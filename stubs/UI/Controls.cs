@@ -17,11 +17,11 @@ namespace Welririx.UI.Web.Controls
         protected BoundControl(HtmlTextWriterTag tag) : base(tag) { }
         public string Bind { get; set; }
         public string Moniker { get; set; }
-        public string LabelText { get; set; }
+        public string LabelText { get { return (string)ViewState["LabelText"]; } set { ViewState["LabelText"] = value; } }
         public string ChangeRuleId { get; set; }
         public string PopupRuleId { get; set; }
         public bool Required { get; set; }
-        public string ValidationMessage { get; set; }
+        public string ValidationMessage { get { return (string)ViewState["ValidationMessage"]; } set { ViewState["ValidationMessage"] = value; } }
         public virtual object Value { get; set; }
 
         protected static string H(object v) { return HttpUtility.HtmlEncode(v == null ? "" : Convert.ToString(v)); }
@@ -174,18 +174,18 @@ namespace Welririx.UI.Web.Controls
     {
         public enum PredefinedButtons { Custom, cmdSearch, cmdSelect, cmdPrint, cmdSpacer, cmdClear, cmdQuit, cmdClose, cmdSave, cmdOK, cmdCancel }
 
-        public PredefinedButtons PredefinedType { get; set; }
+        public PredefinedButtons PredefinedType { get { object v = ViewState["PredefinedType"]; return v == null ? default(PredefinedButtons) : (PredefinedButtons)v; } set { ViewState["PredefinedType"] = value; } }
         public string InactiveImageUrl { get; set; }
         public int DisabledOpacity { get; set; }
         public string UpImageUrl { get; set; }
         public string DownImageUrl { get; set; }
         public string OverImageUrl { get; set; }
         public string FocussedOverImageUrl { get; set; }
-        public string ButtonText { get; set; }
-        public string ClickRuleId { get; set; }
-        public string TooltipText { get; set; }
-        public string ServerRuleParameter { get; set; }
-        public bool ValidatesPageControls { get; set; }
+        public string ButtonText { get { return (string)ViewState["ButtonText"]; } set { ViewState["ButtonText"] = value; } }
+        public string ClickRuleId { get { return (string)ViewState["ClickRuleId"]; } set { ViewState["ClickRuleId"] = value; } }
+        public string TooltipText { get { return (string)ViewState["TooltipText"]; } set { ViewState["TooltipText"] = value; } }
+        public string ServerRuleParameter { get { return (string)ViewState["ServerRuleParameter"]; } set { ViewState["ServerRuleParameter"] = value; } }
+        public bool ValidatesPageControls { get { object v = ViewState["ValidatesPageControls"]; return v == null ? default(bool) : (bool)v; } set { ViewState["ValidatesPageControls"] = value; } }
 
         protected override void Render(HtmlTextWriter w)
         {
@@ -198,10 +198,11 @@ namespace Welririx.UI.Web.Controls
         }
     }
 
+    [ParseChildren(false), PersistChildren(true)]
     public class GroupControl : WebControl
     {
         public GroupControl() : base(HtmlTextWriterTag.Div) { }
-        public string Title { get; set; }
+        public string Title { get { return (string)ViewState["Title"]; } set { ViewState["Title"] = value; } }
 
         protected override void RenderContents(HtmlTextWriter w)
         {
@@ -250,7 +251,13 @@ namespace Welririx.UI.Web.Controls
     public class TabPage : GroupControl
     {
         public string RuleId { get; set; }
-        public bool Shown { get; set; } = true;
+        public bool Shown { get { object v = ViewState["Shown"]; return v == null ? true : (bool)v; } set { ViewState["Shown"] = value; } }
+        public string ContentRuleId { get; set; }
+
+        protected override void RenderContents(HtmlTextWriter w)
+        {
+            RenderChildren(w);
+        }
 
         public Result LoadContent(string url)
         {
@@ -263,7 +270,7 @@ namespace Welririx.UI.Web.Controls
 
     public class TabPane : GroupControl
     {
-        public string CurrentTab { get; set; }
+        public string CurrentTab { get { return (string)ViewState["CurrentTab"]; } set { ViewState["CurrentTab"] = value; } }
         public IEnumerable<TabPage> Pages { get { return Controls.OfType<TabPage>(); } }
 
         protected override void RenderContents(HtmlTextWriter w)
@@ -286,6 +293,7 @@ namespace Welririx.UI.Web.Controls
         public bool Editable { get; set; }
     }
 
+    [ParseChildren(false), PersistChildren(true)]
     public class Grid : BoundControl
     {
         GridState local;
@@ -299,6 +307,7 @@ namespace Welririx.UI.Web.Controls
         public string ZoomRuleId { get; set; }
         public string UpdateRuleId { get; set; }
         public string DeleteRuleId { get; set; }
+        public string RowRules { get; set; }
 
         public GridColumnList Columns { get { return new GridColumnList(Controls.OfType<GridColumn>()); } }
 
@@ -385,6 +394,8 @@ namespace Welririx.UI.Web.Controls
                     + (string.IsNullOrEmpty(SelectRuleId) ? "" : " onclick=\"wxRule('" + SelectRuleId + "','" + ClientID + "')\"") + "/>");
                 if (!string.IsNullOrEmpty(ZoomRuleId))
                     w.Write("<button type=\"button\" onclick=\"wxRule('" + ZoomRuleId + "','" + ClientID + "','" + k + "')\">&gt;</button>");
+                foreach (string rr in (RowRules ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                    w.Write("<button type=\"button\" onclick=\"wxRule('" + rr.Split('=')[1] + "','" + ClientID + "','" + k + "')\">" + H(rr.Split('=')[0]) + "</button>");
                 if (!string.IsNullOrEmpty(DeleteRuleId))
                     w.Write("<button type=\"button\" onclick=\"wxRule('" + DeleteRuleId + "','" + ClientID + "','" + k + "','del')\">x</button>");
                 w.Write("</td>");
@@ -392,7 +403,7 @@ namespace Welririx.UI.Web.Controls
                 {
                     GridState.GridCell cell = r.Cells[c.ID];
                     object v = cell == null ? null : cell.Value;
-                    string text = v is decimal ? ((decimal)v).ToString("0.00") : H(v is DBNull ? null : v);
+                    string text = v is decimal ? ((decimal)v).ToString("0.00") : H(v is DBNull || (v is DateTime && (DateTime)v == DateTime.MinValue) ? null : v);
                     w.Write(c.Editable ? "<td><input name=\"" + ClientID + "$" + k + "$" + c.ID + "\" value=\"" + text + "\"/></td>" : "<td>" + text + "</td>");
                 }
                 w.Write("</tr>");

@@ -125,6 +125,11 @@ namespace Welririx.UI.Web.Controls
                     if (inner != null)
                         res += Applet.RunInitialLoad(inner.ClientID);
                 }
+                foreach (TabPane pane in All(this).OfType<TabPane>().ToList())
+                {
+                    pane.CurrentTab = ctx.ControlValues[pane.ClientID] as string ?? pane.CurrentTab;
+                    res += FillTab(pane, pane.Pages.FirstOrDefault(x => x.ID == pane.CurrentTab) ?? pane.Pages.FirstOrDefault(x => x.Shown));
+                }
             }
             else
                 res += PostBack(ctx);
@@ -187,6 +192,10 @@ namespace Welririx.UI.Web.Controls
                 return Result.Success;
             if (rule == "__box")
                 return Applet.AnswerMessageBox(param);
+            TabPane tabs = FindAnyControl(source) as TabPane;
+            TabPage tab = tabs == null ? null : tabs.Pages.FirstOrDefault(x => x.ID == param);
+            if (tab != null)
+                return FillTab(tabs, tab) + Applet.CallRule(rule);
             Grid grid = FindAnyControl(source) as Grid;
             if (grid != null && !string.IsNullOrEmpty(param))
             {
@@ -199,6 +208,17 @@ namespace Welririx.UI.Web.Controls
             if (b != null && b.ValidatesPageControls && !Applet.ValidatePageControls())
                 return Result.Success;
             return string.IsNullOrEmpty(param) ? Applet.CallRule(rule) : Applet.CallRule(rule, param);
+        }
+
+        /// <summary>Makes the tab current and runs its content rule, which fills it, with the tab pane as the source.</summary>
+        Result FillTab(TabPane pane, TabPage tab)
+        {
+            if (tab == null)
+                return Result.Success;
+            pane.CurrentTab = tab.ID;
+            Applet.VContext.ControlValues[pane.ClientID] = tab.ID;
+            Applet.VContext.SourceID = pane.ClientID;
+            return string.IsNullOrEmpty(tab.ContentRuleId) ? Result.Success : Applet.CallRule(tab.ContentRuleId);
         }
 
         protected override void OnPreRender(EventArgs e)
@@ -247,7 +267,7 @@ namespace Welririx.UI.Web.Controls
             ClientScript.RegisterHiddenField("__wxsource", "");
             ClientScript.RegisterHiddenField("__wxparam", "");
             ClientScript.RegisterHiddenField("__wxparam2", "");
-            ClientScript.RegisterClientScriptBlock(GetType(), "wx", "function wxRule(r,s,p,q){if(!r)return;var f=document.forms[0];f.__wxrule.value=r;f.__wxsource.value=s||'';f.__wxparam.value=p||'';f.__wxparam2.value=q||'';f.submit();}", true);
+            ClientScript.RegisterClientScriptBlock(GetType(), "wx", "function wxRule(r,s,p,q){if(!r)return;var f=document.forms[0];f.__wxrule.value=r;f.__wxsource.value=s||'';f.__wxparam.value=p||'';f.__wxparam2.value=q||'';f.submit();}function queueEvent(r,s,p){wxRule(r,s,p);}var cview=window;", true);
         }
 
         void Apply(PageCommand cmd)
@@ -284,7 +304,7 @@ namespace Welririx.UI.Web.Controls
             else if (cmd is CmdSetDropDownBoxSelectedValue && c is DropDownBox)
                 ((DropDownBox)c).SelectedValue = ((CmdSetDropDownBoxSelectedValue)cmd).Value;
             else if (cmd is CmdSetCurrentTab && c is TabPane)
-                ((TabPane)c).CurrentTab = ((CmdSetCurrentTab)cmd).TabID;
+                Applet.VContext.ControlValues[c.ClientID] = ((TabPane)c).CurrentTab = ((CmdSetCurrentTab)cmd).TabID;
             else if (cmd is CmdShowTab && c is TabPane)
             {
                 TabPage p = ((TabPane)c).Pages.FirstOrDefault(x => x.ID == ((CmdShowTab)cmd).TabID);
