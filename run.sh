@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
-# Builds, assembles site/ (web/ + stubs/web/ + the assemblies) and serves it on http://127.0.0.1:8080/ until Ctrl-C.
+# Builds, assembles site/ (web/ + stubs/web/ + the assemblies) and serves it on http://127.0.0.1:8080/ (or $PORT) until Ctrl-C.
 set -euo pipefail
 cd "$(dirname "$0")"
+port=${PORT:-8080}
 dotnet build src/Cashiering.csproj -c Release -nologo -v q
 rm -rf site
 mkdir -p site/bin site/nginx
@@ -23,7 +24,7 @@ http {
     scgi_temp_path $root/nginx/scgi;
     include /etc/nginx/mime.types;
     server {
-        listen 127.0.0.1:8080;
+        listen 127.0.0.1:$port;
         root $root;
         index Default.aspx;
         location / {
@@ -31,16 +32,16 @@ http {
             fastcgi_index Default.aspx;
             fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
             fastcgi_param PATH_INFO "";
-            fastcgi_pass 127.0.0.1:9000;
+            fastcgi_pass 127.0.0.1:$((port + 1000));
         }
     }
 }
 CONF
 export MONO_IOMAP=all
-fastcgi-mono-server4 /applications=/:$root /socket=tcp:127.0.0.1:9000 /loglevels=Standard &
+fastcgi-mono-server4 /applications=/:$root /socket=tcp:127.0.0.1:$((port + 1000)) /loglevels=Standard &
 mono_pid=$!
 nginx -c "$root/nginx/nginx.conf" &
 nginx_pid=$!
 trap 'kill $nginx_pid $mono_pid 2>/dev/null; wait' INT TERM EXIT
-echo "Cashiering: http://127.0.0.1:8080/"
+echo "Cashiering: http://127.0.0.1:$port/"
 wait
