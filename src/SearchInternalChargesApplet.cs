@@ -1657,7 +1657,7 @@ namespace Welririx.Cashiering
 				{
 					// A matched account writes its number back to the field and clears any
 					// unmatched state.
-					SetControlValueContaining("ebAccountNo", charge.InternalCharge.Account.Number);
+					SetControlValueContaining("ebSearchAccountNumber", charge.InternalCharge.Account.Number);
 					charge.InternalCharge.AccountNumber = NullDefault.StringDefault;
 					charge.Status = NullDefault.StringDefault;
 				}
@@ -1683,7 +1683,7 @@ namespace Welririx.Cashiering
 				{
 					// Accepting keeps the typed number and resets the account to key 1, the
 					// no-account value.
-					if (Converter.CastToString(buttons[0]).Equals("Ok"))
+					if (Converter.CastToString(buttons[0]).Equals("OK"))
 					{
 						//User states they want to keep it a this number.
 						charge.InternalCharge.AccountNumber = Convert.ToString(GetControlValContaining("ebSearchAccountNumber"));

@@ -96,7 +96,8 @@ namespace Welririx.Core.AccessControl
                 string id = Id(app, module, key);
                 if (pending.ContainsKey(id)) return pending[id];
                 DataRow r = Find(id);
-                return r == null ? null : r["Value"];
+                Type type = r == null ? null : Type.GetType(Convert.ToString(r["Type"]));
+                return r == null ? null : type == null ? r["Value"] : DataStore.FromText(Convert.ToString(r["Value"]), type);
             }
         }
 
@@ -118,6 +119,7 @@ namespace Welririx.Core.AccessControl
                     r["UserKey"] = userKey.ToString();
                     r["Preference"] = e.Key;
                     r["Value"] = DataStore.ToText(e.Value);
+                    r["Type"] = e.Value == null ? "" : e.Value.GetType().AssemblyQualifiedName;
                 }
                 DataStore.Save();
             }
@@ -128,7 +130,7 @@ namespace Welririx.Core.AccessControl
         private DataRow Find(string id)
         {
             DataTable t = DataStore.Table("UserPreference");
-            DataStore.Column(t, "UserKey"); DataStore.Column(t, "Preference"); DataStore.Column(t, "Value");
+            DataStore.Column(t, "UserKey"); DataStore.Column(t, "Preference"); DataStore.Column(t, "Value"); DataStore.Column(t, "Type");
             foreach (DataRow r in t.Rows)
                 if (Convert.ToString(r["UserKey"]) == userKey.ToString() && Convert.ToString(r["Preference"]) == id) return r;
             return null;

@@ -139,12 +139,31 @@ namespace Welririx.UI.Web.Controls
         public DropDownBox() : base(HtmlTextWriterTag.Span) { }
         public List<DropDownItem> Items { get; } = new List<DropDownItem>();
         public string ListBindEnum { get; set; }
+
+        /// <summary>Markup items: "value=text,..." (or "value,...").</summary>
+        public string Options
+        {
+            set { Items.AddRange(value.Split(',').Select(o => new DropDownItem(o.Split('=').Last(), o.Split('=')[0], null))); }
+        }
         public string SelectedValue { get { return Convert.ToString(Value); } set { Value = value; } }
 
         public Result AddItem(DropDownItem item)
         {
             Items.Add(item);
             return Result.Success;
+        }
+
+        protected override object SaveViewState()
+        {
+            return new Pair(base.SaveViewState(), Items.Select(i => new[] { i.Text, i.Value }).ToArray());
+        }
+
+        protected override void LoadViewState(object state)
+        {
+            Pair p = (Pair)state;
+            base.LoadViewState(p.First);
+            Items.Clear();
+            Items.AddRange(((string[][])p.Second).Select(i => new DropDownItem(i[0], i[1], null)));
         }
 
         public Result SetItemsFromEnum(Type type, bool addBlank, bool isChar)
@@ -262,8 +281,8 @@ namespace Welririx.UI.Web.Controls
         public Result LoadContent(string url)
         {
             Page p = Page as Page;
-            if (p != null)
-                p.LoadContent(ClientID, url);
+            if (p != null && p.Applet != null)
+                p.LoadContent(ClientID, p.Applet.Swaps[ClientID] = url);
             return Result.Success;
         }
     }

@@ -138,6 +138,8 @@ namespace Welririx.UI.Web.Controls
         public Result SelectRowByKey(object key, bool select)
         {
             DataRow row = FindRow(key);
+            if (row == null && Source != null && Refresh(true).IsSuccess)
+                row = FindRow(key);
             if (row == null)
                 return new Result(-1L, ResultSeverity.Error, "No row with key " + key);
             key = KeyOf(row);

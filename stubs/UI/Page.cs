@@ -44,7 +44,8 @@ namespace Welririx.UI.Web.Controls
             if (id == null || !HasControls())
                 return null;
             return All(this).FirstOrDefault(c => c.ID != null && (c.ClientID == id || c.ID == id))
-                ?? All(this).FirstOrDefault(c => c.ID != null && c.ClientID.EndsWith("_" + id));
+                ?? All(this).FirstOrDefault(c => c.ID != null && c.ClientID.EndsWith("_" + id))
+                ?? (id.Contains("_") ? FindAnyControl(id.Substring(id.LastIndexOf('_') + 1)) : null);
         }
 
         static IEnumerable<Control> All(Control root)
@@ -84,6 +85,12 @@ namespace Welririx.UI.Web.Controls
             box.Controls.Add(c);
             contents.RemoveAll(x => x.Key == box.ClientID);
             contents.Add(new KeyValuePair<string, Control>(box.ClientID, c));
+            foreach (KeyValuePair<string, string> s in Applet.Swaps.ToList())
+            {
+                Control inner = s.Key == containerId ? null : FindAnyControl(s.Key);
+                if (inner != null && All(c).Contains(inner))
+                    LoadContent(s.Key, s.Value);
+            }
             return c;
         }
 
@@ -218,7 +225,7 @@ namespace Welririx.UI.Web.Controls
             pane.CurrentTab = tab.ID;
             Applet.VContext.ControlValues[pane.ClientID] = tab.ID;
             Applet.VContext.SourceID = pane.ClientID;
-            return string.IsNullOrEmpty(tab.ContentRuleId) ? Result.Success : Applet.CallRule(tab.ContentRuleId);
+            return string.IsNullOrEmpty(tab.ContentRuleId) ? Result.Success : Applet.CallRule(tab.ContentRuleId, tab.ID);
         }
 
         protected override void OnPreRender(EventArgs e)
@@ -252,7 +259,7 @@ namespace Welririx.UI.Web.Controls
             {
                 Grid grid = g;
                 string[] p = g.Bind.Split(new[] { '.' }, 2);
-                grid.State.Source = () => grid.ToTable(ControlBinder.Eval(Applet.CompList.GetByID(p[0]), p.Length > 1 ? p[1] : null, false) as System.Collections.IEnumerable);
+                grid.State.Source = () => grid.ToTable((p.Length > 1 ? ControlBinder.Eval(Applet.CompList.GetByID(p[0]), p[1], false) : Applet.CompList.GetByID(p[0])) as System.Collections.IEnumerable);
                 if (grid.State.Data == null)
                     grid.State.Refresh(true);
             }
@@ -304,7 +311,10 @@ namespace Welririx.UI.Web.Controls
             else if (cmd is CmdSetDropDownBoxSelectedValue && c is DropDownBox)
                 ((DropDownBox)c).SelectedValue = ((CmdSetDropDownBoxSelectedValue)cmd).Value;
             else if (cmd is CmdSetCurrentTab && c is TabPane)
-                Applet.VContext.ControlValues[c.ClientID] = ((TabPane)c).CurrentTab = ((CmdSetCurrentTab)cmd).TabID;
+            {
+                TabPage p = ((TabPane)c).Pages.FirstOrDefault(x => x.Title == ((CmdSetCurrentTab)cmd).TabID);
+                Applet.VContext.ControlValues[c.ClientID] = ((TabPane)c).CurrentTab = p == null ? ((CmdSetCurrentTab)cmd).TabID : p.ID;
+            }
             else if (cmd is CmdShowTab && c is TabPane)
             {
                 TabPage p = ((TabPane)c).Pages.FirstOrDefault(x => x.ID == ((CmdShowTab)cmd).TabID);

@@ -95,6 +95,12 @@ namespace Welririx.Search
 
         public Result InitView(string moniker, string returnBind)
         {
+            return Show(moniker, returnBind, null, returnBind);
+        }
+
+        /// <summary>Lists the records of the moniker that pass the filter, by key, in the columns (binds) given; returns the grid and returnBind.</summary>
+        protected Result Show(string moniker, string returnBind, Func<object, bool> filter, params string[] columns)
+        {
             Result res = Result.Success;
             SaveStateValue("GenericSearch_Return", returnBind);
             IComponentCollection coll = NewComponent(moniker + "Collection") as IComponentCollection;
@@ -103,9 +109,11 @@ namespace Welririx.Search
             res += coll.Load();
             DataTable t = new DataTable();
             t.Columns.Add("Key", typeof(object));
-            t.Columns.Add(returnBind, typeof(object));
+            foreach (string c in columns)
+                t.Columns.Add(c, typeof(object));
             foreach (object o in coll)
-                t.Rows.Add(((IComponent)o).PrimaryKey, ControlBinder.Eval(o, returnBind, true));
+                if (filter == null || filter(o))
+                    t.Rows.Add(new object[] { ((IComponent)o).PrimaryKey }.Concat(columns.Select(c => ControlBinder.Eval(o, c, true))).ToArray());
             GridState gs = new GridState { KeyColumn = "Key" };
             gs.AddData(t);
             VContext.ControlValues[GridID] = gs;

@@ -95,6 +95,14 @@ namespace Welririx.Cashiering
         public string Search_LocationType { get; set; }
         [NotStored]
         public ProductFamily Search_Family { get; set; }
+        [NotStored]
+        public string Search_Name { get; set; }
+        [NotStored]
+        public string Search_BillNumber { get; set; }
+        [NotStored]
+        public string Search_ApplicationNumber { get; set; }
+        [NotStored]
+        public string Search_GroupName { get; set; }
 
         /// <summary>Makes the charge one of the setup: price, tax rate, tenders and description, quantity 1, totals worked out.</summary>
         public Result ConvertExternalChargetoCharge(ref ICharge charge, IChargeSetup setup)
@@ -177,6 +185,7 @@ namespace Welririx.Cashiering
             Search_INC_SpecificBillingCharges = false;
             Search_LocationType = NullDefault.StringDefault;
             Search_Family = ProductFamily.ALL;
+            Search_Name = Search_BillNumber = Search_ApplicationNumber = Search_GroupName = NullDefault.StringDefault;
             return Result.Success;
         }
 
@@ -233,6 +242,7 @@ namespace Welririx.Cashiering
             charge = null;
             res += ConvertExternalChargetoCharge(ref charge, setup);
             charge.InternalCharge.Account = account;
+            charge.SelectedCharges = SelectedCharges;
             charge.ParentKey = accountKey;
             charge.BackOfficeRecordKey = accountKey;
             charge.Product = "Donation";
@@ -258,9 +268,94 @@ namespace Welririx.Cashiering
             return res;
         }
 
+        /// <summary>The open Billing line items and unpaid CDR fees of the family that meet every filled criterion, less those already selected.</summary>
         public Result SearchInternalCharges(Dictionary<string, string> addressKeyValues, ref IChargeCollection results)
         {
-            throw new NotImplementedException();
+            Result res = Result.Success;
+            res += results.Clear();
+            IChargeSetup setup = FindSetup("Billing.Account");
+            if (setup != null && (Search_Family == ProductFamily.ALL || Search_Family == ProductFamily.ACCOUNT)
+                && Search_ApplicationNumber.Length == 0 && Search_GroupName.Length == 0)
+            {
+                Welririx.Billing.BillLineItemCollection items = new Welririx.Billing.BillLineItemCollection();
+                items.Load();
+                foreach (Welririx.Billing.BillLineItem item in items)
+                {
+                    Welririx.Billing.Account account = (Welririx.Billing.Account)item.Bill.Account;
+                    if (!item.IsPaid && Has(account.Name, Search_Name) && Has(item.Bill.BillNumber, Search_BillNumber)
+                        && (Has(account.Number, Search_AccountNumber) || account.LegacyAccountNumber == Search_AccountNumber) && AtAddress(account.Address, addressKeyValues))
+                    {
+                        ICharge c = Found(results, setup, item.Amount, account.Number, item.Bill.BillNumber + " " + item.Description, account.AccountKey, item.BillLineItemKey);
+                        if (c != null)
+                        {
+                            c.InternalCharge.Account = account;
+                            c.InternalCharge.Bill = item.Bill;
+                            res += results.Add(c);
+                        }
+                    }
+                }
+            }
+            Welririx.CDR.ApplicationFeeCollection fees = new Welririx.CDR.ApplicationFeeCollection();
+            fees.Load();
+            foreach (Welririx.CDR.ApplicationFee fee in fees)
+            {
+                Welririx.CDR.Application app = (Welririx.CDR.Application)fee.Application;
+                string type = "CDR." + (app.CDRProductFamily == Welririx.CDR.CDRProductFamily.CodeEnforcement ? "Case" : app.CDRProductFamily == Welririx.CDR.CDRProductFamily.TradeLicense ? "Trade" : app.CDRProductFamily.ToString());
+                setup = FindSetup(type);
+                if (setup != null && !fee.IsPaid && (Search_Family == ProductFamily.ALL || type.ToUpper() == "CDR." + Search_Family)
+                    && Search_AccountNumber.Length == 0 && Search_BillNumber.Length == 0 && Has(app.ApplicantName, Search_Name)
+                    && Has(app.ApplicationNumber, Search_ApplicationNumber) && Has(app.ApplicationGroup.ApplicationGroupName, Search_GroupName) && AtAddress(app.Address, addressKeyValues))
+                {
+                    ICharge c = Found(results, setup, fee.Amount, app.ApplicationNumber, app.ApplicationNumber + " " + fee.Description, app.CDRProductFamilyApplicationKey, fee.ApplicationFeeKey);
+                    if (c != null)
+                    {
+                        c.InternalCharge.Application = app;
+                        res += results.Add(c);
+                    }
+                }
+            }
+            return res;
+        }
+
+        private IChargeSetup FindSetup(string chargeType)
+        {
+            IChargeSetup setup = ServerApplication.NewComponent<IChargeSetup>(UserInfo);
+            setup.ChargeType = chargeType;
+            setup.LoadByKey();
+            return setup.IsLoaded && setup.IsEffective ? setup : null;
+        }
+
+        private static bool Has(string value, string part)
+        {
+            return string.IsNullOrEmpty(part) || (value ?? "").IndexOf(part.Trim(), StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+
+        private static bool AtAddress(Welririx.Property.IAddress address, Dictionary<string, string> criteria)
+        {
+            foreach (KeyValuePair<string, string> c in criteria ?? new Dictionary<string, string>())
+            {
+                if (!Converter.CastToString(address.GetProperty(c.Key)).StartsWith(c.Value, StringComparison.OrdinalIgnoreCase))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>A charge of the setup for the back office record, keyed by its place in the results; null when already selected.</summary>
+        private ICharge Found(IChargeCollection results, IChargeSetup setup, decimal amount, string id, string details, int parentKey, int recordKey)
+        {
+            ICharge c = null;
+            ConvertExternalChargetoCharge(ref c, setup);
+            c.ChargeKey = results.Count + 1;
+            c.UnitPrice = c.Subtotal = c.Total = amount;
+            c.Tax = 0;
+            c.ChargeID = id;
+            c.ChargeDetails = details;
+            c.Product = setup.ChargeType;
+            c.ParentKey = parentKey;
+            c.BackOfficeRecordKey = recordKey;
+            return SelectedCharges.IsDuplicateCharge(c) ? null : c;
         }
     }
 

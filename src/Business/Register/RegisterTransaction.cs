@@ -212,11 +212,16 @@ namespace Welririx.Cashiering
         public Result AddCharge(ICharge charge)
         {
             Result res = Result.Success;
+            IChargeCollection list = Charges;
             if (!HasKey)
             {
                 res += Update();
+                charges = list;
             }
-            IChargeCollection list = Charges;
+            if (!charge.IsLoaded)
+            {
+                charge.PrimaryKey = 0;
+            }
             res += charge.Update();
             if (res.IsSuccess)
             {

@@ -5,6 +5,7 @@ using Welririx.Core;
 using Welririx.Core.Business;
 using Welririx.Core.Data;
 using Welririx.Resources;
+using Welririx.Search;
 
 namespace Welririx.Billing
 {
@@ -15,6 +16,8 @@ namespace Welririx.Billing
         public string LegacyAccountNumber { get; set; }
         public bool IsAcceptChecks { get; set; }
         public bool IsAllowCheckOverrides { get; set; }
+        public string Name { get; set; }
+        public Welririx.Property.IAddress Address { get { return GetRelated<Welririx.Property.IAddress>("Address"); } set { SetRelated("Address", value); } }
 
         public Result LoadByID()
         {
@@ -47,6 +50,7 @@ namespace Welririx.Billing
     {
         public int BillKey { get; set; }
         public string BillNumber { get; set; }
+        public IAccount Account { get { return GetRelated<IAccount>("Account"); } set { SetRelated("Account", value); } }
         public IBillType BillType { get { return GetRelated<IBillType>("BillType"); } set { SetRelated("BillType", value); } }
     }
 
@@ -100,6 +104,45 @@ namespace Welririx.Billing
         {
             DateTime now = ServerApplication.GetDateNow();
             return LoadWhere(a => a.Account.AccountKey == accountKey && a.EffectiveDate <= now && (a.ExpireDate == DateTime.MinValue || a.ExpireDate >= now));
+        }
+    }
+
+    public class AccountCollection : ComponentCollection<Account>
+    {
+    }
+
+    public class BillCollection : ComponentCollection<Bill>
+    {
+    }
+
+    public class BillLineItem : Component
+    {
+        public int BillLineItemKey { get; set; }
+        public Bill Bill { get { return GetRelated<Bill>("Bill"); } set { SetRelated("Bill", value); } }
+        public string Description { get; set; }
+        public decimal Amount { get; set; }
+        public bool IsPaid { get; set; }
+    }
+
+    public class BillLineItemCollection : ComponentCollection<BillLineItem>
+    {
+    }
+
+    /// <summary>Picks an account whose number starts with the filter.</summary>
+    public class AccountNumberPopupApplet : GenericSearchApplet
+    {
+        public Result InitView(string filter)
+        {
+            return Show("Welririx.Billing.Account", "Account.Number", a => ((Account)a).Number.StartsWith(filter ?? ""), "Account.Number", "Account.Name");
+        }
+    }
+
+    /// <summary>Picks a bill whose number starts with the filter.</summary>
+    public class TransactionLookupBillNumberPopupApplet : GenericSearchApplet
+    {
+        public Result InitView(string filter)
+        {
+            return Show("Welririx.Billing.Bill", "Bill.BillNumber", b => ((Bill)b).BillNumber.StartsWith(filter ?? ""), "Bill.BillNumber", "Account.Number");
         }
     }
 }

@@ -1,4 +1,6 @@
 // Stand-in for the Property module's address search applets, giving their criteria to Cashiering's internal charge search.
+using System;
+using System.Linq;
 using Welririx.Core;
 using Welririx.Core.Data;
 using Welririx.UI.Web;
@@ -10,7 +12,7 @@ namespace Welririx.Property
         protected const string AddressID = "Address";
         private static readonly string[] SearchFields = { "StreetNumber", "StreetName", "City", "ZipCode" };
 
-        protected IAddress oAddress
+        protected internal IAddress oAddress
         {
             get { return CompList.GetByID(AddressID) as IAddress; }
         }
@@ -58,5 +60,27 @@ namespace Welririx.Property
 
     public class AddressSearchApplet : AddressBaseBrowserSearchApplet
     {
+    }
+
+    /// <summary>The address search fields (ebStreetName, ...): starts the page applet's address search child and hands it what was posted.</summary>
+    public class AddressSearchControl : System.Web.UI.UserControl
+    {
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            VisualApplet parent = ((Welririx.UI.Web.Controls.Page)Page).Applet;
+            const string moniker = "Welririx.Property.AddressSearchApplet";
+            if (parent == null)
+                return;
+            if (parent.FindChild(moniker) == null)
+                parent.AddChildAppletEx(null, moniker, ID, null, new object[0]);
+            AddressSearchApplet child = AppletHost.Get(parent.FindChild(moniker).AppletID) as AddressSearchApplet;
+            foreach (Welririx.UI.Web.Controls.EditBox box in Controls.OfType<Welririx.UI.Web.Controls.EditBox>())
+            {
+                string v = Request.Form[box.ClientID];
+                if (IsPostBack && v != null)
+                    typeof(Address).GetProperty(box.ID.Substring(2)).SetValue(child.oAddress, v, null);
+            }
+        }
     }
 }

@@ -84,7 +84,13 @@ namespace Welririx.Resources
 
 namespace Welririx.Resources.Escrow
 {
-    internal static class EscrowNamespace
+    /// <summary>Picks an active escrow account; the caller reads the grid's selected key.</summary>
+    public class EscrowAccountsPopupApplet : Welririx.Search.GenericSearchApplet
     {
+        public Result InitView(bool modal)
+        {
+            return Show("Welririx.Resources.EscrowAccount", "EscrowAccount.AccountNumber", a => ((EscrowAccount)a).AccountStatus == EscrowAccountStatus.Active,
+                "EscrowAccount.AccountNumber", "AccountHolder.FirstName", "AccountHolder.LastName", "EscrowAccount.AccountBalance");
+        }
     }
 }
