@@ -153,6 +153,10 @@ namespace Welririx.Cashiering
         {
             Result result = Result.Success;
             result = base.InitialLoad();
+            IRegisterTransaction rt = (IRegisterTransaction)this.CompList.GetByID(m_sRegisterTransaction);
+            result += this.LoadTotals();
+            this.ReOrderPaymentDistributionForGrid(ref rt);
+            this.LoadPageContent();
 
             return result;
         }
@@ -342,7 +346,7 @@ namespace Welririx.Cashiering
                     // For a pay receipt, distributions are merged by charge before the summary
                     // rows are appended. The appended rows carry no charge key of their own, so
                     // merging after them would change what gets combined.
-                    if (eTranType == CashRegTranType.PaySelected)
+                    if (eTranType != CashRegTranType.Void)
                     {
                         // Need to combine distributions with the same external charge
                         theResult += this.CombineDistributionsWithSameExternalCharge();
@@ -944,8 +948,7 @@ namespace Welririx.Cashiering
 
                         iTempYOffset = m_iFirstRowTop + (m_iRowSpacing * (iLinesDisplayed++ - 1));
 
-                        // The receipt subtotal here sums charge totals, not charge subtotals.
-                        dTotalSubTotal += charge.Total;
+                        dTotalSubTotal += charge.Subtotal;
                         dTotalTax += charge.Tax;
                     }
 
@@ -1108,7 +1111,7 @@ namespace Welririx.Cashiering
                             {
                                 //Generic tender
                                 aLabel = this.CreateLabel(
-                                    "Recieved " + drawerTran.Tender.ToString(),
+                                    "Received " + drawerTran.Tender.ToString(),
                                     "lblTender_" + iLinesDisplayed.ToString(),
                                     m_iFirstColOffset,
                                     iTempYOffset,

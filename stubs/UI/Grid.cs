@@ -81,6 +81,8 @@ namespace Welririx.UI.Web.Controls
 
         public DataRow FindRow(object key)
         {
+            if (Data == null && Source != null)
+                Refresh(true);
             if (Data == null || key == null)
                 return null;
             return Data.Table.Rows.Cast<DataRow>().FirstOrDefault(r => r.RowState != DataRowState.Deleted && Equals(KeyOf(r)?.ToString(), key.ToString()));

@@ -112,6 +112,7 @@ namespace Welririx.UI.Web.Controls
             VisualContext ctx = Applet.VContext;
             foreach (BoundControl c in All(this).OfType<BoundControl>().Where(x => !string.IsNullOrEmpty(x.Bind)))
                 ctx.Binds[c.ClientID] = c.Bind;
+            BindGrids(false);
             Result res = Result.Success;
             if (!IsPostBack)
             {
@@ -197,12 +198,13 @@ namespace Welririx.UI.Web.Controls
             if (tab != null)
                 return FillTab(tabs, tab) + Applet.CallRule(rule);
             Grid grid = FindAnyControl(source) as Grid;
-            if (grid != null && !string.IsNullOrEmpty(param))
+            GridState gs = grid != null ? grid.State : ctx.ControlValues[source ?? ""] as GridState;
+            if (gs != null && !string.IsNullOrEmpty(param))
             {
                 if (Request.Form["__wxparam2"] == "del")
-                    grid.State.DeletedKeys.Add(grid.State.KeyOf(grid.State.FindRow(param)));
+                    gs.DeletedKeys.Add(gs.KeyOf(gs.FindRow(param)));
                 else
-                    grid.State.SelectRowByKey(param, true);
+                    gs.SelectRowByKey(param, true);
             }
             Button b = FindAnyControl(source) as Button;
             if (b != null && b.ValidatesPageControls && !Applet.ValidatePageControls())
@@ -219,6 +221,18 @@ namespace Welririx.UI.Web.Controls
             Applet.VContext.ControlValues[pane.ClientID] = tab.ID;
             Applet.VContext.SourceID = pane.ClientID;
             return string.IsNullOrEmpty(tab.ContentRuleId) ? Result.Success : Applet.CallRule(tab.ContentRuleId);
+        }
+
+        void BindGrids(bool refresh)
+        {
+            foreach (Grid g in All(this).OfType<Grid>().Where(x => !string.IsNullOrEmpty(x.Bind)))
+            {
+                Grid grid = g;
+                string[] p = g.Bind.Split(new[] { '.' }, 2);
+                grid.State.Source = () => grid.ToTable((p.Length > 1 ? ControlBinder.Eval(Applet.CompList.GetByID(p[0]), p[1], false) : Applet.CompList.GetByID(p[0])) as System.Collections.IEnumerable);
+                if (refresh && grid.State.Data == null)
+                    grid.State.Refresh(true);
+            }
         }
 
         protected override void OnPreRender(EventArgs e)
@@ -248,14 +262,7 @@ namespace Welririx.UI.Web.Controls
                 else if (!string.IsNullOrEmpty(c.Bind) && c.Bind.Contains("."))
                     c.Value = ControlBinder.Eval(Applet.CompList.GetByID(c.Bind.Split('.')[0]), c.Bind.Substring(c.Bind.IndexOf('.') + 1), false);
             }
-            foreach (Grid g in All(this).OfType<Grid>().Where(x => !string.IsNullOrEmpty(x.Bind)))
-            {
-                Grid grid = g;
-                string[] p = g.Bind.Split(new[] { '.' }, 2);
-                grid.State.Source = () => grid.ToTable(ControlBinder.Eval(Applet.CompList.GetByID(p[0]), p.Length > 1 ? p[1] : null, false) as System.Collections.IEnumerable);
-                if (grid.State.Data == null)
-                    grid.State.Refresh(true);
-            }
+            BindGrids(true);
             List<PageCommand> cmds = Applet.Commands.ToList();
             Applet.Commands.Clear();
             foreach (PageCommand cmd in cmds)

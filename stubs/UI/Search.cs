@@ -37,9 +37,18 @@ namespace Welririx.Search
         {
             get
             {
-                object id = GetControlValueContaining(EditBoxGridName);
-                return id == null ? null : GetControlValueContaining(id.ToString()) as GridState;
+                string id = GridId();
+                return id == null ? null : GetControlValueContaining(id) as GridState;
             }
+        }
+
+        string GridId()
+        {
+            object id = GetControlValueContaining(EditBoxGridName);
+            EditBox box = id == null ? FindControl(EditBoxGridName) as EditBox : null;
+            if (box != null)
+                VContext.ControlValues[box.ClientID] = id = box.Text;
+            return id == null ? null : id.ToString();
         }
 
         public virtual Result PerformSearch() { return PerformSearch(new DBOperativeCollection(), false); }
@@ -47,8 +56,8 @@ namespace Welririx.Search
         public Result PerformSearch(DBOperativeCollection ops, bool unused)
         {
             Result res = Result.Success;
-            object gridId = GetControlValueContaining(EditBoxGridName);
-            Grid grid = gridId == null ? null : FindControl(gridId.ToString()) as Grid;
+            string gridId = GridId();
+            Grid grid = gridId == null ? null : FindControl(gridId) as Grid;
             if (grid == null || string.IsNullOrEmpty(grid.Moniker))
                 return new Result(32019, ResultSeverity.Error, "No search grid");
             string family = Moniker.GetFamilyName(grid.Moniker);

@@ -286,7 +286,7 @@ namespace Welririx.Cashiering
                 if (extra > 0)
                 {
                     Change += extra;
-                    res += AddDrawerEntry(NewEntry(), CashDrawerTranType.ChangeFund, CashDrawerTender.Cash, extra);
+                    res += AddDrawerEntry(NewEntry(), CashDrawerTranType.CashOut, CashDrawerTender.Cash, extra);
                 }
             }
             RecalcTotals();
@@ -572,7 +572,7 @@ namespace Welririx.Cashiering
                 Charges.FindByKey(dist.Charge.ChargeKey, out charge);
                 if (charge != null)
                 {
-                    charge.PaymentAmount -= dist.DistributionAmount;
+                    charge.PaymentAmount = Math.Max(0, charge.PaymentAmount - dist.DistributionAmount);
                     res += charge.Update();
                 }
                 if (markVoid)

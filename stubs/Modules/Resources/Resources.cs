@@ -16,6 +16,7 @@ namespace Welririx.Resources
         public int ContactKey { get; set; }
         public string FirstName { get; set; }
         public string LastName { get; set; }
+        public string Company { get; set; }
         public string Position { get; set; }
         public IIdentity Identity { get { return GetRelated<IIdentity>("Identity"); } set { SetRelated("Identity", value); } }
 
