@@ -89,7 +89,7 @@ namespace Welririx.Cashiering
                 // clears the same literal.
                 this.SaveStateValue("TranType", eRegTranType);
 
-                theResult = this.InitView();
+                theResult = ((InfoViewerApplet)this).InitView();
             }
 
             return theResult;
@@ -141,7 +141,7 @@ namespace Welririx.Cashiering
 
             // This always runs, even when the load above failed. Any load result is replaced by
             // the result of opening the window.
-            theResult = this.InitView();
+            theResult = ((InfoViewerApplet)this).InitView();
 
             return theResult;
         }

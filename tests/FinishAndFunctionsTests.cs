@@ -52,7 +52,7 @@ namespace Cashiering.Tests
             RegisterTransaction done = Tran(1001);
             Assert.Equal("C", done.Status);
             Assert.Equal(1001, done.Contact.ContactKey);
-            Assert.Contains("Change  $10.00", done.ReceiptDisplay_Text);
+            Assert.Contains("Change  " + 10m.ToString("C"), done.ReceiptDisplay_Text);
 
             VisualApplet receipt = TestData.Top;
             Assert.Equal("/Cashiering/Applets/Receipt/PrintReceipt.aspx", AppletHost.Top.Url);
@@ -63,7 +63,7 @@ namespace Cashiering.Tests
             receipt.RunInitialLoad();
             string[] text = box.Controls.OfType<Label>().Select(l => l.ID + "=" + l.Text).ToArray();
             Assert.Contains("lblTotalAmount=50.00", text);
-            Assert.Contains("lblTender_8=Received Cash", text);
+            Assert.Contains("lblTender_15=Received Cash", text);
             Assert.Contains("lblSubtotalChange=10.00", text);
             Assert.Contains("lblFooter=Thank you for your payment.", text);
 
