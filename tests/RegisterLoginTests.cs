@@ -75,7 +75,7 @@ namespace Cashiering.Tests
             Assert.Equal("Your user has no employee: a cash drawer needs one.", TestData.BoxMessage);
 
             TestData.Fresh();
-            foreach (int key in new[] { 1000, 1001, 1002 })
+            foreach (int key in new[] { 1000, 1001, 1002, 1003, 1004 })
             {
                 CashDrawer drawer = Drawer(key);
                 drawer.DrawerStatus = CashDrawerStatus.Closed;

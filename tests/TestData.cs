@@ -6,6 +6,8 @@ using Welririx.Core.AccessControl;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Cashiering.Tests
 {
     /// <summary>Points the store at a fresh copy of the data the program starts with and drives applets as a page would.</summary>

@@ -133,6 +133,7 @@ namespace Welririx.UI.Web.Controls
             }
             else
                 res += PostBack(ctx);
+            res += DeviceClient.Run();
             if (res.HasFailed)
                 AddCommand(new CmdSetPageLevelMsg(null, res.Description, true));
         }
@@ -192,6 +193,8 @@ namespace Welririx.UI.Web.Controls
                 return Result.Success;
             if (rule == "__box")
                 return Applet.AnswerMessageBox(param);
+            if (rule == "__device")
+                return DeviceClient.Reply(source, param);
             TabPane tabs = FindAnyControl(source) as TabPane;
             TabPage tab = tabs == null ? null : tabs.Pages.FirstOrDefault(x => x.ID == param);
             if (tab != null)
@@ -260,6 +263,7 @@ namespace Welririx.UI.Web.Controls
             Applet.Commands.Clear();
             foreach (PageCommand cmd in cmds)
                 Apply(cmd);
+            DeviceClient.Render(Applet, extra);
             if (Form != null)
                 Form.Controls.Add(new LiteralControl(extra.ToString()));
             ClientScript.RegisterHiddenField("apid", Applet.InstanceId);
@@ -325,25 +329,10 @@ namespace Welririx.UI.Web.Controls
                     extra.Append("<button type=\"button\" onclick=\"wxRule('__box','','" + btn + "')\">" + btn + "</button> ");
                 extra.Append("</div>");
             }
-            else if (cmd is CmdLoadDeviceClient || cmd is CmdSendDeviceClientCommand)
-                DeviceClient.Handle(this, cmd, extra);
         }
     }
 
     public class InfoViewerPage : Page
     {
-    }
-
-    public static class DeviceClient
-    {
-        public static Action<Page, PageCommand, StringBuilder> Handler { get; set; }
-
-        public static void Handle(Page page, PageCommand cmd, StringBuilder html)
-        {
-            if (Handler != null)
-                Handler(page, cmd, html);
-            else if (cmd is CmdLoadDeviceClient)
-                page.Applet.CallRule(((CmdLoadDeviceClient)cmd).Callback, true);
-        }
     }
 }
