@@ -4346,9 +4346,9 @@ namespace Welririx.Cashiering
                             }
                             cardHoldersName += " " + PendingCardResponse.LastName;
                             // The reader's ExpDate is read as two year digits followed by two
-                            // month digits. Example: "2612" becomes "12" + "20" + "26" = "122026".
+                            // month digits. Example: "2612" becomes "12" + "/20" + "26" = "12/2026".
                             // The string must be at least 4 characters, or Substring throws.
-                            string cardExpDate = PendingCardResponse.ExpDate.Substring(2, 2) + "20" + PendingCardResponse.ExpDate.Substring(0, 2);
+                            string cardExpDate = PendingCardResponse.ExpDate.Substring(2, 2) + "/20" + PendingCardResponse.ExpDate.Substring(0, 2);
 
 
                             //set card type.

@@ -67,7 +67,7 @@ namespace Cashiering.Tests
             Register register = Scan(Open(1000));
             Swipe(register, "5500000000000004");
             Assert.Contains(register.Commands.OfType<CmdSetCurrentTab>(), c => c.TabID == "tpPayments");
-            Assert.Equal(new[] { "MASTERCARD", "JANE DOE", "122028" }, new[] { Payment(register).CardType, Payment(register).CardholderName, Payment(register).CreditFormatedExp });
+            Assert.Equal(new[] { "MASTERCARD", "JANE DOE", "12/2028" }, new[] { Payment(register).CardType, Payment(register).CardholderName, Payment(register).CreditFormatedExp });
             register.CallRule("onPaymentsTabSelect");
             Assert.Matches("^Charge .+ to account #5500000000000004$", TestData.BoxMessage);
 

@@ -271,7 +271,7 @@ namespace Welririx.UI.Web.Controls
             ClientScript.RegisterHiddenField("__wxsource", "");
             ClientScript.RegisterHiddenField("__wxparam", "");
             ClientScript.RegisterHiddenField("__wxparam2", "");
-            ClientScript.RegisterClientScriptBlock(GetType(), "wx", "function wxRule(r,s,p,q){if(!r)return;var f=document.forms[0];f.__wxrule.value=r;f.__wxsource.value=s||'';f.__wxparam.value=p||'';f.__wxparam2.value=q||'';f.submit();}function queueEvent(r,s,p){wxRule(r,s,p);}var cview=window;", true);
+            ClientScript.RegisterClientScriptBlock(GetType(), "wx", "function wxRule(r,s,p,q){if(!r)return;var f=document.forms[0];f.__wxrule.value=r;f.__wxsource.value=s||'';f.__wxparam.value=p||'';f.__wxparam2.value=q||'';f.submit();}function queueEvent(r,s,p){window.addEventListener('load',function(){if(!document.querySelector('.msgbox'))wxRule(r,s,p);});}var cview=window;", true);
         }
 
         void Apply(PageCommand cmd)

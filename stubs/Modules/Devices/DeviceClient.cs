@@ -146,10 +146,9 @@ namespace Welririx.UI.Web.Controls
             if (mine.Count == 0)
                 return;
             html.Append("<fieldset class=\"devices\"><legend>Devices</legend>");
-            int i = 0;
             foreach (KeyValuePair<string, Device> x in mine)
             {
-                string id = "dev" + i++, name = HttpUtility.HtmlEncode(x.Key), js = HttpUtility.JavaScriptStringEncode(x.Key);
+                string id = "dev" + x.Value.Type, name = HttpUtility.HtmlEncode(x.Key), js = HttpUtility.JavaScriptStringEncode(x.Key);
                 html.Append("<div><b>" + name + "</b> (" + x.Value.Type + ") ");
                 if (x.Value.Type == "CardReader" || x.Value.Type == "Micr" || x.Value.Type == "Scanner")
                 {
