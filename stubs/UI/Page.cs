@@ -141,6 +141,7 @@ namespace Welririx.UI.Web.Controls
             }
             else
                 res += PostBack(ctx);
+            res += DeviceClient.Run();
             if (res.HasFailed)
                 AddCommand(new CmdSetPageLevelMsg(null, res.Description, true));
         }
@@ -200,6 +201,8 @@ namespace Welririx.UI.Web.Controls
                 return Result.Success;
             if (rule == "__box")
                 return Applet.AnswerMessageBox(param);
+            if (rule == "__device")
+                return DeviceClient.Reply(source, param);
             TabPane tabs = FindAnyControl(source) as TabPane;
             TabPage tab = tabs == null ? null : tabs.Pages.FirstOrDefault(x => x.ID == param);
             if (tab != null)
@@ -274,6 +277,7 @@ namespace Welririx.UI.Web.Controls
             Applet.Commands.Clear();
             foreach (PageCommand cmd in cmds)
                 Apply(cmd);
+            DeviceClient.Render(Applet, extra);
             if (Form != null)
                 Form.Controls.Add(new LiteralControl(extra.ToString()));
             ClientScript.RegisterHiddenField("apid", Applet.InstanceId);
@@ -281,7 +285,7 @@ namespace Welririx.UI.Web.Controls
             ClientScript.RegisterHiddenField("__wxsource", "");
             ClientScript.RegisterHiddenField("__wxparam", "");
             ClientScript.RegisterHiddenField("__wxparam2", "");
-            ClientScript.RegisterClientScriptBlock(GetType(), "wx", "function wxRule(r,s,p,q){if(!r)return;var f=document.forms[0];f.__wxrule.value=r;f.__wxsource.value=s||'';f.__wxparam.value=p||'';f.__wxparam2.value=q||'';f.submit();}function queueEvent(r,s,p){wxRule(r,s,p);}var cview=window;", true);
+            ClientScript.RegisterClientScriptBlock(GetType(), "wx", "function wxRule(r,s,p,q){if(!r)return;var f=document.forms[0];f.__wxrule.value=r;f.__wxsource.value=s||'';f.__wxparam.value=p||'';f.__wxparam2.value=q||'';f.submit();}function queueEvent(r,s,p){window.addEventListener('load',function(){if(!document.querySelector('.msgbox'))wxRule(r,s,p);});}var cview=window;", true);
         }
 
         void Apply(PageCommand cmd)
@@ -342,25 +346,10 @@ namespace Welririx.UI.Web.Controls
                     extra.Append("<button type=\"button\" onclick=\"wxRule('__box','','" + btn + "')\">" + btn + "</button> ");
                 extra.Append("</div>");
             }
-            else if (cmd is CmdLoadDeviceClient || cmd is CmdSendDeviceClientCommand)
-                DeviceClient.Handle(this, cmd, extra);
         }
     }
 
     public class InfoViewerPage : Page
     {
-    }
-
-    public static class DeviceClient
-    {
-        public static Action<Page, PageCommand, StringBuilder> Handler { get; set; }
-
-        public static void Handle(Page page, PageCommand cmd, StringBuilder html)
-        {
-            if (Handler != null)
-                Handler(page, cmd, html);
-            else if (cmd is CmdLoadDeviceClient)
-                page.Applet.CallRule(((CmdLoadDeviceClient)cmd).Callback, true);
-        }
     }
 }
