@@ -40,13 +40,13 @@ namespace Welririx.Cashiering {
         }
 
         /// <summary>
-        /// Cached after the first read from state, so it holds the transaction registered by
+        /// Cached after the first read from CompList, so it holds the transaction registered by
         /// InitView for the rest of this instance.
         /// </summary>
         private IRegisterTransaction REGTRAN {
             get {
                 if (_regTransaction == null) {
-                    _regTransaction = GetStateValue(m_sRegisterTransaction) as IRegisterTransaction;
+                    _regTransaction = CompList.GetByID(m_sRegisterTransaction) as IRegisterTransaction;
                 }
                 return _regTransaction;
             }

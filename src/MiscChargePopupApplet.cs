@@ -382,6 +382,7 @@ namespace Welririx.Cashiering
                 // the user can add another of that type straight away.
                 var tempChargeSetup = this.Charge.ChargeSetup;
                 this.Charge = ServerApplication.NewComponent<ICharge>();
+                CompList.Add(this.Charge, _complist_Charge);
                 ICharge tempCharge = this.Charge;
                 result += this.Charge.ConvertExternalChargetoCharge(ref tempCharge, tempChargeSetup);
             }

@@ -240,6 +240,19 @@ namespace Welririx.UI.Web.Controls
                 Items.Add(control);
         }
 
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            string gone = (string)ViewState["gone"] ?? ",";
+            foreach (Control c in Controls)
+                if (c is Button && (!Items.Contains(c) || gone.Contains("," + c.ID + ",")))
+                {
+                    Items.Remove(c);
+                    gone += gone.Contains("," + c.ID + ",") ? "" : c.ID + ",";
+                }
+            ViewState["gone"] = gone;
+        }
+
         protected override void RenderContents(HtmlTextWriter w)
         {
             foreach (Control c in Controls)

@@ -23,6 +23,8 @@ namespace Welririx.UI.Web.Controls
         }
 
         public VisualApplet Applet { get; set; }
+        /// <summary>Each request renders the whole view anew, so to a view's own code no request is a postback.</summary>
+        public new bool IsPostBack { get { return false; } }
         public string HeaderTitle { get; set; }
         public string ViewId { get { return Applet == null ? null : Applet.InstanceId; } }
         public IAccessUser CurrentUser { get { return Applet == null ? null : Applet.CurrentUser; } }
@@ -112,8 +114,10 @@ namespace Welririx.UI.Web.Controls
             VisualContext ctx = Applet.VContext;
             foreach (BoundControl c in All(this).OfType<BoundControl>().Where(x => !string.IsNullOrEmpty(x.Bind)))
                 ctx.Binds[c.ClientID] = c.Bind;
+            foreach (BoundControl c in All(this).OfType<BoundControl>().Where(x => !x.Visible && x.Value != null))
+                ctx.ControlValues[c.ClientID] = c.Value;
             Result res = Result.Success;
-            if (!IsPostBack)
+            if (!base.IsPostBack)
             {
                 res += Applet.RunInitialLoad();
                 Control first = All(Form ?? (Control)this).FirstOrDefault(c => c.ID != null && !(c is LiteralControl));

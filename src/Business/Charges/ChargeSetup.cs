@@ -97,7 +97,24 @@ namespace Welririx.Cashiering
         public decimal Subtotal { get; set; }
         public short TenderType { get; set; }
         public string ChargeDetails { get; set; }
+        public bool Paid { get; set; }
         public IChargeSetup ChargeSetup { get { return GetRelated<IChargeSetup>("ChargeSetup"); } set { SetRelated("ChargeSetup", value); } }
+    }
+
+    public class ExternalChargeCollection : ComponentCollection<ExternalCharge>
+    {
+    }
+
+    /// <summary>Conversion formula handlers (EventHandler rows of the charge's "ConversionFormula" event).</summary>
+    public class ChargeConversion
+    {
+        /// <summary>Taxes the subtotal at the charge's own rate, rounded to cents.</summary>
+        public Result TaxAtChargeRate(ICharge charge)
+        {
+            charge.Tax = Decimal.Round((decimal)charge.TaxRate * charge.Subtotal, 2);
+            charge.Total = charge.Subtotal + charge.Tax;
+            return Result.Success;
+        }
     }
 
     public class CashieringSetup : Component, ICashieringSetup

@@ -17,7 +17,9 @@ namespace Welririx.Cashiering
         internal const string StatusCompleted = "C";
         internal const string StatusVoided = "V";
 
+        /// <summary>One live list: holders of Charges see it reloaded.</summary>
         private IChargeCollection charges;
+        private bool chargesLoaded;
         private DrawerTransactionCollection drawerTransactions;
         private PaymentDistributionCollection distributions;
         private string status;
@@ -85,6 +87,11 @@ namespace Welririx.Cashiering
                 if (charges == null)
                 {
                     charges = ServerApplication.NewComponent<IChargeCollection>(UserInfo);
+                }
+                if (!chargesLoaded)
+                {
+                    chargesLoaded = true;
+                    charges.Clear();
                     RegisterTransactionChargeCollection links = new RegisterTransactionChargeCollection();
                     links.UserInfo = UserInfo;
                     if (HasKey && links.LoadFor(RegisterTransactionNumber, 0).IsSuccess)
@@ -217,6 +224,7 @@ namespace Welririx.Cashiering
                 res += Update();
             }
             IChargeCollection list = Charges;
+            charge.ChargeKey = 0;
             res += charge.Update();
             if (res.IsSuccess)
             {
@@ -591,7 +599,7 @@ namespace Welririx.Cashiering
 
         private void ResetChildren()
         {
-            charges = null;
+            chargesLoaded = false;
             drawerTransactions = null;
             distributions = null;
         }
