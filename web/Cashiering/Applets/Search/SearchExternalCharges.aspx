@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="Welririx.Cashiering.SearchExternalCharges" %>
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="Welririx.Cashiering.SearchExternalCharges" %>
 <!DOCTYPE html>
 <html>
 <head runat="server"><title>Lookup Form</title><link rel="stylesheet" href="../../../Platform/site.css" /></head>
