@@ -23,6 +23,8 @@ namespace Welririx.UI.Web.Controls
         }
 
         public VisualApplet Applet { get; set; }
+        /// <summary>Each request renders the whole view anew, so to a view's own code no request is a postback.</summary>
+        public new bool IsPostBack { get { return false; } }
         public string HeaderTitle { get; set; }
         public string ViewId { get { return Applet == null ? null : Applet.InstanceId; } }
         public IAccessUser CurrentUser { get { return Applet == null ? null : Applet.CurrentUser; } }
@@ -120,8 +122,10 @@ namespace Welririx.UI.Web.Controls
             foreach (BoundControl c in All(this).OfType<BoundControl>().Where(x => !string.IsNullOrEmpty(x.Bind)))
                 ctx.Binds[c.ClientID] = c.Bind;
             BindGrids(false);
+            foreach (BoundControl c in All(this).OfType<BoundControl>().Where(x => !x.Visible && x.Value != null))
+                ctx.ControlValues[c.ClientID] = c.Value;
             Result res = Result.Success;
-            if (!IsPostBack)
+            if (!base.IsPostBack)
             {
                 res += Applet.RunInitialLoad();
                 Control first = All(Form ?? (Control)this).FirstOrDefault(c => c.ID != null && !(c is LiteralControl));
@@ -267,10 +271,11 @@ namespace Welririx.UI.Web.Controls
             VisualContext ctx = Applet.VContext;
             foreach (BoundControl c in All(this).OfType<BoundControl>().Where(x => !(x is Grid)))
             {
-                if (ctx.ControlValues.ContainsKey(c.ClientID))
+                object comp = string.IsNullOrEmpty(c.Bind) || !c.Bind.Contains(".") ? null : Applet.CompList.GetByID(c.Bind.Split('.')[0]);
+                if (comp != null)
+                    c.Value = ControlBinder.Eval(comp, c.Bind.Substring(c.Bind.IndexOf('.') + 1), false);
+                else if (ctx.ControlValues.ContainsKey(c.ClientID))
                     c.Value = ctx.ControlValues[c.ClientID];
-                else if (!string.IsNullOrEmpty(c.Bind) && c.Bind.Contains("."))
-                    c.Value = ControlBinder.Eval(Applet.CompList.GetByID(c.Bind.Split('.')[0]), c.Bind.Substring(c.Bind.IndexOf('.') + 1), false);
             }
             BindGrids(true);
             List<PageCommand> cmds = Applet.Commands.ToList();
