@@ -339,7 +339,7 @@ namespace Welririx.UI.Web
                 target = target.GetType().GetProperty(path[p]).GetValue(target, null);
             PropertyInfo pi = target == null ? null : target.GetType().GetProperty(path[path.Length - 1]);
             if (pi != null && pi.CanWrite)
-                pi.SetValue(target, value == null || pi.PropertyType.IsInstanceOfType(value) ? value : Convert.ChangeType(value, pi.PropertyType), null);
+                pi.SetValue(target, value == null || pi.PropertyType.IsInstanceOfType(value) ? value : pi.PropertyType.IsEnum ? Enum.Parse(pi.PropertyType, value.ToString()) : Convert.ChangeType(value, pi.PropertyType), null);
         }
 
         public object GetDelegateProperty(VisualDelegate del, string name)
@@ -443,10 +443,28 @@ namespace Welririx.UI.Web
         public Result FillTab(string tabPaneId, string tabId, string url)
         {
             Result res = Result.Success;
+            TabPane pane = FindControl(tabPaneId) as TabPane;
+            foreach (TabPage p in pane == null ? new TabPage[0] : pane.Pages.Where(x => x.ID != tabId))
+            {
+                Swaps.Remove(p.ID);
+                DropContent(p);
+                p.Controls.Clear();
+            }
             Swaps[tabId] = url;
             Page.LoadContent(tabId, url);
             res += Page.AddCommand(new CmdSetCurrentTab(tabPaneId, tabId));
             return res;
+        }
+
+        /// <summary>Forgets the values and swaps of a tab's content that is no longer shown.</summary>
+        void DropContent(Control c)
+        {
+            foreach (Control d in c.Controls)
+            {
+                VContext.ControlValues.Remove(d.ClientID);
+                Swaps.Remove(d.ClientID);
+                DropContent(d);
+            }
         }
 
         // Windows

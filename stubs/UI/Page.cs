@@ -82,6 +82,7 @@ namespace Welririx.UI.Web.Controls
             Control c = LoadControl("~" + AppletHost.NormalizeUrl("/" + url));
             c.ID = "sw" + Math.Abs(url.GetHashCode() % 10000);
             box.Controls.Add(c);
+            BindGrids(c, false);
             contents.RemoveAll(x => x.Key == box.ClientID);
             contents.Add(new KeyValuePair<string, Control>(box.ClientID, c));
             return c;
@@ -100,7 +101,7 @@ namespace Welririx.UI.Web.Controls
             }
             Session["Redirect-apid"] = apid;
             Applet.VContext.Page = this;
-            foreach (KeyValuePair<string, string> s in Applet.Swaps.ToList())
+            foreach (KeyValuePair<string, string> s in Applet.Swaps.OrderBy(x => x.Key.Length).ToList())
                 LoadContent(s.Key, s.Value);
         }
 
@@ -160,7 +161,7 @@ namespace Welririx.UI.Web.Controls
                             string nv = Request.Form[c.ClientID + "$" + r.Key + "$" + col.ID];
                             if (nv != null && nv != Convert.ToString(row[col.ID]))
                             {
-                                row[col.ID] = row.Table.Columns[col.ID].DataType == typeof(decimal) ? (object)ToDecimal(nv) : nv;
+                                row[col.ID] = row.Table.Columns[col.ID].DataType == typeof(decimal) || row[col.ID] is decimal ? (object)ToDecimal(nv) : nv;
                                 changed = true;
                             }
                         }
@@ -248,14 +249,7 @@ namespace Welririx.UI.Web.Controls
                 else if (!string.IsNullOrEmpty(c.Bind) && c.Bind.Contains("."))
                     c.Value = ControlBinder.Eval(Applet.CompList.GetByID(c.Bind.Split('.')[0]), c.Bind.Substring(c.Bind.IndexOf('.') + 1), false);
             }
-            foreach (Grid g in All(this).OfType<Grid>().Where(x => !string.IsNullOrEmpty(x.Bind)))
-            {
-                Grid grid = g;
-                string[] p = g.Bind.Split(new[] { '.' }, 2);
-                grid.State.Source = () => grid.ToTable(ControlBinder.Eval(Applet.CompList.GetByID(p[0]), p.Length > 1 ? p[1] : null, false) as System.Collections.IEnumerable);
-                if (grid.State.Data == null)
-                    grid.State.Refresh(true);
-            }
+            BindGrids(this, !IsPostBack);
             List<PageCommand> cmds = Applet.Commands.ToList();
             Applet.Commands.Clear();
             foreach (PageCommand cmd in cmds)
@@ -268,6 +262,19 @@ namespace Welririx.UI.Web.Controls
             ClientScript.RegisterHiddenField("__wxparam", "");
             ClientScript.RegisterHiddenField("__wxparam2", "");
             ClientScript.RegisterClientScriptBlock(GetType(), "wx", "function wxRule(r,s,p,q){if(!r)return;var f=document.forms[0];f.__wxrule.value=r;f.__wxsource.value=s||'';f.__wxparam.value=p||'';f.__wxparam2.value=q||'';f.submit();}function queueEvent(r,s,p){wxRule(r,s,p);}var cview=window;", true);
+        }
+
+        /// <summary>Gives the bound grids their source and fills those without rows (or all of them).</summary>
+        void BindGrids(Control root, bool refresh)
+        {
+            foreach (Grid g in All(root).OfType<Grid>().Where(x => !string.IsNullOrEmpty(x.Bind)))
+            {
+                Grid grid = g;
+                string[] p = g.Bind.Split(new[] { '.' }, 2);
+                grid.State.Source = () => grid.ToTable((p.Length > 1 ? ControlBinder.Eval(Applet.CompList.GetByID(p[0]), p[1], false) : Applet.CompList.GetByID(p[0])) as System.Collections.IEnumerable);
+                if (grid.State.Data == null || refresh)
+                    grid.State.Refresh(true);
+            }
         }
 
         void Apply(PageCommand cmd)

@@ -46,7 +46,12 @@ namespace Welririx.Cashiering
 
         public bool IsPayment
         {
-            get { return TransactionType == CashDrawerTranType.Transaction && Tender != CashDrawerTender.None; }
+            get { return TransactionType == CashDrawerTranType.Transaction && Tender != CashDrawerTender.None && !IsDeclined; }
+        }
+
+        public bool IsDeclined
+        {
+            get { return Converter.CastToInt(PaymentServerTransaction.PrimaryKey) > 1 && PaymentServerTransaction.TransactionStatus != TransactionStatus.Accepted; }
         }
 
         public decimal ApplyAmount

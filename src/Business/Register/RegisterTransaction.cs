@@ -6,6 +6,7 @@ using System.Text;
 using Welririx.Core;
 using Welririx.Core.AccessControl;
 using Welririx.Core.Business;
+using Welririx.PaymentServer;
 using Welririx.Resources;
 
 namespace Welririx.Cashiering
@@ -268,15 +269,31 @@ namespace Welririx.Cashiering
             {
                 return new Result(-1, ResultSeverity.Error, "The payment is more than the amount due of " + due.ToString("C") + ".");
             }
+            if (payment.Tender == CashDrawerTender.Escrow)
+            {
+                res += MoveEscrow(payment, -payment.TransactionAmount);
+                if (res.HasFailed)
+                {
+                    return res;
+                }
+            }
             if (!HasKey)
             {
                 res += Update();
+            }
+            if (payment.Tender == CashDrawerTender.Credit || payment.Tender == CashDrawerTender.Debit)
+            {
+                res += Authorize(payment);
             }
             res += AddDrawerEntry(payment, CashDrawerTranType.Transaction, payment.Tender, payment.TransactionAmount);
             if (!string.IsNullOrEmpty(payment.CardNumber) && payment.CardNumber.Length > 4)
             {
                 payment.CardNumber = new string('*', payment.CardNumber.Length - 4) + payment.CardNumber.Substring(payment.CardNumber.Length - 4);
                 res += payment.Update();
+            }
+            if (!payment.IsPayment)
+            {
+                return res;
             }
             decimal extra = payment.TransactionAmount;
             res += Distribute(payment, ref extra, applyExtraAsOverpayment);
@@ -328,7 +345,7 @@ namespace Welririx.Cashiering
         {
             Result res = Result.Success;
             IDrawerTransaction payment = FindPayment(paymentTransactionNumber);
-            decimal left = payment == null || payment.IsVoided ? 0 : payment.TransactionAmount - Applied(paymentTransactionNumber);
+            decimal left = payment == null || payment.IsVoided || !payment.IsPayment ? 0 : payment.TransactionAmount - Applied(paymentTransactionNumber);
             if (left <= 0)
             {
                 return new Result(-1, ResultSeverity.Info, "The payment has nothing left to apply.");
@@ -342,7 +359,7 @@ namespace Welririx.Cashiering
         {
             Result res = Result.Success;
             IDrawerTransaction payment = FindPayment(paymentTransactionNumber);
-            decimal left = payment == null || payment.IsVoided ? 0 : payment.TransactionAmount - Applied(paymentTransactionNumber);
+            decimal left = payment == null || payment.IsVoided || !payment.IsPayment ? 0 : payment.TransactionAmount - Applied(paymentTransactionNumber);
             List<ICharge> payable = PayableCharges();
             if (left <= 0 || payable.Count == 0)
             {
@@ -482,6 +499,10 @@ namespace Welririx.Cashiering
         private Result VoidEntry(IDrawerTransaction entry)
         {
             Result res = RemoveDistributions(entry.TransactionNumber, true);
+            if (entry.Tender == CashDrawerTender.Escrow && entry.TransactionType == CashDrawerTranType.Transaction)
+            {
+                res += MoveEscrow(entry, entry.TransactionAmount);
+            }
             entry.IsVoided = true;
             res += entry.Update();
             DrawerTransaction mirror = NewEntry();
@@ -490,6 +511,37 @@ namespace Welririx.Cashiering
             mirror.EscrowAccount = entry.EscrowAccount;
             res += AddDrawerEntry(mirror, CashDrawerTranType.Void, entry.Tender, entry.TransactionAmount);
             return res;
+        }
+
+        /// <summary>Adds amount to the payment's escrow account balance; a withdrawal may not go below the account's minimum.</summary>
+        private Result MoveEscrow(IDrawerTransaction payment, decimal amount)
+        {
+            EscrowAccount account = payment.EscrowAccount as EscrowAccount;
+            decimal balance = 0;
+            Result res = account == null ? Result.NoDataFound : account.GetAccountBalance(ref balance);
+            if (account == null || !account.IsLoaded || balance + amount < account.MinimumAccountBalanceValue)
+            {
+                return new Result(-1, ResultSeverity.Error, "The escrow account can pay at most " + Math.Max(0, balance - account.MinimumAccountBalanceValue).ToString("C") + ".");
+            }
+            account.AccountBalance = balance + amount;
+            res += account.Update();
+            return res;
+        }
+
+        /// <summary>Asks the card processor for the payment and keeps its answer as the payment's server transaction.</summary>
+        private Result Authorize(IDrawerTransaction payment)
+        {
+            DateTime expires = payment.Tender == CashDrawerTender.Debit && payment.CardExpirationDate == DateTime.MinValue ? DateTime.MaxValue : payment.CardExpirationDate;
+            CardAuthorization answer = CardProcessor.Authorize(payment.CardNumber, expires, payment.TransactionAmount);
+            PaymentServerTransaction server = new PaymentServerTransaction();
+            server.UserInfo = UserInfo;
+            server.TransactionStatus = answer.IsApproved ? TransactionStatus.Accepted : TransactionStatus.Declined;
+            server.ResponseCode = answer.ResponseCode;
+            server.ResponseMessage = answer.ResponseMessage;
+            server.TransactionReferenceNumber = answer.ReferenceNumber;
+            payment.CardAuthorization = answer.ApprovalCode ?? "";
+            payment.PaymentServerTransaction = server;
+            return server.Update();
         }
 
         private IDrawerTransaction FindPayment(int transactionNumber)

@@ -1,0 +1,3 @@
+<%@ Control Language="C#" Inherits="System.Web.UI.UserControl" %>
+<%@ Register Assembly="Welririx.Platform" Namespace="Welririx.UI.Web.Controls" TagPrefix="wx" %>
+<wx:EditBox ID="ebPMDebitCardNo" runat="server" LabelText="Card number" Bind="DrawerTransaction.CardNumber" Required="true" />
