@@ -141,6 +141,21 @@ namespace Welririx.UI.Web.Controls
         public string ListBindEnum { get; set; }
         public string SelectedValue { get { return Convert.ToString(Value); } set { Value = value; } }
 
+        protected override object SaveViewState()
+        {
+            ViewState["Items"] = string.Join("\n", Items.Select(i => i.Text + "\t" + i.Value));
+            return base.SaveViewState();
+        }
+
+        protected override void LoadViewState(object state)
+        {
+            base.LoadViewState(state);
+            string items = ViewState["Items"] as string;
+            if (!string.IsNullOrEmpty(items) && Items.Count == 0)
+                foreach (string i in items.Split('\n'))
+                    Items.Add(new DropDownItem(i.Split('\t')[0], i.Split('\t')[1], null));
+        }
+
         public Result AddItem(DropDownItem item)
         {
             Items.Add(item);

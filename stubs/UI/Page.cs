@@ -244,10 +244,10 @@ namespace Welririx.UI.Web.Controls
             VisualContext ctx = Applet.VContext;
             foreach (BoundControl c in All(this).OfType<BoundControl>().Where(x => !(x is Grid)))
             {
-                if (ctx.ControlValues.ContainsKey(c.ClientID))
-                    c.Value = ctx.ControlValues[c.ClientID];
-                else if (!string.IsNullOrEmpty(c.Bind) && c.Bind.Contains("."))
+                if (!string.IsNullOrEmpty(c.Bind) && c.Bind.Contains("."))
                     c.Value = ControlBinder.Eval(Applet.CompList.GetByID(c.Bind.Split('.')[0]), c.Bind.Substring(c.Bind.IndexOf('.') + 1), false);
+                else if (ctx.ControlValues.ContainsKey(c.ClientID))
+                    c.Value = ctx.ControlValues[c.ClientID];
             }
             BindGrids(this, !IsPostBack);
             List<PageCommand> cmds = Applet.Commands.ToList();
