@@ -137,24 +137,24 @@ namespace Welririx.UI.Web.Controls
     public class DropDownBox : BoundControl
     {
         public DropDownBox() : base(HtmlTextWriterTag.Span) { }
-        public List<DropDownItem> Items { get; } = new List<DropDownItem>();
+        readonly List<DropDownItem> items = new List<DropDownItem>();
+
+        /// <summary>The items, kept in the applet's state so that a GET back to the page shows them too.</summary>
+        public List<DropDownItem> Items
+        {
+            get
+            {
+                Page p = Page as Page;
+                if (p == null || p.Applet == null)
+                    return items;
+                List<DropDownItem> l = p.Applet.GetStateValue(ClientID + "$items") as List<DropDownItem>;
+                if (l == null)
+                    p.Applet.SaveStateValue(ClientID + "$items", l = new List<DropDownItem>());
+                return l;
+            }
+        }
         public string ListBindEnum { get; set; }
         public string SelectedValue { get { return Convert.ToString(Value); } set { Value = value; } }
-
-        protected override object SaveViewState()
-        {
-            ViewState["Items"] = string.Join("\n", Items.Select(i => i.Text + "\t" + i.Value));
-            return base.SaveViewState();
-        }
-
-        protected override void LoadViewState(object state)
-        {
-            base.LoadViewState(state);
-            string items = ViewState["Items"] as string;
-            if (!string.IsNullOrEmpty(items) && Items.Count == 0)
-                foreach (string i in items.Split('\n'))
-                    Items.Add(new DropDownItem(i.Split('\t')[0], i.Split('\t')[1], null));
-        }
 
         public Result AddItem(DropDownItem item)
         {

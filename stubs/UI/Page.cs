@@ -83,6 +83,9 @@ namespace Welririx.UI.Web.Controls
             c.ID = "sw" + Math.Abs(url.GetHashCode() % 10000);
             box.Controls.Add(c);
             BindGrids(c, false);
+            foreach (KeyValuePair<string, string> s in Applet.Swaps.ToList())
+                if (s.Key != box.ClientID && All(c).Any(x => x.ClientID == s.Key))
+                    LoadContent(s.Key, s.Value);
             contents.RemoveAll(x => x.Key == box.ClientID);
             contents.Add(new KeyValuePair<string, Control>(box.ClientID, c));
             return c;
