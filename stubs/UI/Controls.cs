@@ -137,7 +137,22 @@ namespace Welririx.UI.Web.Controls
     public class DropDownBox : BoundControl
     {
         public DropDownBox() : base(HtmlTextWriterTag.Span) { }
-        public List<DropDownItem> Items { get; } = new List<DropDownItem>();
+        readonly List<DropDownItem> items = new List<DropDownItem>();
+
+        /// <summary>The items, kept in the applet's state so that a GET back to the page shows them too.</summary>
+        public List<DropDownItem> Items
+        {
+            get
+            {
+                Page p = Page as Page;
+                if (p == null || p.Applet == null)
+                    return items;
+                List<DropDownItem> l = p.Applet.GetStateValue(ClientID + "$items") as List<DropDownItem>;
+                if (l == null)
+                    p.Applet.SaveStateValue(ClientID + "$items", l = new List<DropDownItem>());
+                return l;
+            }
+        }
         public string ListBindEnum { get; set; }
 
         /// <summary>Markup items: "value=text,..." (or "value,...").</summary>
