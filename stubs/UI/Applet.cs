@@ -58,6 +58,7 @@ namespace Welririx.UI.Web
         public Page Page { get; set; }
         public Hashtable ControlValues { get; set; }
         public Hashtable Binds { get; } = new Hashtable();
+        public Hashtable Rendered { get; } = new Hashtable();
         public string WindowAppletID { get { return InstanceId; } }
         public string AppPath { get { return HttpRuntime.AppDomainAppVirtualPath ?? ""; } }
         public Hashtable Session { get { return AppletHost.State.Values; } }

@@ -32,6 +32,14 @@ namespace Welririx.UI.Web.Controls
                 w.Write("<label for=\"" + ClientID + "\">" + H(LabelText) + "</label> ");
         }
 
+        /// <summary>Keeps the value a control with a change rule was shown with, so that the page sees it change.</summary>
+        protected void Rendered(string value)
+        {
+            Page p = Page as Page;
+            if (p != null && p.Applet != null && !string.IsNullOrEmpty(ChangeRuleId))
+                p.Applet.VContext.Rendered[ClientID] = value;
+        }
+
         protected void RenderMessage(HtmlTextWriter w)
         {
             if (!string.IsNullOrEmpty(ValidationMessage))
@@ -62,6 +70,7 @@ namespace Welririx.UI.Web.Controls
                 return;
             RenderLabel(w);
             string v = Value is decimal ? ((decimal)Value).ToString("0.00") : H(Value);
+            Rendered(Value is decimal ? v : Convert.ToString(Value));
             string popup = string.IsNullOrEmpty(PopupRuleId) ? "" : " <button type=\"button\" onclick=\"wxRule('" + PopupRuleId + "','" + ClientID + "')\">...</button>";
             if (MultiLine)
                 w.Write("<textarea" + Attrs(ChangeRuleId) + ">" + v + "</textarea>");
@@ -81,6 +90,9 @@ namespace Welririx.UI.Web.Controls
                 return;
             RenderLabel(w);
             object v = Value;
+            decimal d;
+            if (!(v is decimal) && FormatType == TextFormats.Decimal && decimal.TryParse(Convert.ToString(v), out d))
+                v = d;
             string s = v is decimal ? ((decimal)v).ToString("N" + DecimalPlaces) : Convert.ToString(v);
             w.Write("<span id=\"" + ClientID + "\"" + (Style.Count > 0 ? " style=\"" + Style.Value + "\"" : "") + ">" + (AllowInternalLineBreak ? H(s).Replace("\n", "<br/>") : s) + "</span>");
         }
@@ -101,6 +113,7 @@ namespace Welririx.UI.Web.Controls
         {
             if (!Visible)
                 return;
+            Rendered(Checked ? "true" : "false");
             w.Write("<input type=\"hidden\" name=\"" + ClientID + "\" value=\"false\"/><input type=\"checkbox\" value=\"true\"" + Attrs(ChangeRuleId) + (Checked ? " checked" : "") + "/>");
             RenderLabel(w);
             RenderMessage(w);
@@ -196,6 +209,8 @@ namespace Welririx.UI.Web.Controls
             if (!Visible)
                 return;
             RenderLabel(w);
+            DropDownItem shown = Items.FirstOrDefault(i => i.Value == SelectedValue) ?? Items.FirstOrDefault();
+            Rendered(shown == null ? "" : shown.Value);
             w.Write("<select" + Attrs(ChangeRuleId) + ">");
             foreach (DropDownItem i in Items)
                 w.Write("<option value=\"" + H(i.Value) + "\"" + (i.Value == SelectedValue ? " selected" : "") + ">" + H(i.Text) + "</option>");

@@ -153,6 +153,7 @@ namespace Welririx.UI.Web.Controls
 
         Result PostBack(VisualContext ctx)
         {
+            List<BoundControl> changedControls = new List<BoundControl>();
             foreach (BoundControl c in All(this).OfType<BoundControl>())
             {
                 string v = Request.Form[c.ClientID];
@@ -190,6 +191,8 @@ namespace Welririx.UI.Web.Controls
                     val = Request.Form.GetValues(c.ClientID).Contains("true");
                 else if (c is EditBox && ((EditBox)c).FormatType == EditBox.TextFormats.Decimal)
                     val = ToDecimal(v);
+                if (!string.IsNullOrEmpty(c.ChangeRuleId) && ctx.Rendered.ContainsKey(c.ClientID) && Convert.ToString(ctx.Rendered[c.ClientID]) != (c is CheckBox ? val.ToString().ToLowerInvariant() : v))
+                    changedControls.Add(c);
                 c.Value = val;
                 ctx.ControlValues[c.ClientID] = val;
                 if (!string.IsNullOrEmpty(c.Bind) && c.Bind.Contains("."))
@@ -201,9 +204,21 @@ namespace Welririx.UI.Web.Controls
             string rule = Request.Form["__wxrule"];
             string source = Request.Form["__wxsource"];
             string param = Request.Form["__wxparam"];
+            Result res = Result.Success;
+            foreach (BoundControl c in changedControls.Where(x => x.ChangeRuleId != rule || x.ClientID != source))
+            {
+                // A change whose own post the browser dropped (a click came first) runs before the posted rule.
+                ctx.SourceID = c.ClientID;
+                res += Applet.CallRule(c.ChangeRuleId);
+            }
             ctx.SourceID = source;
             if (string.IsNullOrEmpty(rule))
-                return Result.Success;
+                return res;
+            return res + PostRule(ctx, rule, source, param);
+        }
+
+        Result PostRule(VisualContext ctx, string rule, string source, string param)
+        {
             if (rule == "__box")
                 return Applet.AnswerMessageBox(param);
             if (rule == "__device")

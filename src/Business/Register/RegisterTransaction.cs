@@ -223,6 +223,10 @@ namespace Welririx.Cashiering
             IChargeCollection list = Charges;
             if (!HasKey)
             {
+                if (Converter.CastToInt(Cashier.PrimaryKey) <= 1)
+                {
+                    Cashier = CashDrawer.Cashier;
+                }
                 res += Update();
                 charges = list;
             }
