@@ -362,7 +362,7 @@ namespace Welririx.Cashiering
             // Example: unit price 12.50 × quantity 3 = 37.50, at a rate of 0.08 the tax is 3.00,
             // and the total is 40.50. TaxRate is therefore a fraction, not a percent.
             this.Charge.Subtotal = (this.Charge.UnitPrice * (decimal)this.Charge.Quantity);
-            this.Charge.Tax = this.Charge.Subtotal * (decimal)this.Charge.TaxRate;
+            this.Charge.Tax = Decimal.Round(this.Charge.Subtotal * (decimal)this.Charge.TaxRate, 2);
             this.Charge.Total = this.Charge.Subtotal + this.Charge.Tax;
         }
 

@@ -57,10 +57,12 @@ namespace Cashiering.Tests
             popup.SetComponentProperty("Charge.Quantity", 3);
             popup.CallRule("CalculateChargeAmount");
             popup.CallRule("OnClickAdd");
+            popup.SetComponentProperty("Charge.UnitPrice", 10.01m);
+            popup.CallRule("CalculateChargeAmount");
             popup.CallRule("OnClickAddClose");
 
             ICharge[] charges = Charges(register);
-            Assert.Equal(new[] { 30.00m, 2.25m, 32.25m, 10.75m }, new[] { charges[0].Subtotal, charges[0].Tax, charges[0].Total, charges[1].Total });
+            Assert.Equal(new[] { 30.00m, 2.25m, 32.25m, 10.76m }, new[] { charges[0].Subtotal, charges[0].Tax, charges[0].Total, charges[1].Total });
             Assert.NotEqual(charges[0].ChargeKey, charges[1].ChargeKey);
             Assert.Equal("/Cashiering/Page/CashRegisterMain.aspx", AppletHost.Top.Url);
         }
@@ -208,6 +210,7 @@ namespace Cashiering.Tests
             escrow.Update();
             register.CallChildApplet("Welririx.Cashiering.EscrowChargesApplet", null, register.CompList.GetByID("RegisterTransaction"));
             VisualApplet child = TestData.Top;
+            Assert.True(child.CallRule("OnContractorEntryReturn").IsSuccess);
             for (int i = 0; i < 2; i++)
             {
                 GridState picked = Rows("Key", escrow.EscrowAccountKey);
