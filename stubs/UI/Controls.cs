@@ -162,7 +162,7 @@ namespace Welririx.UI.Web.Controls
                     return items;
                 List<DropDownItem> l = p.Applet.GetStateValue(ClientID + "$items") as List<DropDownItem>;
                 if (l == null)
-                    p.Applet.SaveStateValue(ClientID + "$items", l = new List<DropDownItem>());
+                    p.Applet.SaveStateValue(ClientID + "$items", l = new List<DropDownItem>(items));
                 return l;
             }
         }

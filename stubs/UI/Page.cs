@@ -146,9 +146,17 @@ namespace Welririx.UI.Web.Controls
             }
             else
                 res += PostBack(ctx);
+            foreach (CmdSetCurrentTab t in Applet.Commands.OfType<CmdSetCurrentTab>().ToList())
+            {
+                TabPane pane = FindAnyControl(t.ControlID) as TabPane;
+                TabPage p = pane == null ? null : pane.Pages.FirstOrDefault(x => x.ID == t.TabID || x.Title == t.TabID);
+                if (p != null && p.ID != pane.CurrentTab)
+                    res += FillTab(pane, p) + (string.IsNullOrEmpty(p.RuleId) ? Result.Success : Applet.CallRule(p.RuleId));
+            }
             res += DeviceClient.Run();
-            if (res.HasFailed)
-                AddCommand(new CmdSetPageLevelMsg(null, res.Description, true));
+            VisualApplet front = AppletHost.Top == null ? null : AppletHost.Get(AppletHost.Top.AppletID);
+            if (res.HasFailed || (res.Severity != ResultSeverity.OK && !res.IsNoDataFound && res.Description.Length > 0))
+                (front ?? Applet).Commands.Add(new CmdSetPageLevelMsg(null, res.Description, res.HasFailed));
         }
 
         Result PostBack(VisualContext ctx)
@@ -250,7 +258,9 @@ namespace Welririx.UI.Web.Controls
             pane.CurrentTab = tab.ID;
             Applet.VContext.ControlValues[pane.ClientID] = tab.ID;
             Applet.VContext.SourceID = pane.ClientID;
-            return string.IsNullOrEmpty(tab.ContentRuleId) ? Result.Success : Applet.CallRule(tab.ContentRuleId, tab.ID);
+            Result res = string.IsNullOrEmpty(tab.ContentRuleId) ? Result.Success : Applet.CallRule(tab.ContentRuleId, tab.ID);
+            Applet.Commands.RemoveAll(c => c is CmdSetCurrentTab && ((CmdSetCurrentTab)c).TabID == tab.ID && FindAnyControl(c.ControlID) == pane);
+            return res;
         }
 
         protected override void OnPreRender(EventArgs e)
@@ -267,6 +277,9 @@ namespace Welririx.UI.Web.Controls
             string here = Request.AppRelativeCurrentExecutionFilePath.TrimStart('~');
             if (top.AppletID != Applet.InstanceId || !string.Equals(top.Url.Split('?')[0], here, StringComparison.OrdinalIgnoreCase))
             {
+                VisualApplet front = AppletHost.Get(top.AppletID);
+                if (Applet.PendingMessageBox != null && Applet.Commands.Remove(Applet.PendingMessageBox) && front != null)
+                    front.Commands.Add(Applet.PendingMessageBox);
                 Response.Redirect("~" + top.Url + (top.Url.Contains("?") ? "&" : "?") + "apid=" + top.AppletID, false);
                 return;
             }

@@ -227,6 +227,11 @@ namespace Welririx.Cashiering
                 {
                     Cashier = CashDrawer.Cashier;
                 }
+                if (TransactionDateTime == NullDefault.DateTimeDefault)
+                {
+                    AddedBy = Cashier.EmployeeID;
+                    AddedDateTime = TransactionDateTime = ServerApplication.GetDateNow();
+                }
                 res += Update();
                 charges = list;
             }

@@ -133,10 +133,7 @@ namespace Welririx.UI.Web.Controls
             }
             else
                 reply = new ScannerResponse { IsSuccess = input.Length > 0, ScanData = input, BarcodeSymbology = !Regex.IsMatch(input, @"^\d+$") ? "Code 128" : input.Length == 12 ? "UPC-A" : input.Length == 13 ? "EAN-13" : input.Length == 8 ? "EAN-8" : "Interleaved 2 of 5" };
-            Result res = applet.CallRule(callback, DeviceControlUtilities.Serialize(reply));
-            if (res.Severity == ResultSeverity.Info || res.Severity == ResultSeverity.Warning)
-                applet.Commands.Add(new CmdSetPageLevelMsg(null, res.Description, false));
-            return res;
+            return applet.CallRule(callback, DeviceControlUtilities.Serialize(reply));
         }
 
         /// <summary>The device panel of the applet's page: what each device shows, and an input for each device waiting to be read.</summary>

@@ -27,7 +27,10 @@ namespace Welririx.Resources
             c.Position = Convert.ToString(Parent.GetControlValue("ebPosition"));
             if (c.LastName.Trim().Length == 0)
                 return new Result(-1, ResultSeverity.Error, "Enter the contact's last name.");
-            Result res = c.Update();
+            Identity id = new Identity { UserInfo = CurrentUser };
+            Result res = id.Update();
+            c.Identity = id;
+            res += c.Update();
             key = c.ContactKey;
             return res;
         }
