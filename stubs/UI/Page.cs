@@ -60,10 +60,13 @@ namespace Welririx.UI.Web.Controls
             }
         }
 
+        /// <summary>Checks the required controls of the source's form context: the user control holding it (with the ones swapped into it), or the page's own controls.</summary>
         public bool ValidateControls()
         {
             bool ok = true;
-            foreach (BoundControl c in All(this).OfType<BoundControl>().Where(x => x.Required && x.Visible && x.Enabled))
+            Control source = FindAnyControl(Applet.VContext.SourceID);
+            UserControl form = source == null ? null : FormOf(source);
+            foreach (BoundControl c in All(this).OfType<BoundControl>().Where(x => x.Required && x.Visible && x.Enabled && (form == null ? FormOf(x) == null : IsIn(x, form))))
             {
                 if (string.IsNullOrEmpty(Convert.ToString(Applet.VContext.ControlValues[c.ClientID])))
                 {
@@ -72,6 +75,22 @@ namespace Welririx.UI.Web.Controls
                 }
             }
             return ok;
+        }
+
+        static UserControl FormOf(Control c)
+        {
+            for (Control p = c.Parent; p != null; p = p.Parent)
+                if (p is UserControl)
+                    return (UserControl)p;
+            return null;
+        }
+
+        static bool IsIn(Control c, Control ancestor)
+        {
+            for (Control p = c; p != null; p = p.Parent)
+                if (p == ancestor)
+                    return true;
+            return false;
         }
 
         public Control LoadContent(string containerId, string url)
