@@ -168,15 +168,30 @@ namespace Welririx.UI.Web.Controls
         }
         public string ListBindEnum { get; set; }
 
+        string options;
+        bool filling;
+
         /// <summary>Markup items: "value=text,..." (or "value,...").</summary>
         public string Options
         {
-            set { Items.AddRange(value.Split(',').Select(o => new DropDownItem(o.Split('=').Last(), o.Split('=')[0], null))); }
+            set { options = value; Items.AddRange(MarkupItems()); }
         }
         public string SelectedValue { get { return Convert.ToString(Value); } set { Value = value; } }
 
+        IEnumerable<DropDownItem> MarkupItems()
+        {
+            return (options ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(o => new DropDownItem(o.Split('=').Last(), o.Split('=')[0], null));
+        }
+
+        /// <summary>The first item added in a request replaces those added before: the code fills the list anew, after the markup's items.</summary>
         public Result AddItem(DropDownItem item)
         {
+            if (!filling)
+            {
+                filling = true;
+                Items.Clear();
+                Items.AddRange(MarkupItems());
+            }
             Items.Add(item);
             return Result.Success;
         }
