@@ -44,6 +44,7 @@ namespace Cashiering.Tests
             IChargeCollection found = (IChargeCollection)search.CompList.GetByID("ChargeCollection");
             Assert.Equal(new[] { "Billing.Account", "Billing.Account", "CDR.Building", "CDR.Building" }, found.Cast<ICharge>().Select(c => c.ChargeSetup.ChargeType));
             Assert.Equal(4, results.SelectedRows.Count);
+            Assert.Equal(285.75m, search.VContext.ControlValues["lSelectedAmount"]);
 
             search.CallRule("OnDeselectAllCharges");
             results.SelectRowByKey(2, true);

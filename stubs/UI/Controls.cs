@@ -21,7 +21,8 @@ namespace Welririx.UI.Web.Controls
         public string ChangeRuleId { get; set; }
         public string PopupRuleId { get; set; }
         public bool Required { get; set; }
-        public string ValidationMessage { get { return (string)ViewState["ValidationMessage"]; } set { ViewState["ValidationMessage"] = value; } }
+        /// <summary>Shown with the response that set it only, as a message a later post clears.</summary>
+        public string ValidationMessage { get; set; }
         public virtual object Value { get; set; }
 
         protected static string H(object v) { return HttpUtility.HtmlEncode(v == null ? "" : Convert.ToString(v)); }
@@ -124,7 +125,8 @@ namespace Welririx.UI.Web.Controls
     {
         public RadioButtonArray() : base(HtmlTextWriterTag.Span) { }
         public string Options { get; set; }
-        public new string Value { get { return Convert.ToString(base.Value); } set { base.Value = value; } }
+        /// <summary>The markup's Value (which the parser leaves among the attributes, the name being hidden) is the first choice.</summary>
+        public new string Value { get { return Convert.ToString(base.Value ?? Attributes["Value"]); } set { base.Value = value; } }
 
         protected override void Render(HtmlTextWriter w)
         {
@@ -162,7 +164,7 @@ namespace Welririx.UI.Web.Controls
                     return items;
                 List<DropDownItem> l = p.Applet.GetStateValue(ClientID + "$items") as List<DropDownItem>;
                 if (l == null)
-                    p.Applet.SaveStateValue(ClientID + "$items", l = new List<DropDownItem>());
+                    p.Applet.SaveStateValue(ClientID + "$items", l = new List<DropDownItem>(items));
                 return l;
             }
         }
@@ -177,7 +179,9 @@ namespace Welririx.UI.Web.Controls
 
         public Result AddItem(DropDownItem item)
         {
-            Items.Add(item);
+            // The items outlive the request, so a view filling its list again adds no second copy.
+            if (!Items.Any(i => i.Value == item.Value))
+                Items.Add(item);
             return Result.Success;
         }
 

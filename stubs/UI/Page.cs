@@ -36,9 +36,26 @@ namespace Welririx.UI.Web.Controls
 
         public Result AddCommand(PageCommand cmd)
         {
-            if (Applet != null)
-                Applet.Commands.Add(cmd);
-            return Result.Success;
+            Result res = Result.Success;
+            if (Applet == null)
+                return res;
+            Applet.Commands.Add(cmd);
+            CmdSetCurrentTab t = cmd as CmdSetCurrentTab;
+            TabPane pane = t == null || HttpContext.Current == null || HttpContext.Current.CurrentHandler != this ? null : FindAnyControl(t.ControlID) as TabPane;
+            TabPage tab = AskedTab(pane, t);
+            if (tab != null && tab.ID != pane.CurrentTab)
+            {
+                // A tab a rule makes current is filled and selected at once, as a click on it would be.
+                string source = Applet.VContext.SourceID;
+                res += FillTab(pane, tab) + (string.IsNullOrEmpty(tab.RuleId) ? Result.Success : Applet.CallRule(tab.RuleId));
+                Applet.VContext.SourceID = source;
+            }
+            return res;
+        }
+
+        static TabPage AskedTab(TabPane pane, CmdSetCurrentTab t)
+        {
+            return pane == null || t == null ? null : pane.Pages.FirstOrDefault(x => x.ID == t.TabID || x.Title == t.TabID);
         }
 
         public Control FindAnyControl(string id)
@@ -140,8 +157,12 @@ namespace Welririx.UI.Web.Controls
                 }
                 foreach (TabPane pane in All(this).OfType<TabPane>().ToList())
                 {
-                    pane.CurrentTab = ctx.ControlValues[pane.ClientID] as string ?? pane.CurrentTab;
+                    // A tab made current while another window was in front is also selected now.
+                    TabPage asked = AskedTab(pane, Applet.Commands.OfType<CmdSetCurrentTab>().LastOrDefault(x => FindAnyControl(x.ControlID) == pane));
+                    pane.CurrentTab = asked != null ? asked.ID : ctx.ControlValues[pane.ClientID] as string ?? pane.CurrentTab;
                     res += FillTab(pane, pane.Pages.FirstOrDefault(x => x.ID == pane.CurrentTab) ?? pane.Pages.FirstOrDefault(x => x.Shown));
+                    if (asked != null && !string.IsNullOrEmpty(asked.RuleId))
+                        res += Applet.CallRule(asked.RuleId);
                 }
             }
             else

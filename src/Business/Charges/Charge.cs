@@ -342,7 +342,7 @@ namespace Welririx.Cashiering
             return true;
         }
 
-        /// <summary>A charge of the setup for the back office record, keyed by its place in the results; null when already selected.</summary>
+        /// <summary>A charge of the setup for the back office record, keyed by its place in the results, selected as its row starts; null when already on the transaction.</summary>
         private ICharge Found(IChargeCollection results, IChargeSetup setup, decimal amount, string id, string details, int parentKey, int recordKey)
         {
             ICharge c = null;
@@ -355,6 +355,7 @@ namespace Welririx.Cashiering
             c.Product = setup.ChargeType;
             c.ParentKey = parentKey;
             c.BackOfficeRecordKey = recordKey;
+            c.IsSelectedForPayment = true;
             return SelectedCharges.IsDuplicateCharge(c) ? null : c;
         }
     }

@@ -1,7 +1,7 @@
 <%@ Control Language="C#" Inherits="System.Web.UI.UserControl" %>
 <%@ Register Assembly="Welririx.Platform" Namespace="Welririx.UI.Web.Controls" TagPrefix="wx" %>
 <wx:NavigationBar ID="nbChargeMenu" runat="server">
-  <wx:Button ID="Selection_1" runat="server" Visible="false" />
+  <wx:Button ID="Selection_1" runat="server" Visible="false" ButtonText="Internal Charges" />
   <wx:Button ID="Selection_2" runat="server" Visible="false" />
   <wx:Button ID="Selection_3" runat="server" Visible="false" />
   <wx:Button ID="Selection_4" runat="server" Visible="false" />
