@@ -189,6 +189,15 @@ namespace Welririx.Cashiering
             return Result.Success;
         }
 
+        /// <summary>Loads the charge setup of that charge type; an error when there is none.</summary>
+        private Result LoadSetup(string chargeType, out IChargeSetup setup)
+        {
+            setup = ServerApplication.NewComponent<IChargeSetup>(UserInfo);
+            setup.ChargeType = chargeType;
+            Result res = setup.LoadByKey();
+            return setup.IsLoaded ? res : new Result(-1, ResultSeverity.Error, "No charge setup " + chargeType + ".");
+        }
+
         /// <summary>Makes this a deposit charge into the escrow account of that key (no amount yet).</summary>
         public Result GetEscrowCharges(int escrowAccountKey)
         {
@@ -200,12 +209,11 @@ namespace Welririx.Cashiering
             {
                 return new Result(-1, ResultSeverity.Error, "Escrow account not found.");
             }
-            IChargeSetup setup = ServerApplication.NewComponent<IChargeSetup>(UserInfo);
-            setup.ChargeType = _ESCROW_CHARGETYPE;
-            res += setup.LoadByKey();
+            IChargeSetup setup;
+            res += LoadSetup(_ESCROW_CHARGETYPE, out setup);
             if (!setup.IsLoaded)
             {
-                return new Result(-1, ResultSeverity.Error, "No charge setup " + _ESCROW_CHARGETYPE + ".");
+                return res;
             }
             ICharge self = this;
             res += ConvertExternalChargetoCharge(ref self, setup);
@@ -232,12 +240,11 @@ namespace Welririx.Cashiering
             {
                 return new Result(-1, ResultSeverity.Error, "Billing account not found.");
             }
-            IChargeSetup setup = ServerApplication.NewComponent<IChargeSetup>(UserInfo);
-            setup.ChargeType = _DONATION_CHARGETYPE;
-            res += setup.LoadByKey();
+            IChargeSetup setup;
+            res += LoadSetup(_DONATION_CHARGETYPE, out setup);
             if (!setup.IsLoaded)
             {
-                return new Result(-1, ResultSeverity.Error, "No charge setup " + _DONATION_CHARGETYPE + ".");
+                return res;
             }
             charge = null;
             res += ConvertExternalChargetoCharge(ref charge, setup);
