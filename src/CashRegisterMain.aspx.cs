@@ -3637,7 +3637,6 @@ namespace Welririx.Cashiering
         public Result returnFromCheckCashing(bool refresh)
         {
             Result res = Result.Success;
-            this.CurrentPage = _PAGE_REGISTER;
             if (refresh)
             {
                 res += this.DisplayStatusMessage("Cash check completed with transaction #" + this.oRegisterTransaction.RegisterTransactionNumber.ToString() + " has completed");
@@ -3738,7 +3737,6 @@ namespace Welririx.Cashiering
         public Result RefreshFromVoid(bool refresh)
         {
             Result res = Result.Success;
-            this.CurrentPage = _PAGE_REGISTER;
             if (refresh)
             {
                 res += this.DisplayStatusMessage("Transaction #" + this.oRegisterTransaction.RegisterTransactionNumber.ToString() + " has been voided");

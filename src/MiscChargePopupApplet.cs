@@ -346,6 +346,14 @@ namespace Welririx.Cashiering
             return result;
         }
 
+        /// <summary>
+        /// A child search applet calls this after it adds charges; the register refreshes its page.
+        /// </summary>
+        public Result UpdatePageControls()
+        {
+            return CallParentDelegate("UpdatePageControls");
+        }
+
         public Result ReturnFromCustomSearch(params object[] args)
         {
             Result result = Result.Success;

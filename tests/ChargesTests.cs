@@ -75,7 +75,7 @@ namespace Cashiering.Tests
             VisualApplet popup = TestData.Top;
             popup.CallRule("PerformSearch");
             IChargeSetupCollection found = (IChargeSetupCollection)popup.CompList.GetByID("ChargeSetupCollection");
-            Assert.Equal(new[] { "PERMIT.DOG", "PERMIT.YARD" }, found.Cast<IChargeSetup>().Select(s => s.ChargeType));
+            Assert.Equal(new[] { "PERMIT.DOG", "PERMIT.YARD", "PERMIT.RENEW" }, found.Cast<IChargeSetup>().Select(s => s.ChargeType));
 
             GridState grid = Rows("gridColumn1", "PERMIT.DOG", "PERMIT.YARD");
             popup.VContext.ControlValues["gdSearch"] = grid;
@@ -107,7 +107,7 @@ namespace Cashiering.Tests
             grid.Controls.Add(new GridColumn { ID = "EXTCHGKEY", Bind = "ExternalChargeKey" });
             GridState state = new GridState { KeyColumn = "EXTCHGKEY" };
             state.AddData(grid.ToTable(unpaid));
-            Assert.Equal(2, state.Rows().Count());
+            Assert.Equal(3, state.Rows().Count());
             state.SelectRowByKey(1000, true);
             state.SelectRowByKey(1001, true);
             VisualApplet search = TestData.Top;
@@ -116,7 +116,7 @@ namespace Cashiering.Tests
             Assert.True(search.CallRule("SelectRecord").IsSuccess);
 
             Assert.Equal(new[] { 26.25m, 42.00m }, Charges(register).Select(c => c.Total).OrderBy(t => t));
-            Assert.Empty(state.Rows());
+            Assert.Single(state.Rows());
         }
 
         [Fact]

@@ -1,5 +1,7 @@
 using System.Data;
 using System.Linq;
+using Infor.Devices;
+using InforDevices.Common;
 using Welririx.Cashiering;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
@@ -80,8 +82,9 @@ namespace Cashiering.Tests
         }
 
         [Fact]
-        public void TransactionIsSuspendedThenResumed()
+        public void TransactionIsSuspendedThenResumedAndTheRegisterShowsIt()
         {
+            register.RunInitialLoad();
             register.CallRule("OnResumeTransactionReturn", 1000);
             Assert.Equal(" ", Tran(1000).Status);
             register.CallRule("OnSuspendResumTransaction");
@@ -93,6 +96,12 @@ namespace Cashiering.Tests
             Pick("grdTrans", 1000).CallRule("DefaultLoadRule");
             Assert.Equal(" ", Tran(1000).Status);
             Assert.Equal(1000, Tran(1000).CashDrawer.CashDrawerKey);
+
+            // The browser comes back to the register's window: its first load does not run again.
+            register.RunInitialLoad();
+            Assert.Equal("Transaction #1000 has been resumed", register.GetControlValue("lblStatus"));
+            DeviceCommand shown = register.Commands.OfType<CmdSendDeviceClientCommand>().Select(c => (DeviceCommand)DeviceControlUtilities.Deserialize(c.Command)).Last(c => c.CommandName == "DisplayString");
+            Assert.Equal("Amt Due: " + 5.38m.ToString("C") + "\nChange:  " + 0m.ToString("C"), shown.Parameters[0]);
         }
 
         [Fact]

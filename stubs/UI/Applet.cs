@@ -37,6 +37,10 @@ namespace Welririx.UI.Web
         public bool Modal;
         public int Width;
         public int Height;
+        /// <summary>The view's first load has run: a return to the window shows it as it was.</summary>
+        public bool Loaded;
+        /// <summary>The page's view state at its last render, restored when the browser comes back.</summary>
+        public object PageState;
     }
 
     public class VisualContext
@@ -213,7 +217,17 @@ namespace Welririx.UI.Web
         public virtual Result DefaultSelectRule() { return Result.Success; }
         public virtual Result DefaultLoadRule() { return Result.Success; }
 
-        public Result RunInitialLoad() { return InitialLoad(); }
+        /// <summary>Runs the view's first load once, when its window is first shown.</summary>
+        public Result RunInitialLoad()
+        {
+            AppletWindow w = AppletHost.State.Windows.LastOrDefault(x => x.AppletID == InstanceId);
+            if (w != null && w.Loaded)
+                return Result.Success;
+            if (w != null)
+                w.Loaded = true;
+            return InitialLoad();
+        }
+
         public Result RunInitialLoad(string id) { return InitialLoad(id); }
 
         // Rules by name
@@ -445,26 +459,31 @@ namespace Welririx.UI.Web
         {
             Result res = Result.Success;
             TabPane pane = FindControl(tabPaneId) as TabPane;
-            foreach (TabPage p in pane == null ? new TabPage[0] : pane.Pages.Where(x => x.ID != tabId))
+            foreach (TabPage p in pane == null ? new TabPage[0] : pane.Pages.Where(x => x.ID != tabId && x.Controls.Count > 0))
             {
+                Hashtable aside = new Hashtable();
+                SetAside(p, aside);
+                SaveStateValue(p.ID + "$values", aside);
                 Swaps.Remove(p.ID);
-                DropContent(p);
                 p.Controls.Clear();
             }
+            foreach (DictionaryEntry e in GetStateValue(tabId + "$values") as Hashtable ?? new Hashtable())
+                VContext.ControlValues[e.Key] = e.Value;
             Swaps[tabId] = url;
             Page.LoadContent(tabId, url);
             res += Page.AddCommand(new CmdSetCurrentTab(tabPaneId, tabId));
             return res;
         }
 
-        /// <summary>Forgets the values and swaps of a tab's content that is no longer shown.</summary>
-        void DropContent(Control c)
+        /// <summary>Sets aside the values of a tab's content that is no longer shown; they and what was swapped into it come back with it.</summary>
+        void SetAside(Control c, Hashtable aside)
         {
             foreach (Control d in c.Controls)
             {
+                if (VContext.ControlValues.ContainsKey(d.ClientID))
+                    aside[d.ClientID] = VContext.ControlValues[d.ClientID];
                 VContext.ControlValues.Remove(d.ClientID);
-                Swaps.Remove(d.ClientID);
-                DropContent(d);
+                SetAside(d, aside);
             }
         }
 
@@ -495,7 +514,11 @@ namespace Welririx.UI.Web
             if (w == null)
                 Push(url, null, false, 0, 0);
             else
+            {
                 w.Url = ViewUrl = AppletHost.NormalizeUrl(url);
+                w.Loaded = false;
+                w.PageState = null;
+            }
             return Result.Success;
         }
 

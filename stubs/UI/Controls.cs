@@ -285,6 +285,8 @@ namespace Welririx.UI.Web.Controls
 
     public class GroupArea : GroupControl { }
     public class TextTemplate : GroupControl { }
+    /// <summary>Its content's view state goes by ID: content swapped in while the window was not in front gets none of the content it replaced.</summary>
+    [ViewStateModeById]
     public class UserControlContainer : GroupControl { }
     public class SearchGridLayout : GroupControl { }
     public class SearchRange : GroupControl { }
@@ -327,6 +329,7 @@ namespace Welririx.UI.Web.Controls
         }
     }
 
+    [ViewStateModeById]
     public class TabPage : GroupControl
     {
         public string RuleId { get; set; }

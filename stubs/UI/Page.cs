@@ -1,6 +1,7 @@
 // Stand-in for the framework's page: finds its applet by apid, posts values back, calls the rule, applies the queued commands.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Text;
 using System.Web;
@@ -15,6 +16,7 @@ namespace Welririx.UI.Web.Controls
     {
         readonly List<KeyValuePair<string, Control>> contents = new List<KeyValuePair<string, Control>>();
         readonly StringBuilder extra = new StringBuilder();
+        bool returning;
 
         static decimal ToDecimal(string v)
         {
@@ -133,10 +135,46 @@ namespace Welririx.UI.Web.Controls
             return c;
         }
 
+        string Apid { get { return Request.QueryString["apid"] ?? Request.Form["apid"] ?? Session["Redirect-apid"] as string; } }
+
+        string Here { get { return Request.AppRelativeCurrentExecutionFilePath.TrimStart('~'); } }
+
+        /// <summary>The applet's window that shows this page.</summary>
+        AppletWindow Window
+        {
+            get
+            {
+                VisualApplet a = Applet ?? AppletHost.Get(Apid);
+                return a == null ? null : AppletHost.State.Windows.LastOrDefault(w => w.AppletID == a.InstanceId && string.Equals(w.Url.Split('?')[0], Here, StringComparison.OrdinalIgnoreCase));
+            }
+        }
+
+        /// <summary>The browser coming back to a window already shown posts back its last state: no first load, the controls as they were.</summary>
+        protected override NameValueCollection DeterminePostBackMode()
+        {
+            NameValueCollection form = base.DeterminePostBackMode();
+            AppletWindow w = form == null ? Window : null;
+            returning = w != null && w.PageState != null;
+            return returning ? Request.QueryString : form;
+        }
+
+        protected override object LoadPageStateFromPersistenceMedium()
+        {
+            return returning ? Window.PageState : base.LoadPageStateFromPersistenceMedium();
+        }
+
+        protected override void SavePageStateToPersistenceMedium(object state)
+        {
+            base.SavePageStateToPersistenceMedium(state);
+            AppletWindow w = Window;
+            if (w != null)
+                w.PageState = state;
+        }
+
         protected override void OnInit(EventArgs e)
         {
             base.OnInit(e);
-            string apid = Request.QueryString["apid"] ?? Request.Form["apid"] ?? Session["Redirect-apid"] as string;
+            string apid = Apid;
             Applet = AppletHost.Get(apid);
             if (Applet == null)
             {
@@ -184,7 +222,7 @@ namespace Welririx.UI.Web.Controls
                         res += Applet.CallRule(asked.RuleId);
                 }
             }
-            else
+            else if (!returning)
                 res += PostBack(ctx);
             foreach (CmdSetCurrentTab t in Applet.Commands.OfType<CmdSetCurrentTab>().ToList())
             {
@@ -314,8 +352,7 @@ namespace Welririx.UI.Web.Controls
                 Response.Redirect("~/Default.aspx", false);
                 return;
             }
-            string here = Request.AppRelativeCurrentExecutionFilePath.TrimStart('~');
-            if (top.AppletID != Applet.InstanceId || !string.Equals(top.Url.Split('?')[0], here, StringComparison.OrdinalIgnoreCase))
+            if (top.AppletID != Applet.InstanceId || !string.Equals(top.Url.Split('?')[0], Here, StringComparison.OrdinalIgnoreCase))
             {
                 VisualApplet front = AppletHost.Get(top.AppletID);
                 if (Applet.PendingMessageBox != null && Applet.Commands.Remove(Applet.PendingMessageBox) && front != null)
@@ -334,7 +371,7 @@ namespace Welririx.UI.Web.Controls
                 else if (ctx.ControlValues.ContainsKey(c.ClientID))
                     c.Value = ctx.ControlValues[c.ClientID];
             }
-            BindGrids(this, !base.IsPostBack);
+            BindGrids(this, !base.IsPostBack || returning);
             List<PageCommand> cmds = Applet.Commands.ToList();
             Applet.Commands.Clear();
             foreach (PageCommand cmd in cmds)
