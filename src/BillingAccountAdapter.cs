@@ -104,9 +104,10 @@ namespace Welririx.Cashiering
 				ICharge searchCharge = ServerApplication.NewComponent("Welririx.Cashiering.Charge",inex.UserInfo) as ICharge;
 				IChargeCollection icExt = ServerApplication.NewComponent("Welririx.Cashiering.ChargeCollection",inex.UserInfo) as IChargeCollection;
 				res += searchCharge.InitializeSearchComponents();
-				// Reads "OneoffChargeKey", which is not among the required column names above, so
-				// a table that passes the check can still fail here.
-				searchCharge.Search_AccountNumber = dr["OneoffChargeKey"].ToString();
+				// The row's one-off charge column is searched as an account number; what is found
+				// joins inex's selected charges.
+				searchCharge.Search_AccountNumber = dr["gcOneoffChargeKey"].ToString();
+				res += searchCharge.SearchInternalCharges(null, ref icExt);
 				foreach(ICharge ics in icExt)
 				{
 					inex.SelectedCharges.Add(ics);

@@ -245,9 +245,12 @@ namespace Cashiering.Tests
             DataTable t = new DataTable();
             foreach (string c in "gcPaySpecificbill gcBillKey gcAllocatedAmount gcAdjustmentKey gcOneoffChargeKey gcDepositChargeKey gcDepositAdjustmentKey gcApplicationFeeKey gcPayOrder gcLineItemKey gcLineItemIndicator".Split(' '))
                 t.Columns.Add(c);
+            t.Rows.Add(t.NewRow());
+            t.Rows[0]["gcOneoffChargeKey"] = "100-200";
             adapter.Clear();
             adapter.ReContructAccountCharges(t, new DBOperativeCollection(), new DBOperativeCollection(), charge, out rebuilt);
             Assert.Equal(9m, rebuilt.Total);
+            Assert.Equal(new[] { 18.25m, 42.50m }, charge.SelectedCharges.Cast<ICharge>().Select(c => c.Total).OrderBy(x => x));
         }
     }
 }
