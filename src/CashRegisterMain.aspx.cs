@@ -2876,9 +2876,10 @@ namespace Welririx.Cashiering
                             }
                         }
                         row["gcAppliedAmt"] = appliedAmt;
-                        // Available is the payment less all distributions made from it. Example:
-                        // 100.00 paid with 60.00 distributed shows 40.00.
-                        row["gcAvailableAmt"] = drawer.TransactionAmount - appliedAmt;
+                        // Available is the payment less what it applied, change given included, as
+                        // VerifyDistributionAmount reckons it. Example: 100.00 paid with 60.00
+                        // distributed shows 40.00.
+                        row["gcAvailableAmt"] = drawer.TransactionAmount - drawer.ApplyAmount;
 
                         //adjustements for credit card payments
                         if (drawer.PaymentServerTransaction.PaymentServerTransactionKey > 1)

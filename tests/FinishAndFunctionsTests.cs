@@ -146,6 +146,10 @@ namespace Cashiering.Tests
             entries.Load();
             Assert.Contains(entries.Cast<DrawerTransaction>(), e => e.Tender == CashDrawerTender.Check && e.TransactionAmount == 20m && e.CashDrawer.CashDrawerKey == 1000);
             Assert.Contains(entries.Cast<DrawerTransaction>(), e => e.TransactionType == CashDrawerTranType.CashOut && e.TransactionAmount == 20m);
+            RegisterTransactionCollection all = new RegisterTransactionCollection();
+            all.Load();
+            RegisterTransaction cashed = all.Cast<RegisterTransaction>().Single(t => t.TransactionType == CashRegTranType.VoidExchange);
+            Assert.Equal(new[] { "E200", "E100", "E100", "REG-01" }, new[] { cashed.AssociatedEmployee.EmployeeID, cashed.Cashier.EmployeeID, cashed.AddedBy, cashed.CashRegister.RegisterID });
         }
 
         [Fact]

@@ -97,6 +97,15 @@ namespace Cashiering.Tests
             Assert.Equal(1.56m, tran.Change);
             Assert.Equal(0m, tran.DisplayTransactionBalance);
             Assert.True(tran.CheckTransactionBeforePay().IsSuccess);
+
+            // The change handed back is not left on the payment to apply again.
+            GridState payments = Fill(reg, "gdPayments", new object[0], "gcTranNum");
+            reg.CallRule("Rule_swpViewPayments");
+            reg.CallRule("onViewPaymentsTabSelect");
+            Assert.Equal(0m, payments.Rows().First().Cells["gcAvailableAmt"].Value);
+            Select(payments);
+            reg.CallRule("OnAddOverpayment");
+            Assert.Equal(13.44m, Paid(1));
         }
 
         [Fact]

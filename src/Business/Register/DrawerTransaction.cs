@@ -54,6 +54,7 @@ namespace Welririx.Cashiering
             get { return Converter.CastToInt(PaymentServerTransaction.PrimaryKey) > 1 && PaymentServerTransaction.TransactionStatus != TransactionStatus.Accepted; }
         }
 
+        /// <summary>What the payment has used: its distributions and the change it gave back.</summary>
         public decimal ApplyAmount
         {
             get
@@ -66,7 +67,7 @@ namespace Welririx.Cashiering
                         applied += dist.DistributionAmount;
                     }
                 }
-                return applied;
+                return applied + ((RegisterTransaction)RegisterTransaction).ChangeGiven(this);
             }
         }
 

@@ -31,7 +31,10 @@ namespace Welririx.Cashiering
         public ICashDrawer CashDrawer { get { return GetRelated<ICashDrawer>("CashDrawer"); } set { SetRelated("CashDrawer", value); } }
         public IContact Contact { get { return GetRelated<IContact>("Contact"); } set { SetRelated("Contact", value); } }
         public IEmployee Cashier { get { return GetRelated<IEmployee>("Cashier"); } set { SetRelated("Cashier", value); } }
+        [NotStored]
         public IEmployee AssociatedEmployee { get { return GetRelated<IEmployee>("AssociatedEmployee"); } set { SetRelated("AssociatedEmployee", value); } }
+        /// <summary>The associated employee (a check is cashed for) is kept by the ID typed in.</summary>
+        public string AssociatedEmployeeID { get { return AssociatedEmployee.EmployeeID; } set { AssociatedEmployee.EmployeeID = value; } }
         public IVoidReason VoidReason { get { return GetRelated<IVoidReason>("VoidReason"); } set { SetRelated("VoidReason", value); } }
         public CashRegTranType TransactionType { get; set; }
         public decimal Change { get; set; }
@@ -223,15 +226,7 @@ namespace Welririx.Cashiering
             IChargeCollection list = Charges;
             if (!HasKey)
             {
-                if (Converter.CastToInt(Cashier.PrimaryKey) <= 1)
-                {
-                    Cashier = CashDrawer.Cashier;
-                }
-                if (TransactionDateTime == NullDefault.DateTimeDefault)
-                {
-                    AddedBy = Cashier.EmployeeID;
-                    AddedDateTime = TransactionDateTime = ServerApplication.GetDateNow();
-                }
+                StampNew();
                 res += Update();
                 charges = list;
             }
@@ -250,6 +245,24 @@ namespace Welririx.Cashiering
                 RecalcTotals();
             }
             return res;
+        }
+
+        /// <summary>A transaction stored for the first time is rung up by its drawer's cashier, at the drawer's register.</summary>
+        private void StampNew()
+        {
+            if (Converter.CastToInt(Cashier.PrimaryKey) <= 1)
+            {
+                Cashier = CashDrawer.Cashier;
+            }
+            if (TransactionDateTime == NullDefault.DateTimeDefault)
+            {
+                AddedBy = Cashier.EmployeeID;
+                AddedDateTime = TransactionDateTime = ServerApplication.GetDateNow();
+            }
+            if (Converter.CastToInt(CashRegister.PrimaryKey) <= 1)
+            {
+                CashRegister = CashDrawer.CashRegister;
+            }
         }
 
         public Result DeleteCharge(int chargeKey)
@@ -366,7 +379,7 @@ namespace Welririx.Cashiering
         {
             Result res = Result.Success;
             IDrawerTransaction payment = FindPayment(paymentTransactionNumber);
-            decimal left = payment == null || payment.IsVoided || !payment.IsPayment ? 0 : payment.TransactionAmount - Applied(paymentTransactionNumber);
+            decimal left = payment == null || payment.IsVoided || !payment.IsPayment ? 0 : payment.TransactionAmount - Applied(paymentTransactionNumber) - ChangeGiven(payment);
             if (left <= 0)
             {
                 return new Result(-1, ResultSeverity.Info, "The payment has nothing left to apply.");
@@ -380,7 +393,7 @@ namespace Welririx.Cashiering
         {
             Result res = Result.Success;
             IDrawerTransaction payment = FindPayment(paymentTransactionNumber);
-            decimal left = payment == null || payment.IsVoided || !payment.IsPayment ? 0 : payment.TransactionAmount - Applied(paymentTransactionNumber);
+            decimal left = payment == null || payment.IsVoided || !payment.IsPayment ? 0 : payment.TransactionAmount - Applied(paymentTransactionNumber) - ChangeGiven(payment);
             List<ICharge> payable = PayableCharges();
             if (left <= 0 || payable.Count == 0)
             {
@@ -400,9 +413,42 @@ namespace Welririx.Cashiering
 
         public Result FinishTransaction()
         {
+            Result res = Result.Success;
             Status = StatusCompleted;
             TransactionDateTime = ServerApplication.GetDateNow();
-            return Update();
+            foreach (ICharge charge in Charges)
+            {
+                if (charge.PaymentAmount >= charge.Total)
+                {
+                    res += MarkSourcePaid(charge);
+                }
+            }
+            return res + Update();
+        }
+
+        /// <summary>Marks the record a charge paid in full was raised from: its external charge, Billing line item or CDR fee.</summary>
+        private Result MarkSourcePaid(ICharge charge)
+        {
+            ExternalCharge external = (ExternalCharge)charge.ExternalCharge;
+            Welririx.Billing.BillLineItem item = new Welririx.Billing.BillLineItem { BillLineItemKey = charge.BackOfficeRecordKey };
+            Welririx.CDR.ApplicationFee fee = new Welririx.CDR.ApplicationFee { ApplicationFeeKey = charge.BackOfficeRecordKey };
+            string type = charge.ChargeSetup.ChargeType;
+            if (Converter.CastToInt(external.PrimaryKey) > 1)
+            {
+                external.Paid = true;
+                return external.Update();
+            }
+            if (type == "Billing.Account" && item.LoadByKey().IsSuccess && item.IsLoaded)
+            {
+                item.IsPaid = true;
+                return item.Update();
+            }
+            if (type.StartsWith("CDR.") && fee.LoadByKey().IsSuccess && fee.IsLoaded)
+            {
+                fee.IsPaid = true;
+                return fee.Update();
+            }
+            return Result.Success;
         }
 
         public Result Suspend()
@@ -455,6 +501,7 @@ namespace Welririx.Cashiering
             {
                 return new Result(-1, ResultSeverity.Error, "A check is cashed on an empty transaction for an amount above zero.");
             }
+            StampNew();
             TransactionType = CashRegTranType.VoidExchange;
             TransactionDateTime = ServerApplication.GetDateNow();
             IsCashInvolved = true;
@@ -577,6 +624,13 @@ namespace Welririx.Cashiering
             List<ICharge> all = Charges.Cast<ICharge>().OrderBy(c => c.PaymentOrder).ThenBy(c => c.ChargeKey).ToList();
             List<ICharge> selected = all.Where(c => c.IsSelectedForPayment).ToList();
             return selected.Count > 0 ? selected : all;
+        }
+
+        /// <summary>The change a payment gave back: the cash out entered right after it.</summary>
+        internal decimal ChangeGiven(IDrawerTransaction payment)
+        {
+            IDrawerTransaction next = DrawerTransactions.Cast<IDrawerTransaction>().Where(e => e.TransactionNumber > payment.TransactionNumber).OrderBy(e => e.TransactionNumber).FirstOrDefault();
+            return next != null && next.TransactionType == CashDrawerTranType.CashOut ? next.TransactionAmount : 0;
         }
 
         private decimal Applied(int transactionNumber)
