@@ -361,7 +361,7 @@ namespace Welririx.Cashiering
                     res += VisualApplet.CallEventProc(
                             vd.AppletID,
                             vd.Moniker,
-                            "OnChargesReturnValue",
+                            "OnChargesAddReturn",
                             this.VContext.Data,
                             null,
                             this.VContext.Page,

@@ -270,6 +270,15 @@ namespace Welririx.UI.Web.Controls
         public GroupControl() : base(HtmlTextWriterTag.Div) { }
         public string Title { get { return (string)ViewState["Title"]; } set { ViewState["Title"] = value; } }
 
+        /// <summary>A box of set height grows to hold the lowest line placed in it by position (a receipt's lines).</summary>
+        protected override void AddAttributesToRender(HtmlTextWriter w)
+        {
+            int bottom = Controls.OfType<WebControl>().Select(c => c.Style["TOP"] == null ? 0 : (int)Unit.Parse(c.Style["TOP"]).Value + 24).DefaultIfEmpty(0).Max();
+            if (Style["height"] != null && bottom > Unit.Parse(Style["height"]).Value)
+                Style["height"] = bottom + "px";
+            base.AddAttributesToRender(w);
+        }
+
         protected override void RenderContents(HtmlTextWriter w)
         {
             if (!string.IsNullOrEmpty(Title))

@@ -6,7 +6,7 @@
 <body>
 <form id="form1" runat="server">
 <h2>Log in to a cash drawer</h2>
-<wx:Grid ID="grdDrawerLookup" runat="server" KeyColumn="gcDrawerKey" ZoomRuleId="OnZoomAction">
+<wx:Grid ID="grdDrawerLookup" runat="server" KeyColumn="gcPrimary" ZoomRuleId="OnZoomAction">
   <wx:GridColumn ID="gcPrimary" runat="server" HideAlways="true" />
   <wx:GridColumn ID="gcRegister" runat="server" HeaderText="Register" />
   <wx:GridColumn ID="gcDrawerKey" runat="server" HeaderText="Drawer" />
