@@ -176,7 +176,7 @@ namespace Welririx.Cashiering {
 
         public Result OnContractorEntryReturn(params object[] objs) {
             Result result = Result.Success;
-            if (objs.Length == 0) return result;
+
             // The popup is expected to return its grid state first; the selected key is cast
             // straight to int.
             int newID = (int)((Welririx.UI.Web.Controls.GridState)(objs[0])).SelectedKey;

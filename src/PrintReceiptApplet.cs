@@ -1111,7 +1111,7 @@ namespace Welririx.Cashiering
                             {
                                 //Generic tender
                                 aLabel = this.CreateLabel(
-                                    "Received " + drawerTran.Tender.ToString(),
+                                    "Recieved " + drawerTran.Tender.ToString(),
                                     "lblTender_" + iLinesDisplayed.ToString(),
                                     m_iFirstColOffset,
                                     iTempYOffset,

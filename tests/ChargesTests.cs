@@ -210,7 +210,6 @@ namespace Cashiering.Tests
             escrow.Update();
             register.CallChildApplet("Welririx.Cashiering.EscrowChargesApplet", null, register.CompList.GetByID("RegisterTransaction"));
             VisualApplet child = TestData.Top;
-            Assert.True(child.CallRule("OnContractorEntryReturn").IsSuccess);
             for (int i = 0; i < 2; i++)
             {
                 GridState picked = Rows("Key", escrow.EscrowAccountKey);

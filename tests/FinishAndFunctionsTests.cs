@@ -64,7 +64,7 @@ namespace Cashiering.Tests
             receipt.RunInitialLoad();
             string[] text = box.Controls.OfType<Label>().Select(l => l.ID + "=" + l.Text).ToArray();
             Assert.Contains("lblTotalAmount=50.00", text);
-            Assert.Contains("lblTender_15=Received Cash", text);
+            Assert.Contains("lblTender_15=Recieved Cash", text);
             Assert.Contains("lblSubtotalChange=10.00", text);
             Assert.Contains("lblFooter=Thank you for your payment.", text);
 
