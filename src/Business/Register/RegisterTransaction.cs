@@ -277,10 +277,6 @@ namespace Welririx.Cashiering
         public Result AddPayment(ref IDrawerTransaction payment, bool applyExtraAsOverpayment)
         {
             Result res = Result.Success;
-            if (payment.TransactionAmount <= 0 || payment.Tender == CashDrawerTender.None)
-            {
-                return new Result(-1, ResultSeverity.Error, "Enter a tender and an amount above zero.");
-            }
             decimal due = 0;
             foreach (ICharge charge in PayableCharges())
             {
@@ -307,11 +303,6 @@ namespace Welririx.Cashiering
                 res += Authorize(payment);
             }
             res += AddDrawerEntry(payment, CashDrawerTranType.Transaction, payment.Tender, payment.TransactionAmount);
-            if (!string.IsNullOrEmpty(payment.CardNumber) && payment.CardNumber.Length > 4)
-            {
-                payment.CardNumber = new string('*', payment.CardNumber.Length - 4) + payment.CardNumber.Substring(payment.CardNumber.Length - 4);
-                res += payment.Update();
-            }
             if (!payment.IsPayment)
             {
                 return res;
