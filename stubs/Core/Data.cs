@@ -10,7 +10,7 @@ using System.Text.RegularExpressions;
 
 namespace Welririx.Core.Data
 {
-    public enum ComparisonOperator { Equal, EqualTo, NotEqual, NotEqualTo, GreaterThan, GreaterThanOrEqual, LessThan, LessThanOrEqual, Null, NotNull, Like, StartsWith, NotStartsWith }
+    public enum ComparisonOperator { Equal, EqualTo, NotEqual, NotEqualTo, GreaterThan, Null, StartsWith, NotStartsWith }
     public enum OrderByDirection { Ascending, Descending }
 
     public interface IDOperative { }
@@ -73,12 +73,10 @@ namespace Welririx.Core.Data
             switch (op)
             {
                 case ComparisonOperator.Null: return IsNull(actual);
-                case ComparisonOperator.NotNull: return !IsNull(actual);
-                case ComparisonOperator.Like:
                 case ComparisonOperator.StartsWith:
                 case ComparisonOperator.NotStartsWith:
                     string pattern = Convert.ToString(value);
-                    if (op != ComparisonOperator.Like && !pattern.EndsWith("%")) pattern += "%";
+                    if (!pattern.EndsWith("%")) pattern += "%";
                     bool like = Regex.IsMatch(DataStore.ToText(actual), "^" + Regex.Escape(pattern).Replace("%", ".*").Replace("_", ".") + "$", RegexOptions.IgnoreCase);
                     return op == ComparisonOperator.NotStartsWith ? !like : like;
             }
@@ -88,9 +86,6 @@ namespace Welririx.Core.Data
                 case ComparisonOperator.NotEqual:
                 case ComparisonOperator.NotEqualTo: return c != 0;
                 case ComparisonOperator.GreaterThan: return c > 0;
-                case ComparisonOperator.GreaterThanOrEqual: return c >= 0;
-                case ComparisonOperator.LessThan: return c < 0;
-                case ComparisonOperator.LessThanOrEqual: return c <= 0;
                 default: return c == 0;
             }
         }

@@ -206,7 +206,6 @@ namespace Welririx.Core
         public static string StringDefault { get { return string.Empty; } }
         public static DateTime DateTimeDefault { get { return DateTime.MinValue; } }
         public static decimal DecimalDefault { get { return 0m; } }
-        public static int IntDefault { get { return 0; } }
     }
 
     public interface IEventHandler
