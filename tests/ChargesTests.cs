@@ -91,32 +91,42 @@ namespace Cashiering.Tests
             Assert.Equal(5.00m, Charges(register).Single().Total);
         }
 
+        /// <summary>Gives the top search applet its swapped-in view's grid, as the search host page does, and searches.</summary>
+        private static GridState SearchExternalCharges()
+        {
+            VisualApplet search = TestData.Top;
+            Grid grid = new Grid { ID = "gdExternalCharges", Moniker = "Welririx.Cashiering.ExternalCharge", KeyColumn = "EXTCHGKEY" };
+            grid.Controls.Add(new GridColumn { ID = "EXTCHGKEY", Bind = "ExternalChargeKey" });
+            search.VContext.Page = new Page { Applet = search };
+            search.VContext.Page.Controls.Add(grid);
+            search.VContext.ControlValues["searchEditBoxGridName"] = grid.ClientID;
+            search.CallRule("PerformSearch");
+            return grid.State;
+        }
+
         [Fact]
-        public void UnpaidExternalChargesAreFoundAndSelectedThroughTheConversionFormula()
+        public void UnpaidExternalChargesAreFoundAndSelected()
         {
             VisualApplet register = Register();
             register.CallRule("OnChargeSelection", "CHARGE_MISC.PARKING");
-            Assert.Contains("SearchExternalCharges.aspx?Path=", AppletHost.Top.Url);
             Assert.Contains("Welririx_Cashiering_ExternalChargeControl.ascx", AppletHost.Top.Url);
-
-            ExternalChargeCollection unpaid = new ExternalChargeCollection();
-            DBOperativeCollection ops = new DBOperativeCollection();
-            ops.Add(new IDOpFreeForm("AND EXTERNALCHARGE.[PAID]<>'Y'"));
-            unpaid.Load(ops);
-            Grid grid = new Grid { KeyColumn = "EXTCHGKEY" };
-            grid.Controls.Add(new GridColumn { ID = "EXTCHGKEY", Bind = "ExternalChargeKey" });
-            GridState state = new GridState { KeyColumn = "EXTCHGKEY" };
-            state.AddData(grid.ToTable(unpaid));
-            Assert.Equal(3, state.Rows().Count());
-            state.SelectRowByKey(1000, true);
-            state.SelectRowByKey(1001, true);
-            VisualApplet search = TestData.Top;
-            search.VContext.ControlValues["searchEditBoxGridName"] = "gdExternalCharges";
-            search.VContext.ControlValues["gdExternalCharges"] = state;
-            Assert.True(search.CallRule("SelectRecord").IsSuccess);
-
+            GridState found = SearchExternalCharges();
+            Assert.Equal(3, found.Rows().Count());
+            found.SelectRowByKey(1000, true);
+            found.SelectRowByKey(1001, true);
+            Assert.True(TestData.Top.CallRule("SelectRecord").IsSuccess);
             Assert.Equal(new[] { 26.25m, 42.00m }, Charges(register).Select(c => c.Total).OrderBy(t => t));
-            Assert.Single(state.Rows());
+            Assert.Single(found.Rows());
+            TestData.Top.CallRule("QuitSearch");
+
+            register.CallRule("OnChargeSelection", "GROUP_PERMITS");
+            GridState types = Rows("gridColumn1", "PERMIT.RENEW");
+            types.SelectRowByKey("PERMIT.RENEW", true);
+            TestData.Top.VContext.ControlValues["gdSearch"] = types;
+            TestData.Top.CallRule("OnClickNext");
+            SearchExternalCharges().SelectRowByKey(1003, true);
+            Assert.True(TestData.Top.CallRule("SelectRecord").IsSuccess);
+            Assert.Equal(30.00m, Charges(register).Last().Total);
         }
 
         [Fact]

@@ -105,18 +105,6 @@ namespace Welririx.Cashiering
     {
     }
 
-    /// <summary>Conversion formula handlers (EventHandler rows of the charge's "ConversionFormula" event).</summary>
-    public class ChargeConversion
-    {
-        /// <summary>Taxes the subtotal at the charge's own rate, rounded to cents.</summary>
-        public Result TaxAtChargeRate(ICharge charge)
-        {
-            charge.Tax = Decimal.Round((decimal)charge.TaxRate * charge.Subtotal, 2);
-            charge.Total = charge.Subtotal + charge.Tax;
-            return Result.Success;
-        }
-    }
-
     public class CashieringSetup : Component, ICashieringSetup
     {
         public int CashieringSetupKey { get; set; }
