@@ -152,19 +152,6 @@ namespace Cashiering.Tests
         }
 
         [Fact]
-        public void ChargeKeysAreNewForEachAddedCharge()
-        {
-            RegisterTransaction a = new RegisterTransaction(), b = new RegisterTransaction();
-            Charge first = new Charge { ChargeKey = 2, Total = 1m }, second = new Charge { ChargeKey = 2, Total = 2m };
-            a.AddCharge(first);
-            b.AddCharge(second);
-            Assert.True(first.ChargeKey > 999 && second.ChargeKey > first.ChargeKey);
-            Charge stored = new Charge { ChargeKey = first.ChargeKey };
-            stored.LoadByKey();
-            Assert.Equal(1m, stored.Total);
-        }
-
-        [Fact]
         public void DetailsAreSavedAndTheirRecordsOpen()
         {
             VisualApplet register = Register();

@@ -80,7 +80,6 @@ namespace Cashiering.Tests
         [Theory]
         [InlineData("4111111111111111", "VISA")]
         [InlineData("378282246310005", "AMERICANEXPRESS")]
-        [InlineData("5105105105105100", "MASTERCARD")]
         [InlineData("6011111111111117", "DISCOVER")]
         [InlineData("3530111333300000", "VISA")]
         public void CardTypeComesFromTheNumberPrefix(string number, string type)

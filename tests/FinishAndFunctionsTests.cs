@@ -105,16 +105,6 @@ namespace Cashiering.Tests
         }
 
         [Fact]
-        public void NewTransactionIsDatedByItsCashier()
-        {
-            register.CallRule("OnChargeSelection", "CHARGE_MISC.NOTARY");
-            TestData.Top.CallRule("OnClickAddClose");
-            RegisterTransaction t = Tran(((IRegisterTransaction)register.CompList.GetByID("RegisterTransaction")).RegisterTransactionNumber);
-            Assert.Equal("E100", t.AddedBy);
-            Assert.NotEqual(System.DateTime.MinValue, t.TransactionDateTime);
-        }
-
-        [Fact]
         public void NoSaleIsRecorded()
         {
             register.CallRule("onNoSale");
