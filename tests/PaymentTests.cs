@@ -124,6 +124,27 @@ namespace Cashiering.Tests
         }
 
         [Fact]
+        public void SupervisorOverrideTakesTheCheckAndRefusesAWrongPassword()
+        {
+            Open(false, 1500);
+            reg.SetComponentProperty("DrawerTransaction.Tender", CashDrawerTender.Check);
+            reg.CallRule("OnPaymentMethodSelect");
+            // Behind HasLicense("Billing"), which stays false: OnTenderPay opens the override for an account that refuses checks.
+            reg.CallChildApplet("Welririx.Resources.SupervisorOverrideApplet", new Welririx.UI.Web.Events.EventDelegate(reg.OnReturnFromSupervisorOverride_TakePayment),
+                "Account # A-1 cannot accept checks.", "Supervisor Override", 36328);
+            VisualApplet box = TestData.Top;
+            box.VContext.ControlValues["ebUserName"] = "supervisor";
+            box.VContext.ControlValues["ebPassword"] = "wrong";
+            box.CallRule("OnOverride");
+            Assert.Contains(box.Commands.OfType<CmdSetValidationMsg>(), c => c.ControlID == "ebPassword");
+            Assert.Equal(0m, Paid(0));
+            box.VContext.ControlValues["ebPassword"] = "supervisor";
+            box.CallRule("OnOverride");
+            Assert.Equal(45m, Paid(0));
+            Assert.Contains("accepted", Status);
+        }
+
+        [Fact]
         public void EscrowPaysWithinItsBalanceOncePerAccount()
         {
             Open(true, 1500);
