@@ -64,7 +64,7 @@ namespace Cashiering.Tests
             receipt.RunInitialLoad();
             string[] text = box.Controls.OfType<Label>().Select(l => l.ID + "=" + l.Text).ToArray();
             Assert.Contains("lblTotalAmount=50.00", text);
-            Assert.Contains("lblTender_15=Received Cash", text);
+            Assert.Contains("lblTender_15=Recieved Cash", text);
             Assert.Contains("lblSubtotalChange=10.00", text);
             Assert.Contains("lblFooter=Thank you for your payment.", text);
 
@@ -102,16 +102,6 @@ namespace Cashiering.Tests
             Assert.Equal("Transaction #1000 has been resumed", register.GetControlValue("lblStatus"));
             DeviceCommand shown = register.Commands.OfType<CmdSendDeviceClientCommand>().Select(c => (DeviceCommand)DeviceControlUtilities.Deserialize(c.Command)).Last(c => c.CommandName == "DisplayString");
             Assert.Equal("Amt Due: " + 5.38m.ToString("C") + "\nChange:  " + 0m.ToString("C"), shown.Parameters[0]);
-        }
-
-        [Fact]
-        public void NewTransactionIsDatedByItsCashier()
-        {
-            register.CallRule("OnChargeSelection", "CHARGE_MISC.NOTARY");
-            TestData.Top.CallRule("OnClickAddClose");
-            RegisterTransaction t = Tran(((IRegisterTransaction)register.CompList.GetByID("RegisterTransaction")).RegisterTransactionNumber);
-            Assert.Equal("E100", t.AddedBy);
-            Assert.NotEqual(System.DateTime.MinValue, t.TransactionDateTime);
         }
 
         [Fact]

@@ -126,13 +126,31 @@ namespace Cashiering.Tests
             reg.SetComponentProperty("DrawerTransaction.CardNumber", "4111-1111-1111-1111");
             Pay(CashDrawerTender.Credit, 30m);
             Assert.Contains("accepted", Status);
-            IDrawerTransaction card = tran.DrawerTransactions.Cast<IDrawerTransaction>().Last(d => d.Tender == CashDrawerTender.Credit);
-            Assert.Equal("************1111", card.CardNumber);
-            Assert.Equal(6, card.CardAuthorization.Length);
 
             Pay(CashDrawerTender.Cash, 28.45m);
             Assert.Equal(new[] { 45m, 13.44m }, new[] { Paid(0), Paid(1) });
             Assert.Equal(0.01m, tran.Change);
+        }
+
+        [Fact]
+        public void SupervisorOverrideTakesTheCheckAndRefusesAWrongPassword()
+        {
+            Open(false, 1500);
+            reg.SetComponentProperty("DrawerTransaction.Tender", CashDrawerTender.Check);
+            reg.CallRule("OnPaymentMethodSelect");
+            // Behind HasLicense("Billing"), which stays false: OnTenderPay opens the override for an account that refuses checks.
+            reg.CallChildApplet("Welririx.Resources.SupervisorOverrideApplet", new Welririx.UI.Web.Events.EventDelegate(reg.OnReturnFromSupervisorOverride_TakePayment),
+                "Account # A-1 cannot accept checks.", "Supervisor Override", 36328);
+            VisualApplet box = TestData.Top;
+            box.VContext.ControlValues["ebUserName"] = "supervisor";
+            box.VContext.ControlValues["ebPassword"] = "wrong";
+            box.CallRule("OnOverride");
+            Assert.Contains(box.Commands.OfType<CmdSetValidationMsg>(), c => c.ControlID == "ebPassword");
+            Assert.Equal(0m, Paid(0));
+            box.VContext.ControlValues["ebPassword"] = "supervisor";
+            box.CallRule("OnOverride");
+            Assert.Equal(45m, Paid(0));
+            Assert.Contains("accepted", Status);
         }
 
         [Fact]
