@@ -10,6 +10,18 @@ namespace Welririx.Cashiering
     {
         private const string _ESCROW_CHARGETYPE = "EscrowAccount";
         private const string _DONATION_CHARGETYPE = "Billing.Donation";
+        /// <summary>The viewer of the parent record of each internal charge type, opened by the charge's Detail.</summary>
+        private static readonly Dictionary<string, string> _parentViewers = new Dictionary<string, string>
+        {
+            { "Billing.Account", "Welririx.Billing.AccountInformationViewerApplet" },
+            { "CDR.Building", "Welririx.CDR.Building.BldgApplicationViewerApplet" },
+            { "CDR.Case", "Welririx.CDR.CodeEnforcement.CaseViewerApplet" },
+            { "CDR.License", "Welririx.CDR.BusinessLicense.LicApplicationViewerApplet" },
+            { "CDR.Planning", "Welririx.CDR.Planning.PlanApplicationViewerApplet" },
+            { "CDR.Project", "Welririx.CDR.Project.ProjApplicationViewerApplet" },
+            { "CDR.Trade", "Welririx.CDR.TradeLicense.TradeLicenseViewerApplet" },
+            { "CDR.Use", "Welririx.CDR.Use.UseApplicationViewerApplet" }
+        };
         private IChargeCollection _selectedCharges;
         private IChargeContactLinkCollection _chargeContacts;
 
@@ -221,6 +233,7 @@ namespace Welririx.Cashiering
             ParentKey = escrowAccountKey;
             BackOfficeRecordKey = escrowAccountKey;
             ChargeDetails = setup.Description + " - " + account.AccountNumber;
+            Detail = "Welririx.Resources.Escrow.EscrowInformationViewerApplet";
             UnitPrice = 0;
             Subtotal = 0;
             Tax = 0;
@@ -349,7 +362,7 @@ namespace Welririx.Cashiering
             return true;
         }
 
-        /// <summary>A charge of the setup for the back office record, keyed by its place in the results, selected as its row starts; null when already on the transaction.</summary>
+        /// <summary>A charge of the setup for the back office record, keyed by its place in the results, naming the viewer of its parent, selected as its row starts; null when already on the transaction.</summary>
         private ICharge Found(IChargeCollection results, IChargeSetup setup, decimal amount, string id, string details, int parentKey, int recordKey)
         {
             ICharge c = null;
@@ -360,6 +373,7 @@ namespace Welririx.Cashiering
             c.ChargeID = id;
             c.ChargeDetails = details;
             c.Product = setup.ChargeType;
+            c.Detail = _parentViewers[setup.ChargeType];
             c.ParentKey = parentKey;
             c.BackOfficeRecordKey = recordKey;
             c.IsSelectedForPayment = true;
