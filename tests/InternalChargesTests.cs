@@ -47,8 +47,8 @@ namespace Cashiering.Tests
             Assert.Equal(285.75m, search.VContext.ControlValues["lSelectedAmount"]);
 
             search.CallRule("OnDeselectAllCharges");
-            results.SelectRowByKey(2, true);
-            results.SelectRowByKey(3, true);
+            results.SelectRowByKey(((ICharge)found[1]).ChargeKey, true);
+            results.SelectRowByKey(((ICharge)found[2]).ChargeKey, true);
             search.CallRule("OnRowSelect");
             Assert.Equal(168.25m, search.VContext.ControlValues["lSelectedAmount"]);
 

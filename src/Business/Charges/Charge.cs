@@ -288,7 +288,7 @@ namespace Welririx.Cashiering
             return res;
         }
 
-        /// <summary>The open Billing line items and unpaid CDR fees of the family that meet every filled criterion, less those already selected.</summary>
+        /// <summary>The open Billing line items and unpaid CDR fees of the family that meet every filled criterion, less those already selected; each is stored, as the charge viewer reloads it by key.</summary>
         public Result SearchInternalCharges(Dictionary<string, string> addressKeyValues, ref IChargeCollection results)
         {
             Result res = Result.Success;
@@ -305,11 +305,12 @@ namespace Welririx.Cashiering
                     if (!item.IsPaid && Has(account.Name, Search_Name) && Has(item.Bill.BillNumber, Search_BillNumber)
                         && (Has(account.Number, Search_AccountNumber) || account.LegacyAccountNumber == Search_AccountNumber) && AtAddress(account.Address, addressKeyValues))
                     {
-                        ICharge c = Found(results, setup, item.Amount, account.Number, item.Bill.BillNumber + " " + item.Description, account.AccountKey, item.BillLineItemKey);
+                        ICharge c = Found(setup, item.Amount, account.Number, item.Bill.BillNumber + " " + item.Description, account.AccountKey, item.BillLineItemKey);
                         if (c != null)
                         {
                             c.InternalCharge.Account = account;
                             c.InternalCharge.Bill = item.Bill;
+                            res += c.Update();
                             res += results.Add(c);
                         }
                     }
@@ -326,10 +327,11 @@ namespace Welririx.Cashiering
                     && Search_AccountNumber.Length == 0 && Search_BillNumber.Length == 0 && Has(app.ApplicantName, Search_Name)
                     && Has(app.ApplicationNumber, Search_ApplicationNumber) && Has(app.ApplicationGroup.ApplicationGroupName, Search_GroupName) && AtAddress(app.Address, addressKeyValues))
                 {
-                    ICharge c = Found(results, setup, fee.Amount, app.ApplicationNumber, app.ApplicationNumber + " " + fee.Description, app.CDRProductFamilyApplicationKey, fee.ApplicationFeeKey);
+                    ICharge c = Found(setup, fee.Amount, app.ApplicationNumber, app.ApplicationNumber + " " + fee.Description, app.CDRProductFamilyApplicationKey, fee.ApplicationFeeKey);
                     if (c != null)
                     {
                         c.InternalCharge.Application = app;
+                        res += c.Update();
                         res += results.Add(c);
                     }
                 }
@@ -362,12 +364,11 @@ namespace Welririx.Cashiering
             return true;
         }
 
-        /// <summary>A charge of the setup for the back office record, keyed by its place in the results, naming the viewer of its parent, selected as its row starts; null when already on the transaction.</summary>
-        private ICharge Found(IChargeCollection results, IChargeSetup setup, decimal amount, string id, string details, int parentKey, int recordKey)
+        /// <summary>A charge of the setup for the back office record, naming the viewer of its parent, selected as its row starts; null when already on the transaction.</summary>
+        private ICharge Found(IChargeSetup setup, decimal amount, string id, string details, int parentKey, int recordKey)
         {
             ICharge c = null;
             ConvertExternalChargetoCharge(ref c, setup);
-            c.ChargeKey = results.Count + 1;
             c.UnitPrice = c.Subtotal = c.Total = amount;
             c.Tax = 0;
             c.ChargeID = id;
