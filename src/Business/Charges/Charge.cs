@@ -115,6 +115,9 @@ namespace Welririx.Cashiering
         public string Search_ApplicationNumber { get; set; }
         [NotStored]
         public string Search_GroupName { get; set; }
+        /// <summary>The parcel or property ID typed, by Search_LocationType.</summary>
+        [NotStored]
+        public string Search_Location { get; set; }
 
         /// <summary>Makes the charge one of the setup: price, tax rate, tenders and description, quantity 1, totals worked out.</summary>
         public Result ConvertExternalChargetoCharge(ref ICharge charge, IChargeSetup setup)
@@ -197,7 +200,7 @@ namespace Welririx.Cashiering
             Search_INC_SpecificBillingCharges = false;
             Search_LocationType = NullDefault.StringDefault;
             Search_Family = ProductFamily.ALL;
-            Search_Name = Search_BillNumber = Search_ApplicationNumber = Search_GroupName = NullDefault.StringDefault;
+            Search_Name = Search_BillNumber = Search_ApplicationNumber = Search_GroupName = Search_Location = NullDefault.StringDefault;
             return Result.Success;
         }
 
@@ -352,7 +355,8 @@ namespace Welririx.Cashiering
             return string.IsNullOrEmpty(part) || (value ?? "").IndexOf(part.Trim(), StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
-        private static bool AtAddress(Welririx.Property.IAddress address, Dictionary<string, string> criteria)
+        /// <summary>True when the address meets each address criterion and, for a parcel or property search, is on that parcel or property.</summary>
+        private bool AtAddress(Welririx.Property.IAddress address, Dictionary<string, string> criteria)
         {
             foreach (KeyValuePair<string, string> c in criteria ?? new Dictionary<string, string>())
             {
@@ -361,7 +365,9 @@ namespace Welririx.Cashiering
                     return false;
                 }
             }
-            return true;
+            string location = Search_LocationType == "Parcel" ? address.PropertyInformation.Parcel.ParcelID
+                : Search_LocationType == "Property" ? address.PropertyInformation.PropertyID : null;
+            return location == null || location.StartsWith(Search_Location ?? "", StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>A charge of the setup for the back office record, naming the viewer of its parent, selected as its row starts; null when already on the transaction.</summary>

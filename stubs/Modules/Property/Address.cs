@@ -1,4 +1,4 @@
-// Stand-in for the Property module's address component that Cashiering's address search reads.
+// Stand-in for the Property module's address component, on its property, that Cashiering's address search reads.
 using Welririx.Core.Business;
 
 namespace Welririx.Property
@@ -10,6 +10,7 @@ namespace Welririx.Property
         string StreetName { get; set; }
         string City { get; set; }
         string ZipCode { get; set; }
+        PropertyInformation PropertyInformation { get; set; }
     }
 
     public class Address : Component, IAddress
@@ -19,5 +20,6 @@ namespace Welririx.Property
         public string StreetName { get; set; }
         public string City { get; set; }
         public string ZipCode { get; set; }
+        public PropertyInformation PropertyInformation { get { return GetRelated<PropertyInformation>("PropertyInformation"); } set { SetRelated("PropertyInformation", value); } }
     }
 }
