@@ -10,6 +10,18 @@ namespace Welririx.Cashiering
     {
         private const string _ESCROW_CHARGETYPE = "EscrowAccount";
         private const string _DONATION_CHARGETYPE = "Billing.Donation";
+        /// <summary>The viewer of the parent record of each internal charge type, opened by the charge's Detail.</summary>
+        private static readonly Dictionary<string, string> _parentViewers = new Dictionary<string, string>
+        {
+            { "Billing.Account", "Welririx.Billing.AccountInformationViewerApplet" },
+            { "CDR.Building", "Welririx.CDR.Building.BldgApplicationViewerApplet" },
+            { "CDR.Case", "Welririx.CDR.CodeEnforcement.CaseViewerApplet" },
+            { "CDR.License", "Welririx.CDR.BusinessLicense.LicApplicationViewerApplet" },
+            { "CDR.Planning", "Welririx.CDR.Planning.PlanApplicationViewerApplet" },
+            { "CDR.Project", "Welririx.CDR.Project.ProjApplicationViewerApplet" },
+            { "CDR.Trade", "Welririx.CDR.TradeLicense.TradeLicenseViewerApplet" },
+            { "CDR.Use", "Welririx.CDR.Use.UseApplicationViewerApplet" }
+        };
         private IChargeCollection _selectedCharges;
         private IChargeContactLinkCollection _chargeContacts;
 
@@ -103,6 +115,9 @@ namespace Welririx.Cashiering
         public string Search_ApplicationNumber { get; set; }
         [NotStored]
         public string Search_GroupName { get; set; }
+        /// <summary>The parcel or property ID typed, by Search_LocationType.</summary>
+        [NotStored]
+        public string Search_Location { get; set; }
 
         /// <summary>Makes the charge one of the setup: price, tax rate, tenders and description, quantity 1, totals worked out.</summary>
         public Result ConvertExternalChargetoCharge(ref ICharge charge, IChargeSetup setup)
@@ -185,7 +200,7 @@ namespace Welririx.Cashiering
             Search_INC_SpecificBillingCharges = false;
             Search_LocationType = NullDefault.StringDefault;
             Search_Family = ProductFamily.ALL;
-            Search_Name = Search_BillNumber = Search_ApplicationNumber = Search_GroupName = NullDefault.StringDefault;
+            Search_Name = Search_BillNumber = Search_ApplicationNumber = Search_GroupName = Search_Location = NullDefault.StringDefault;
             return Result.Success;
         }
 
@@ -221,6 +236,7 @@ namespace Welririx.Cashiering
             ParentKey = escrowAccountKey;
             BackOfficeRecordKey = escrowAccountKey;
             ChargeDetails = setup.Description + " - " + account.AccountNumber;
+            Detail = "Welririx.Resources.Escrow.EscrowInformationViewerApplet";
             UnitPrice = 0;
             Subtotal = 0;
             Tax = 0;
@@ -275,7 +291,7 @@ namespace Welririx.Cashiering
             return res;
         }
 
-        /// <summary>The open Billing line items and unpaid CDR fees of the family that meet every filled criterion, less those already selected.</summary>
+        /// <summary>The open Billing line items and unpaid CDR fees of the family that meet every filled criterion, less those already selected; each is stored, as the charge viewer reloads it by key.</summary>
         public Result SearchInternalCharges(Dictionary<string, string> addressKeyValues, ref IChargeCollection results)
         {
             Result res = Result.Success;
@@ -292,11 +308,12 @@ namespace Welririx.Cashiering
                     if (!item.IsPaid && Has(account.Name, Search_Name) && Has(item.Bill.BillNumber, Search_BillNumber)
                         && (Has(account.Number, Search_AccountNumber) || account.LegacyAccountNumber == Search_AccountNumber) && AtAddress(account.Address, addressKeyValues))
                     {
-                        ICharge c = Found(results, setup, item.Amount, account.Number, item.Bill.BillNumber + " " + item.Description, account.AccountKey, item.BillLineItemKey);
+                        ICharge c = Found(setup, item.Amount, account.Number, item.Bill.BillNumber + " " + item.Description, account.AccountKey, item.BillLineItemKey);
                         if (c != null)
                         {
                             c.InternalCharge.Account = account;
                             c.InternalCharge.Bill = item.Bill;
+                            res += c.Update();
                             res += results.Add(c);
                         }
                     }
@@ -313,10 +330,11 @@ namespace Welririx.Cashiering
                     && Search_AccountNumber.Length == 0 && Search_BillNumber.Length == 0 && Has(app.ApplicantName, Search_Name)
                     && Has(app.ApplicationNumber, Search_ApplicationNumber) && Has(app.ApplicationGroup.ApplicationGroupName, Search_GroupName) && AtAddress(app.Address, addressKeyValues))
                 {
-                    ICharge c = Found(results, setup, fee.Amount, app.ApplicationNumber, app.ApplicationNumber + " " + fee.Description, app.CDRProductFamilyApplicationKey, fee.ApplicationFeeKey);
+                    ICharge c = Found(setup, fee.Amount, app.ApplicationNumber, app.ApplicationNumber + " " + fee.Description, app.CDRProductFamilyApplicationKey, fee.ApplicationFeeKey);
                     if (c != null)
                     {
                         c.InternalCharge.Application = app;
+                        res += c.Update();
                         res += results.Add(c);
                     }
                 }
@@ -337,7 +355,8 @@ namespace Welririx.Cashiering
             return string.IsNullOrEmpty(part) || (value ?? "").IndexOf(part.Trim(), StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
-        private static bool AtAddress(Welririx.Property.IAddress address, Dictionary<string, string> criteria)
+        /// <summary>True when the address meets each address criterion and, for a parcel or property search, is on that parcel or property.</summary>
+        private bool AtAddress(Welririx.Property.IAddress address, Dictionary<string, string> criteria)
         {
             foreach (KeyValuePair<string, string> c in criteria ?? new Dictionary<string, string>())
             {
@@ -346,20 +365,22 @@ namespace Welririx.Cashiering
                     return false;
                 }
             }
-            return true;
+            string location = Search_LocationType == "Parcel" ? address.PropertyInformation.Parcel.ParcelID
+                : Search_LocationType == "Property" ? address.PropertyInformation.PropertyID : null;
+            return location == null || location.StartsWith(Search_Location ?? "", StringComparison.OrdinalIgnoreCase);
         }
 
-        /// <summary>A charge of the setup for the back office record, keyed by its place in the results, selected as its row starts; null when already on the transaction.</summary>
-        private ICharge Found(IChargeCollection results, IChargeSetup setup, decimal amount, string id, string details, int parentKey, int recordKey)
+        /// <summary>A charge of the setup for the back office record, naming the viewer of its parent, selected as its row starts; null when already on the transaction.</summary>
+        private ICharge Found(IChargeSetup setup, decimal amount, string id, string details, int parentKey, int recordKey)
         {
             ICharge c = null;
             ConvertExternalChargetoCharge(ref c, setup);
-            c.ChargeKey = results.Count + 1;
             c.UnitPrice = c.Subtotal = c.Total = amount;
             c.Tax = 0;
             c.ChargeID = id;
             c.ChargeDetails = details;
             c.Product = setup.ChargeType;
+            c.Detail = _parentViewers[setup.ChargeType];
             c.ParentKey = parentKey;
             c.BackOfficeRecordKey = recordKey;
             c.IsSelectedForPayment = true;
