@@ -52,6 +52,9 @@ namespace Cashiering.Tests
 
             RegisterTransaction done = Tran(1001);
             Assert.Equal("C", done.Status);
+            Welririx.CDR.ApplicationFee fee = new Welririx.CDR.ApplicationFee { ApplicationFeeKey = 4005 };
+            fee.LoadByKey();
+            Assert.True(fee.IsPaid);
             Assert.Equal(1001, done.Contact.ContactKey);
             Assert.Contains("Change  " + 10m.ToString("C"), done.ReceiptDisplay_Text);
 
