@@ -196,7 +196,7 @@ namespace Welririx.Cashiering
                         else
                             charge.TaxRate  = setup.TaxRate;
                     }
-                    charge.Tax = (decimal)externalcharge.TaxRate * externalcharge.Subtotal;
+                    charge.Tax = (decimal)charge.TaxRate * externalcharge.Subtotal;
                     charge.Subtotal = externalcharge.Subtotal;
                     charge.Total = charge.Tax + charge.Subtotal;
                     if(externalcharge.TenderType < 1)
