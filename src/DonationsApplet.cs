@@ -356,8 +356,7 @@ namespace Welririx.Cashiering
                     res += REGTRAN.AddCharge(NewCharge);
 
                     // The parent is notified with the updated charge list and then its grid is
-                    // refreshed; the assignment from the refresh call replaces the results
-                    // gathered so far.
+                    // refreshed; every result is kept, so a failed add or notice is reported.
                     res += VisualApplet.CallEventProc(
                             vd.AppletID,
                             vd.Moniker,
@@ -368,7 +367,7 @@ namespace Welririx.Cashiering
                             null,
                             EX.SelectedCharges
                             );
-                    res = CallParentDelegate("RefreshChargesGrid", null);
+                    res += CallParentDelegate("RefreshChargesGrid", null);
                 }
             }
             else
@@ -523,9 +522,10 @@ namespace Welririx.Cashiering
         public Result OnAmountChanged()
         {
             Result res = Result.Success;
-            // The direct cast expects a decimal from the amount box, so an empty or differently
-            // typed value throws here.
-            EX.Total = (decimal)GetControlValueContaining("ebAmount");
+            // An empty or non-numeric amount reads as 0, which OnAddDonation's validation refuses.
+            decimal amount;
+            decimal.TryParse(Convert.ToString(GetControlValueContaining("ebAmount")), out amount);
+            EX.Total = amount;
             return res;
         }
         #endregion

@@ -97,7 +97,7 @@ namespace Cashiering.Tests
             donation.CallRule("OnPopupWindowOpen");
             TestData.PickRow("gdGenericSearch", 4001, "SelectRecord");
             donation.VContext.ControlValues["rbaDonationChoice"] = "Single";
-            donation.VContext.ControlValues["ebAmount"] = 0m;
+            donation.VContext.ControlValues["ebAmount"] = "";
             donation.CallRule("OnAddDonation");
             Assert.Contains(donation.Commands.OfType<CmdSetValidationMsg>(), m => m.Message == "Value must be greater than 0.");
 
