@@ -139,9 +139,12 @@ namespace Welririx.Cashiering
         private Result CreateChargeButton(string chargeType, string description, bool isChargeGroup, ref int menuindex)
         {
             Result res = Result.Success;
-            // Assumes a Selection_ button exists for this index; a missing one makes the casts
-            // fail.
+            // A setup beyond the last Selection_ button gets no button.
             object oButton = this.FindControl("Selection_" + menuindex.ToString());
+            if (oButton == null)
+            {
+                return res;
+            }
             ((Button)oButton).PredefinedType = Button.PredefinedButtons.Custom;
             ((Button)oButton).InactiveImageUrl = "";
             ((Button)oButton).DisabledOpacity = 30;
@@ -3408,11 +3411,12 @@ namespace Welririx.Cashiering
             // The number is captured before ResetRegisterView clears the transaction, so the
             // receipt applet gets the finished transaction.
             int transactionNo = this.oRegisterTransaction.RegisterTransactionNumber;
+            bool printReceipt = this.oRegisterTransaction.PrintReceipt;
 
             res += ResetRegisterView(); //this clears register.
 
-            // Read after the reset, so it reflects the cleared transaction's value.
-            if (this.oRegisterTransaction.PrintReceipt)
+            // The receipt choice is the finished transaction's, read before the reset.
+            if (printReceipt)
             {
                 res += this.CallChildApplet("Welririx.Cashiering.PrintReceiptApplet", new EventDelegate(this.OnReturnFromReceipt), transactionNo, true, CashRegTranType.Transaction);
             }
@@ -3519,9 +3523,8 @@ namespace Welririx.Cashiering
                 res += this.oRegisterTransaction.CashDrawer.LoadByKey();
 
                 res += oRegisterTransaction.AddNoSaleTransaction(CurrentUser, this.oCashDrawer, CashRegTranType.NoSale);
-                // Assignment drops any earlier result. Success then depends on opening the drawer
-                // and the messages.
-                res = this.OpenCashDrawer();
+                // A failed recording stays in the result, so the register is not reset.
+                res += this.OpenCashDrawer();
                 res += this.DisplayStatusMessage("No Sale Transaction #" + this.oRegisterTransaction.RegisterTransactionNumber.ToString() + " has completed");
                 res += this.DisplayWindowMessage("No Sale: Close cash drawer when finished.");
 

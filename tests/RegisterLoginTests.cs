@@ -43,6 +43,8 @@ namespace Cashiering.Tests
             register.RunInitialLoad();
             Assert.Contains(register.Commands.OfType<CmdSetControlAttribute>(), c => c.ControlID == "btnNoSale" && (bool)c.Value);
             Assert.Contains(register.Commands.OfType<CmdSetControlAttribute>(), c => c.ControlID == "btnReceipt" && !(bool)c.Value);
+            // No view is rendered here: the charge setups outnumber its Selection_ buttons (none).
+            Assert.True(register.CallRule("Rule_swpCharges").IsSuccess);
         }
 
         [Fact]
