@@ -170,7 +170,7 @@ namespace Welririx.Cashiering
 			this.CompList.Add(regTran, m_sRegisterTransaction);
 
 			//Popup window
-			rslt = this.OpenWindow(this.PagePath + "/" + CurrentPage, 920, 486);
+			rslt = this.OpenWindow(this.PagePath + CurrentPage, 920, 486);
 
 			//Setup charge filter
 			ICharge charge = CompList.GetByID(m_sExternalCharge) as ICharge;
@@ -629,7 +629,7 @@ namespace Welririx.Cashiering
 				case "Property":
 						// Property searches are not offered for accounts; the picker falls back to
 						// Address with a message.
-						if (!searchType.Equals("Account"))
+						if (!searchType.Equals("ACCOUNT"))
 						{
 							rslt += this.SwapView(Prefix + "uccSearchLocation",   this.PagePath + "/Applets/Search/SearchProp.ascx");  
 						}
@@ -858,6 +858,7 @@ namespace Welririx.Cashiering
 								break;
 						}
 						break;
+					case "Charge":
 					case "Details":
 						rslt += CallChildApplet("Welririx.Cashiering.ExternalChargeViewerApplet", null, (ICharge)comp);
 						break;
@@ -964,6 +965,8 @@ namespace Welririx.Cashiering
 				Hashtable hashtable = igc.GetSelectedList();
 				IDictionaryEnumerator de = hashtable.GetEnumerator();
 				ArrayList alAlertedAccounts = new ArrayList();
+				ArrayList alFailedValidation = new ArrayList();
+				ArrayList alValidated = new ArrayList();
 
 				ICharge newCharge;
 				Core.Business.IComponent comp = null;
@@ -976,8 +979,6 @@ namespace Welririx.Cashiering
 					int temp = System.Convert.ToInt32(getValue);
 
 					rslt += charges.FindByKey(temp, ref comp);
-					ArrayList alFailedValidation = new ArrayList();
-					ArrayList alValidated = new ArrayList();
 
 					// A charge is added only if it is still in the search results and passes
 					// validation; any failure sets HasFailedValidation, which stops
@@ -1043,7 +1044,7 @@ namespace Welririx.Cashiering
 			// Make sure we haven't validated this record already as part of the current entry session
 			// (This would actually always fail the second time, since the action of adding the charge removes it from the previous search results)
 			// Only validate this if this ChargeEntry has a different parent component
-			if (!alValidated.Contains(oCharge.ChargeSetup.ChargeType + "_" + oCharge.BackOfficeRecordKey))
+			if (!alValidated.Contains(oCharge.ChargeSetup.ChargeType + "_" + oCharge.BackOfficeRecordKey) && !alFailedValidation.Contains(oCharge.ChargeSetup.ChargeType + "_" + oCharge.BackOfficeRecordKey))
 			{
 				// Determine which component type
 				switch (oCharge.ChargeSetup.ChargeType.ToUpper())
@@ -1130,11 +1131,15 @@ namespace Welririx.Cashiering
 					{
 
 						// Alerts for an account are shown only once per add, however many selected
-						// charges share that account.
+						// charges share that account; when they block one charge they block the rest.
 						if (!alAlertedAccounts.Contains(oCharge.InternalCharge.Account.AccountKey))
 						{
 							findingsFoundBilling = CheckBillingAlerts(oCharge.InternalCharge.Account.AccountKey, alAlertTypes);
 							alAlertedAccounts.Add(oCharge.InternalCharge.Account.AccountKey);
+						}
+						else if (alFailedValidation.Contains("Account_" + oCharge.InternalCharge.Account.AccountKey))
+						{
+							findingsFoundBilling = false;
 						}
 						if (!findingsFoundBilling)
 						{
@@ -1583,7 +1588,7 @@ namespace Welririx.Cashiering
 						if (item == selectedValue)
 						{
 							//Set the last selected value
-							rslt += Page.AddCommand(new CmdSetDropDownBoxSelectedValue(DDB_SEARCHTYPE, controlValue));
+							rslt += Page.AddCommand(new CmdSetDropDownBoxSelectedValue(GetDecoratedName(DDB_SEARCHTYPE), controlValue));
 						}
 					}
 				} //end foreach
