@@ -122,14 +122,14 @@ namespace Welririx.Cashiering
                     }
                 }
 
-                if ((key[1] != null) && (key[1] is Boolean))
+                if ((key.Length > 1) && (key[1] != null) && (key[1] is Boolean))
                 {
                     this.ReturnToCashRegister = (Boolean)key[1];
                 }
 
                 // When no valid type is passed, CashRegister is stored. LoadTotals prints no pay
                 // or void summary for that type.
-                if ((key[2] != null) && (key[2] is CashRegTranType))
+                if ((key.Length > 2) && (key[2] != null) && (key[2] is CashRegTranType))
                 {
                     this.SaveStateValue("TranType", (CashRegTranType)key[2]);
                 }
@@ -139,9 +139,9 @@ namespace Welririx.Cashiering
                 }
             }
 
-            // This always runs, even when the load above failed. Any load result is replaced by
-            // the result of opening the window.
-            theResult = ((InfoViewerApplet)this).InitView();
+            // This always runs, even when the load above failed; the load result is kept with the
+            // result of opening the window.
+            theResult += ((InfoViewerApplet)this).InitView();
 
             return theResult;
         }
@@ -352,7 +352,7 @@ namespace Welririx.Cashiering
                         theResult += this.CombineDistributionsWithSameExternalCharge();
 
                         // Print Pay Receipt
-                        theResult = this.PrintPayReceipt();
+                        theResult += this.PrintPayReceipt();
                     }
                     else if (eTranType == CashRegTranType.Void)
                     {
@@ -1080,7 +1080,7 @@ namespace Welririx.Cashiering
 
                                 aLabel = this.CreateLabel(
                                     drawerTran.TransactionAmount.ToString(),
-                                    "lblCheckAmount",
+                                    "lblCheckAmount_" + iLinesDisplayed.ToString(),
                                     m_iSecondColOffset,
                                     iTempYOffset,
                                     Welririx.UI.Web.Controls.EditBox.TextFormats.Decimal,
