@@ -62,7 +62,7 @@ namespace Welririx.Cashiering
 
 		public Result ReContructAccountCharges(DataTable dt,Welririx.Core.Data.DBOperativeCollection oSelect,Welririx.Core.Data.DBOperativeCollection oWhere,ICharge inex,out ICharge outex)
 		{
-			res += Result.Success;
+			res = Result.Success;
 			ArrayList arr = new ArrayList();
 			arr.Add("gcPaySpecificbill");
 			arr.Add("gcBillKey");
@@ -122,11 +122,11 @@ namespace Welririx.Cashiering
 		}
 
 		/// <summary>
-		/// Only the parent-to-child key map is reset; baaEXC and the result keep their state.
+		/// Only the parent-to-child key map and the result are reset; baaEXC keeps its state.
 		/// </summary>
 		public Result Clear()
 		{
-			res +=Result.Success;
+			res =Result.Success;
 			this.htAccountsAndChildren.Clear();
 			return res;
 		}

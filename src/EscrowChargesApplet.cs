@@ -103,7 +103,7 @@ namespace Welririx.Cashiering {
         protected override Result InitialLoad() {
             Result result = Result.Success;
             result += this.Page.AddCommand(new Welririx.UI.Web.Controls.CmdInitInfoViewerGrid("gdChargesGrid", 1, "gcPlaceholder"));
-            result = base.InitialLoad();
+            result += base.InitialLoad();
             return result;
         }
 

@@ -68,7 +68,7 @@ namespace Welririx.Cashiering {
         public Result InitView(IRegisterTransaction regTran){
             Result result = Result.Success;
 
-            result = base.OpenWindow(this.PagePath + "/" + this.CurrentPage, 550, 511);
+            result = base.OpenWindow(this.PagePath + this.CurrentPage, 550, 511);
 
             //add the transaction into the comp list
             this.CompList.Add(regTran, m_sRegisterTransaction);
@@ -157,8 +157,7 @@ namespace Welririx.Cashiering {
 
                 result += this.OpenModalWindow(STRPAGE, "Charge Values");
 
-                // Overwrites the accumulated result with the parent refresh result.
-                result = this.CallParentDelegate("RefreshChargesGrid");
+                result += this.CallParentDelegate("RefreshChargesGrid");
             }
             return result;
         }

@@ -197,7 +197,7 @@ namespace Welririx.Cashiering
             CurrentPage = _page_Values;
             result += this.OpenWindow(this.PagePath + _page_Values, 600, 336);
 
-            return Result.Success;
+            return result;
         }
 
         // Life Cycle Methods //

@@ -88,7 +88,7 @@ namespace Welririx.Cashiering
 				VisualDelegate del = FindChild(moniker);
 				if (del != null)
 					RemoveChild(del.AppletID);
-				res = AddChildAppletEx(null, moniker, "uccContactSwap", controlId, new object[] { false, false });
+				res += AddChildAppletEx(null, moniker, "uccContactSwap", controlId, new object[] { false, false });
 			}
 			else
 			{
