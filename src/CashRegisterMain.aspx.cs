@@ -556,16 +556,16 @@ namespace Welririx.Cashiering
                 // The first value must be the grid state from the escrow popup; its selected key
                 // is the escrow account.
                 int escrowKey = (int)((GridState)objs[0]).SelectedKey;
-                ICharge cpCharge = ServerApplication.NewComponent("Welririx.Cashiering.Charge", CurrentUser) as ICharge;
-                if (cpCharge != null)
+                ICharge escrowCharge = ServerApplication.NewComponent("Welririx.Cashiering.Charge", CurrentUser) as ICharge;
+                if (escrowCharge != null)
                 {
-                    res += cpCharge.GetEscrowCharges(escrowKey);
+                    res += escrowCharge.GetEscrowCharges(escrowKey);
                     if (res.IsSuccess)
                     {
                         // The same escrow charge is not added twice to one transaction.
-                        if (this.oRegisterTransaction.Charges.IsDuplicateCharge(cpCharge) == false)
+                        if (this.oRegisterTransaction.Charges.IsDuplicateCharge(escrowCharge) == false)
                         {
-                            res += oRegisterTransaction.AddCharge(cpCharge);
+                            res += oRegisterTransaction.AddCharge(escrowCharge);
                             res += UpdatePageControls();
                             int chargeCount = this.oRegisterTransaction.Charges.Count;
 
@@ -598,8 +598,8 @@ namespace Welririx.Cashiering
                 {
                     // Every key deleted in the grid is removed from the transaction before
                     // controls refresh.
-                    int index = Converter.CastToInt(key);
-                    oRegisterTransaction.DeleteCharge(index);
+                    int chargeKey = Converter.CastToInt(key);
+                    oRegisterTransaction.DeleteCharge(chargeKey);
                 }
             }
 
@@ -1167,8 +1167,8 @@ namespace Welririx.Cashiering
         private Result DisplayLocalizedWindowMessage(string sMessage)
         {
             Result res = Result.Success;
-            string cleanedUp = base.LoadLocalString(sMessage);
-            res += OpenMessageBox(String.IsNullOrEmpty(cleanedUp) ? sMessage : cleanedUp);
+            string localized = base.LoadLocalString(sMessage);
+            res += OpenMessageBox(String.IsNullOrEmpty(localized) ? sMessage : localized);
             return res;
         }
 
@@ -1917,7 +1917,7 @@ namespace Welririx.Cashiering
                                     oDrawerTransaction.CardNumber = CardNumber;
 
                                     bool valid = true;
-                                    bool valid1 = true;
+                                    bool notExpired = true;
                                     try
                                     {
 
@@ -1934,14 +1934,14 @@ namespace Welririx.Cashiering
                                         }
                                         else
                                         {
-                                            valid1 = false;
+                                            notExpired = false;
                                         }
                                     }
                                     catch (Exception)
                                     {
                                         valid = false;
                                     }
-                                    if (valid == false || valid1 == false)
+                                    if (valid == false || notExpired == false)
                                     {
                                         isValidForm = false;
                                         string controlname = this.GetDecoratedName("ebPMExpirationDate");
@@ -2166,11 +2166,11 @@ namespace Welririx.Cashiering
                         res += this.DisplayStatusMessage("Payment of " + oDrawerTransaction.TransactionAmount.ToString("C") + " was declined with the following response: (" + oDrawerTransaction.PaymentServerTransaction.ResponseCode.ToString() + ":" + oDrawerTransaction.PaymentServerTransaction.ResponseMessage + ")");
                     }
 
-                    IRegisterHardwareSetup micr = oCashDrawer.CashRegister.GetHardwareSetup(POSHardwaretype.Printer, true);
+                    IRegisterHardwareSetup printer = oCashDrawer.CashRegister.GetHardwareSetup(POSHardwaretype.Printer, true);
                     // Endorsement is offered only for check tender on a register set to endorse
                     // checks that has a printer. ResetAfterPayment then runs from
                     // ConfirmEndorsement, whatever the reply.
-                    if (oCashDrawer.CashRegister.IsEndorseCheck == true && oDrawerTransaction.Tender == CashDrawerTender.Check && micr != null)
+                    if (oCashDrawer.CashRegister.IsEndorseCheck == true && oDrawerTransaction.Tender == CashDrawerTender.Check && printer != null)
                     {
                         res += PromptEndorsement();
                     }
@@ -2259,14 +2259,14 @@ namespace Welririx.Cashiering
             decimal tranAmount = new decimal(0.00);
 
             //enable or disable function button
-            GridState chargeGrid = this.GetControlValueContaining(_PAYMENTS_GRID) as GridState;
+            GridState paymentGrid = this.GetControlValueContaining(_PAYMENTS_GRID) as GridState;
             Hashtable selectedList = new Hashtable();
 
             // The grid state is assumed present; a null grid would throw here.
-            if (chargeGrid.SelectedKey != null)
+            if (paymentGrid.SelectedKey != null)
             {
 
-                int key = System.Convert.ToInt32(chargeGrid.SelectedKey);
+                int key = System.Convert.ToInt32(paymentGrid.SelectedKey);
                 Welririx.Core.Business.IComponent component = null;
                 res += this.oRegisterTransaction.DrawerTransactions.FindByKey(key, ref component);
                 if (component != null)
@@ -2275,7 +2275,7 @@ namespace Welririx.Cashiering
                     //If the payment is voided, don't all distribution methods.
                     if (drawerTran.IsVoided == true)
                     {
-                        res += chargeGrid.SelectRowByKey(key, false);
+                        res += paymentGrid.SelectRowByKey(key, false);
                         res += this.SetChargeGridBasedOnTenderSelection(CashDrawerTender.None, ref tranAmount, false, null);
                         res += this.SetAvailableDistributionButtons(false, false, false, false, true);
                         res += this.DisplayWindowMessage("Cannot perform action on a voided payment.");
@@ -2288,7 +2288,7 @@ namespace Welririx.Cashiering
                             if (drawerTran.PaymentServerTransaction.TransactionStatus == TransactionStatus.Declined ||
                                drawerTran.PaymentServerTransaction.TransactionStatus == TransactionStatus.Failed)
                             {
-                                res += chargeGrid.SelectRowByKey(key, false);
+                                res += paymentGrid.SelectRowByKey(key, false);
                                 res += this.SetChargeGridBasedOnTenderSelection(CashDrawerTender.None, ref tranAmount, false, null);
                                 res += this.SetAvailableDistributionButtons(false, false, false, false, true);
                                 res += this.DisplayWindowMessage("Cannot perform action on a declined or failed payment.");
@@ -2355,9 +2355,9 @@ namespace Welririx.Cashiering
             {
                 if (paymentGrid.SelectedKey != null)
                 {
-                    int index = Converter.CastToInt(paymentGrid.SelectedKey);
+                    int transactionNumber = Converter.CastToInt(paymentGrid.SelectedKey);
                     IDrawerTransaction drawerTransaction = ServerApplication.NewComponent("Welririx.Cashiering.DrawerTransaction", CurrentUser) as IDrawerTransaction;
-                    drawerTransaction.TransactionNumber = index;
+                    drawerTransaction.TransactionNumber = transactionNumber;
                     res += drawerTransaction.LoadByKey();
                     if (res.IsSuccess)
                     {
@@ -2952,11 +2952,11 @@ namespace Welririx.Cashiering
             if (paymentGrid != null)
             {
                 Hashtable selectedList = paymentGrid.GetSelectedList();
-                IDictionaryEnumerator enumChargeKey = selectedList.GetEnumerator();
-                while (enumChargeKey.MoveNext())
+                IDictionaryEnumerator enumPaymentKey = selectedList.GetEnumerator();
+                while (enumPaymentKey.MoveNext())
                 {
-                    int chargeKey = Convert.ToInt32(enumChargeKey.Key);
-                    PaymentKeys.Add(enumChargeKey.Key);
+                    int paymentKey = Convert.ToInt32(enumPaymentKey.Key);
+                    PaymentKeys.Add(enumPaymentKey.Key);
                 }
             }
 
@@ -2979,8 +2979,8 @@ namespace Welririx.Cashiering
             int availableFunctions = (int)AvailableRegisterFunctions.FindCharge + (int)AvailableRegisterFunctions.Functions;
 
             //can suspend if suspend and resume access is allowed.
-            int allowLogOut = Convert.ToInt32(this.CurrentUser.HaveAccRight("Cashiering/Register Groups/" + this.oCashDrawer.CashRegister.RegisterGroupSetupKey.RegisterGroup + "/Cash Register/Suspend and Resume"));
-            availableFunctions += (((int)AvailableRegisterFunctions.Suspend) * allowLogOut);
+            int allowSuspend = Convert.ToInt32(this.CurrentUser.HaveAccRight("Cashiering/Register Groups/" + this.oCashDrawer.CashRegister.RegisterGroupSetupKey.RegisterGroup + "/Cash Register/Suspend and Resume"));
+            availableFunctions += (((int)AvailableRegisterFunctions.Suspend) * allowSuspend);
 
             // Register numbers above 999 are treated as an open transaction. Below that, log out,
             // no sale and cash check are offered instead of void and payment.
@@ -3256,10 +3256,10 @@ namespace Welririx.Cashiering
         {
             Result res = Result.Success;
             // Captured before Suspend so the message shows the suspended number.
-            string regKey = oRegisterTransaction.RegisterTransactionNumber.ToString();
+            string transactionNumber = oRegisterTransaction.RegisterTransactionNumber.ToString();
             oRegisterTransaction.Suspend();
             res += ResetRegisterView();
-            res += DisplayStatusMessage("Transaction #" + regKey + " has been suspended");
+            res += DisplayStatusMessage("Transaction #" + transactionNumber + " has been suspended");
             return res;
         }
 
@@ -3761,7 +3761,7 @@ namespace Welririx.Cashiering
                 string userName = base.GetControlValue("ebUserName").ToString();
                 string password = base.GetControlValue("ebPassword").ToString();
                 bool isUserFound = false;
-                bool isTransactionVoided = false;
+                bool isAuthorized = false;
                 IAccessUser oUser;
                 res = ServerApplication.NewUserComponent(((IReadOnlyComponent)this.CurrentUser).GetProvider(), out oUser);
                 // Without the void right, the cashier must enter another user's credentials. The
@@ -3788,7 +3788,7 @@ namespace Welririx.Cashiering
                     {
                         if (isUserFound)
                         {
-                            res += oUser.ComparePassword(password, ref isTransactionVoided);
+                            res += oUser.ComparePassword(password, ref isAuthorized);
                         }
                     }
                 }
@@ -3796,10 +3796,10 @@ namespace Welririx.Cashiering
                 {
                     oUser.UserName = CurrentUser.UserName;
                     res += oUser.Load();
-                    isTransactionVoided = true;
+                    isAuthorized = true;
                 }
 
-                if (isTransactionVoided == true)
+                if (isAuthorized == true)
                 {
                     //get the void reason
                     IVoidReason oVoidReason = ServerApplication.NewComponent("Welririx.Cashiering.VoidReason", CurrentUser) as IVoidReason;
@@ -4362,17 +4362,17 @@ namespace Welririx.Cashiering
                             // is AMERICANEXPRESS; 51 to 55 is MASTERCARD; 6011 is DISCOVER.
                             // Anything else keeps the VISA default. The account number needs at
                             // least 2 digits, or Substring(0, 2) throws.
-                            string ch1 = accountNumber.Substring(0, 1);
-                            if (ch1 == "4")
+                            string leadingDigits = accountNumber.Substring(0, 1);
+                            if (leadingDigits == "4")
                             {
                                 sCardType = "VISA";
                             }
-                            ch1 = accountNumber.Substring(0, 2);
-                            if (ch1 == "34" || ch1 == "37")
+                            leadingDigits = accountNumber.Substring(0, 2);
+                            if (leadingDigits == "34" || leadingDigits == "37")
                             {
                                 sCardType = "AMERICANEXPRESS";
                             }
-                            if (ch1 == "51" || ch1 == "52" || ch1 == "53" || ch1 == "54" || ch1 == "55")
+                            if (leadingDigits == "51" || leadingDigits == "52" || leadingDigits == "53" || leadingDigits == "54" || leadingDigits == "55")
                             {
                                 sCardType = "MASTERCARD";
                             }
@@ -4491,7 +4491,7 @@ namespace Welririx.Cashiering
             if (oCashDrawer.CashRegister.IsPrintSignatureSlip == true)
             {
 
-                string clFixer;
+                string slipText;
                 foreach (IDrawerTransaction dt in this.oRegisterTransaction.DrawerTransactions)
                 {
                     //print credit card slips if applicable
@@ -4504,11 +4504,11 @@ namespace Welririx.Cashiering
                         if ((dt.PaymentServerTransaction.PaymentServerTransactionKey > 999 && dt.PaymentServerTransaction.TransactionStatus == TransactionStatus.Accepted)
                            || dt.PaymentServerTransaction.PaymentServerTransactionKey < 1000)
                         {
-                            clFixer = this.PrintSignatureSlips(dt, false);
-                            res += this.SendToPOSPrinter(clFixer, false);
+                            slipText = this.PrintSignatureSlips(dt, false);
+                            res += this.SendToPOSPrinter(slipText, false);
 
-                            clFixer = this.PrintSignatureSlips(dt, true);
-                            res += this.SendToPOSPrinter(clFixer, false);
+                            slipText = this.PrintSignatureSlips(dt, true);
+                            res += this.SendToPOSPrinter(slipText, false);
                         }
                     }
                 }

@@ -27,7 +27,7 @@ namespace Welririx.Cashiering
         const string m_ControlPrefix = "ControlPrefix";
 
         //Member Contols
-        const string m_sDDB_SEARCHTYPE = "ddbAccounts";
+        const string m_sDDB_ACCOUNTS = "ddbAccounts";
 
         const string m_sExternalCharge = "Charge";
         const string m_sExternalChargeCollection = "ChargeCollection";
@@ -247,7 +247,7 @@ namespace Welririx.Cashiering
             if (EX.SelectedCharges.Count > 0)
             {
                 res += Page.AddCommand(new CmdSetControlAttribute("ebSearchAccountBillNumber", ControlAttribute.Visible, false));
-                res += Page.AddCommand(new CmdSetControlAttribute(m_sDDB_SEARCHTYPE, ControlAttribute.Visible, true));
+                res += Page.AddCommand(new CmdSetControlAttribute(m_sDDB_ACCOUNTS, ControlAttribute.Visible, true));
                 
                 res += SetupAccountsDropDown();
                 
@@ -256,7 +256,7 @@ namespace Welririx.Cashiering
             else
             {
                 res += Page.AddCommand(new CmdSetControlAttribute("ebSearchAccountBillNumber", ControlAttribute.Visible, true));
-                res += Page.AddCommand(new CmdSetControlAttribute(m_sDDB_SEARCHTYPE, ControlAttribute.Visible, false));
+                res += Page.AddCommand(new CmdSetControlAttribute(m_sDDB_ACCOUNTS, ControlAttribute.Visible, false));
 
                 RadioButtonChoice = rbaChoice.Value;
             }
@@ -311,15 +311,15 @@ namespace Welririx.Cashiering
 
             // "Single" reads the account from the search box and "Multi" reads it from the
             // drop-down; any other value leaves the account empty, which fails the check below.
-            string control = GetControlValueContaining("rbaDonationChoice").ToString();
+            string choice = GetControlValueContaining("rbaDonationChoice").ToString();
 
-            if (control == "Single")
+            if (choice == "Single")
             {
                 sAccountToCheck = GetControlValueContaining("ebSearchAccountBillNumber") as string;
             }
-            if (control == "Multi")
+            if (choice == "Multi")
             {
-                sAccountToCheck = GetControlValueContaining(m_sDDB_SEARCHTYPE) as string;
+                sAccountToCheck = GetControlValueContaining(m_sDDB_ACCOUNTS) as string;
             }
 
             // The amount is read into EX.Total first, so the validation below sees the value that
@@ -379,14 +379,14 @@ namespace Welririx.Cashiering
                 }
                 if (sAccountToCheck == "" || sAccountToCheck == null)
                 {
-                    if (control == "Single")
+                    if (choice == "Single")
                     {
                         Page.AddCommand(new CmdSetValidationMsg("ebSearchAccountBillNumber",
                         "Value must be valid."));
                     }
-                    if (control == "Multi")
+                    if (choice == "Multi")
                     {
-                        Page.AddCommand(new CmdSetValidationMsg(m_sDDB_SEARCHTYPE,
+                        Page.AddCommand(new CmdSetValidationMsg(m_sDDB_ACCOUNTS,
                         "Value must be valid."));
                     }
                 }
@@ -404,17 +404,17 @@ namespace Welririx.Cashiering
 
             Result res = Result.Success;
 
-            string control = GetControlValueContaining("rbaDonationChoice").ToString();
+            string choice = GetControlValueContaining("rbaDonationChoice").ToString();
 
-            if (control == "Multi")
+            if (choice == "Multi")
             {
                 res += SetControlAttribute("ebSearchAccountBillNumber", ControlAttribute.Visible, false);
-                res += SetControlAttribute(m_sDDB_SEARCHTYPE, ControlAttribute.Visible, true);
+                res += SetControlAttribute(m_sDDB_ACCOUNTS, ControlAttribute.Visible, true);
             }
             else
             {
                 res += SetControlAttribute("ebSearchAccountBillNumber", ControlAttribute.Visible, true);
-                res += SetControlAttribute(m_sDDB_SEARCHTYPE, ControlAttribute.Visible, false);
+                res += SetControlAttribute(m_sDDB_ACCOUNTS, ControlAttribute.Visible, false);
             }
 
             return res;
@@ -439,7 +439,7 @@ namespace Welririx.Cashiering
 
             string sTemp = VContext.SourceID.Substring(iLastPos);
 
-            res += SetControlAttribute(m_sDDB_SEARCHTYPE, ControlAttribute.Visible, false);
+            res += SetControlAttribute(m_sDDB_ACCOUNTS, ControlAttribute.Visible, false);
 
             switch (sTemp)
             {
@@ -533,7 +533,7 @@ namespace Welririx.Cashiering
         {
             Result res = Result.Success;
 
-            string s = GetControlValueContaining(m_sDDB_SEARCHTYPE) as string;
+            string s = GetControlValueContaining(m_sDDB_ACCOUNTS) as string;
             // An empty choice in the drop-down re-enables manual account entry; a chosen account
             // disables the box and clears it so only one source is used.
             if (s != null && s == "")
@@ -576,12 +576,12 @@ namespace Welririx.Cashiering
         {
             Result res = Result.Success;
 
-            DropDownBox ddbAcctsType = FindControl(GetDecoratedName(m_sDDB_SEARCHTYPE)) as DropDownBox;
-            ddbAcctsType.Items.Clear();
+            DropDownBox ddbAccounts = FindControl(GetDecoratedName(m_sDDB_ACCOUNTS)) as DropDownBox;
+            ddbAccounts.Items.Clear();
             DropDownItem ddItem = new DropDownItem("", "", null);
-            if (ddbAcctsType != null && ddItem != null)
+            if (ddbAccounts != null && ddItem != null)
             {
-                ddbAcctsType.AddItem(ddItem);
+                ddbAccounts.AddItem(ddItem);
                 //Check colCharges for duplicate AccountID and Donation ChargeTypes
                 ArrayList arrTmpCheck = new ArrayList();
 
@@ -602,7 +602,7 @@ namespace Welririx.Cashiering
                             res += AAccount.LoadByKey();
 
                             ddItem = new DropDownItem(AAccount.Number, AAccount.Number, null);
-                            ddbAcctsType.AddItem(ddItem);
+                            ddbAccounts.AddItem(ddItem);
                         }
                     }
                 }

@@ -143,14 +143,14 @@ namespace Welririx.Cashiering {
             // State check - confirm the charge was selected from the charge search screen
             if (_charge.ChargeSetup.ChargeType != null) {
 
-                ICharge cttCharge = Welririx.Core.ServerApplication.NewComponent<ICharge>();
+                ICharge chargeCopy = Welririx.Core.ServerApplication.NewComponent<ICharge>();
                 //create a local copy of the charge being added, as to not erase the details of the active charge
-                cttCharge.CopyFrom(_charge);
+                chargeCopy.CopyFrom(_charge);
                 // The setup is reloaded on the copy so tax-only charges carry their full setup
                 // into the transaction.
-                result += cttCharge.ChargeSetup.LoadByKey();        // added for Tax Only ext charge type
+                result += chargeCopy.ChargeSetup.LoadByKey();        // added for Tax Only ext charge type
 
-                result += _regTran.AddCharge(cttCharge);
+                result += _regTran.AddCharge(chargeCopy);
 
                 //throw a redirect to the confirmation popups
                 string STRPAGE = System.IO.Path.Combine(this.PagePath, "");

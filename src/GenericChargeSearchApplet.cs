@@ -142,13 +142,13 @@ namespace Welririx.Cashiering
         {
             Result result = Result.Success;
             result += base.ClearForm();
-            IDictionaryEnumerator chars = VContext.ControlValues.GetEnumerator();
+            IDictionaryEnumerator controlValues = VContext.ControlValues.GetEnumerator();
             ArrayList removeList = new ArrayList();
-            while(chars.MoveNext())
+            while(controlValues.MoveNext())
             {
-                if(chars.Key.ToString().Contains("_SearchEdit_"))
+                if(controlValues.Key.ToString().Contains("_SearchEdit_"))
                 {
-                    removeList.Add(chars.Key.ToString());
+                    removeList.Add(controlValues.Key.ToString());
                 }
             }
             foreach(string key in removeList)

@@ -482,17 +482,17 @@ namespace Welririx.Cashiering
 		{
 			Result result = Result.Success;
 			Grid grid = FindControl("grdDrawerLookup") as Grid;
-			GridState tmpGrid = GetControlValContaining("grdDrawerLookup") as GridState;
+			GridState gridState = GetControlValContaining("grdDrawerLookup") as GridState;
 			// A server-side Grid control takes precedence; the state-based grid is used only when
 			// no control is found, and needs an explicit refresh.
 			if (grid != null)
 			{
 				result += grid.AddData(dtLogin);
 			}
-			else if (tmpGrid != null)
+			else if (gridState != null)
 			{
-				result += tmpGrid.AddData(dtLogin);
-				result += tmpGrid.Refresh(true);
+				result += gridState.AddData(dtLogin);
+				result += gridState.Refresh(true);
 			}
 			return result;
 		}

@@ -299,12 +299,12 @@ namespace Welririx.Cashiering
                 ServerApplication.NewComponent("Welririx.Cashiering.ChargeSetupCollection", this.CurrentUser) as
                 IChargeSetupCollection;
 
-            var ProfilingOperative = new DBOperativeCollection();
-            ProfilingOperative.Add(new IDOperativeByCommonID("Cashiering", "ChargeSetup.ChargeGroup.Code",
+            var chargeGroupFilter = new DBOperativeCollection();
+            chargeGroupFilter.Add(new IDOperativeByCommonID("Cashiering", "ChargeSetup.ChargeGroup.Code",
                 ComparisonOperator.EqualTo,
                 this.ChargeGroup.Code));
 
-            result += ChargeSetupCollectionToCheck.Load(ProfilingOperative);
+            result += ChargeSetupCollectionToCheck.Load(chargeGroupFilter);
 
             foreach (IChargeSetup chargeType in ChargeSetupCollectionToCheck)
             {

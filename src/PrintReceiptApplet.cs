@@ -192,8 +192,8 @@ namespace Welririx.Cashiering
             dt.Columns.Add(gridColumn1);
             // Received tenders start right after Total (1003), so they sort below the summary rows
             // and above Total Payment.
-            int idx1 = 1004;
-            int idx2 = 0;
+            int receivedSortOrder = 1004;
+            int chargeSortOrder = 0;
             foreach (IPaymentDistribution aPmtDist in aRegTran.PaymentDistributions)
             {
                 DataRow dr = dt.NewRow();
@@ -247,18 +247,18 @@ namespace Welririx.Cashiering
                 //Remaining tenders in the regtran are added to grid with sort reset basedon the initial dist key
                 if (aPmtDist.Charge.ChargeDetails.StartsWith("Received"))
                 {
-                    dr["gridColumn1"] = (idx1)++;
+                    dr["gridColumn1"] = receivedSortOrder++;
                     dt.Rows.Add(dr);
                 }
                 else
                 {
-                    dr["gridColumn1"] = (idx2)++;
+                    dr["gridColumn1"] = chargeSortOrder++;
                     dt.Rows.Add(dr);
                 }
             }
             //Sets the GridDataAttribute name to GRIDDATATABLE if not update GridDataAttribute as well.
-            PrintReceipt competitorInstance = (PrintReceipt)this.VContext.Page;
-            Welririx.UI.Web.Controls.Grid grd = competitorInstance.FindControl("gdCharges") as Welririx.UI.Web.Controls.Grid;
+            PrintReceipt receiptPage = (PrintReceipt)this.VContext.Page;
+            Welririx.UI.Web.Controls.Grid grd = receiptPage.FindControl("gdCharges") as Welririx.UI.Web.Controls.Grid;
             if (grd != null)
             {
                 // If the page has no "gdCharges" grid, the table is built and then discarded.
@@ -511,9 +511,9 @@ namespace Welririx.Cashiering
                             aNewPmtDist = (IPaymentDistribution)this.NewComponent("Welririx.Cashiering.PaymentDistribution", CurrentUser);
                             if (aNewPmtDist != null)
                             {
-                                string stringPayment = "";
-                                this.LoadLocalString(ref stringPayment, "Overpayment");
-                                aNewPmtDist.Charge.ChargeDetails = stringPayment;
+                                string stringOverpayment = "";
+                                this.LoadLocalString(ref stringOverpayment, "Overpayment");
+                                aNewPmtDist.Charge.ChargeDetails = stringOverpayment;
                                 aNewPmtDist.Charge.PaymentAmount = dOverPayment;
                                 // Overpayment shows only as paid, never as due.
                                 aNewPmtDist.Charge.Subtotal = 0;
@@ -524,20 +524,20 @@ namespace Welririx.Cashiering
                         }
                         // New PaymentDistribution Total
                         {
-                            IPaymentDistribution theNewPmtDist1 = (IPaymentDistribution)this.NewComponent("Welririx.Cashiering.PaymentDistribution", CurrentUser);
+                            IPaymentDistribution totalPmtDist = (IPaymentDistribution)this.NewComponent("Welririx.Cashiering.PaymentDistribution", CurrentUser);
                             {
-                                if (theNewPmtDist1 != null)
+                                if (totalPmtDist != null)
                                 {
                                     string stringTotal = "";
                                     this.LoadLocalString(ref stringTotal, "Total");
-                                    theNewPmtDist1.Charge.ChargeDetails = stringTotal;
+                                    totalPmtDist.Charge.ChargeDetails = stringTotal;
                                     // Total shows tax plus net payment as paid, and tax plus
                                     // subtotal as due.
-                                    theNewPmtDist1.Charge.PaymentAmount = dTotalGrand;
-                                    theNewPmtDist1.Charge.Subtotal = dTotalDue;
-                                    theNewPmtDist1.DistributionKey = ++iMaxDistKey;
+                                    totalPmtDist.Charge.PaymentAmount = dTotalGrand;
+                                    totalPmtDist.Charge.Subtotal = dTotalDue;
+                                    totalPmtDist.DistributionKey = ++iMaxDistKey;
 
-                                    theResult += theRegTran.PaymentDistributions.Add(theNewPmtDist1);
+                                    theResult += theRegTran.PaymentDistributions.Add(totalPmtDist);
                                 }
 
                                 //Receipts to print
@@ -629,33 +629,33 @@ namespace Welririx.Cashiering
                                 }
                                 // New PaymentDistribution Balance
                                 {
-                                    IPaymentDistribution nextNewPmtDist = (IPaymentDistribution)this.NewComponent("Welririx.Cashiering.PaymentDistribution", CurrentUser);
+                                    IPaymentDistribution totalPaymentPmtDist = (IPaymentDistribution)this.NewComponent("Welririx.Cashiering.PaymentDistribution", CurrentUser);
                                     {
-                                        if (nextNewPmtDist != null)
+                                        if (totalPaymentPmtDist != null)
                                         {
                                             string stringTotalPayment = "";
                                             this.LoadLocalString(ref stringTotalPayment, "TotalPayment");
-                                            nextNewPmtDist.Charge.ChargeDetails = stringTotalPayment;
-                                            nextNewPmtDist.Charge.PaymentAmount = dTotalPaid;
-                                            nextNewPmtDist.DistributionKey = ++iMaxDistKey;
+                                            totalPaymentPmtDist.Charge.ChargeDetails = stringTotalPayment;
+                                            totalPaymentPmtDist.Charge.PaymentAmount = dTotalPaid;
+                                            totalPaymentPmtDist.DistributionKey = ++iMaxDistKey;
 
-                                            theResult += theRegTran.PaymentDistributions.Add(nextNewPmtDist);
+                                            theResult += theRegTran.PaymentDistributions.Add(totalPaymentPmtDist);
                                         }
                                         // New PaymentDistribution Change
                                         {
-                                            IPaymentDistribution newnextPmtDist = (IPaymentDistribution)this.NewComponent("Welririx.Cashiering.PaymentDistribution", CurrentUser);
+                                            IPaymentDistribution changePmtDist = (IPaymentDistribution)this.NewComponent("Welririx.Cashiering.PaymentDistribution", CurrentUser);
 
-                                            if (newnextPmtDist != null)
+                                            if (changePmtDist != null)
                                             {
                                                 string stringChange = "";
                                                 this.LoadLocalString(ref stringChange, "Change");
-                                                newnextPmtDist.Charge.ChargeDetails = stringChange;
+                                                changePmtDist.Charge.ChargeDetails = stringChange;
                                                 // Change is printed negative. Example: 5.00 cashed
                                                 // out prints as -5.00.
-                                                newnextPmtDist.Charge.PaymentAmount = dTotalPaidChange * -1.0m;
-                                                newnextPmtDist.DistributionKey = ++iMaxDistKey;
+                                                changePmtDist.Charge.PaymentAmount = dTotalPaidChange * -1.0m;
+                                                changePmtDist.DistributionKey = ++iMaxDistKey;
 
-                                                theResult += theRegTran.PaymentDistributions.Add(newnextPmtDist);
+                                                theResult += theRegTran.PaymentDistributions.Add(changePmtDist);
                                             }
                                             // This is the single exit of the method. Every new row
                                             // above is added before it returns.
@@ -680,9 +680,9 @@ namespace Welririx.Cashiering
             IRegisterTransaction theRegTran = (IRegisterTransaction)this.CompList.GetByID(m_sRegisterTransaction);
 
             //Clear out the original paymentDistributions
-            IComponentCollection plans = theRegTran.PaymentDistributions;
+            IComponentCollection paymentDistributions = theRegTran.PaymentDistributions;
             // The collection is cleared first, so keys assigned below start again at 1.
-            plans.Clear();
+            paymentDistributions.Clear();
 
             foreach (IDrawerTransaction aDrawTran in theRegTran.DrawerTransactions)
             {

@@ -401,8 +401,8 @@ namespace Welririx.Cashiering
 
                     while (curBind.IndexOf(".") > -1)
                     {
-                        string gCtor = curBind.Substring(0, curBind.IndexOf("."));
-                        retVal = comp.GetProperty(gCtor);
+                        string propertyName = curBind.Substring(0, curBind.IndexOf("."));
+                        retVal = comp.GetProperty(propertyName);
                         if (retVal is ComponentCollection)
                         {
                             // Special case for element collections.  Collections play the part of the

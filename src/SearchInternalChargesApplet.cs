@@ -38,7 +38,7 @@ namespace Welririx.Cashiering
 
 		private const string m_CTRL_cbSearchSpecific = "chkSearchSpecific";
 		
-		private IRegisterTransaction _CL_RegisterTransaction;
+		private IRegisterTransaction m_RegTransaction;
 		
 		private string m_PageURL = "";
 		private string m_PropertyTabURL = "";
@@ -61,12 +61,12 @@ namespace Welririx.Cashiering
 		{
 			get
 			{
-				if ( _CL_RegisterTransaction == null)
-					_CL_RegisterTransaction = CompList.GetByID(m_sRegisterTransaction) as IRegisterTransaction;
+				if ( m_RegTransaction == null)
+					m_RegTransaction = CompList.GetByID(m_sRegisterTransaction) as IRegisterTransaction;
 
-				return _CL_RegisterTransaction;
+				return m_RegTransaction;
 			}
-			set{ _CL_RegisterTransaction = value;}
+			set{ m_RegTransaction = value;}
 		}
 
 		/// <summary>
@@ -954,7 +954,6 @@ namespace Welririx.Cashiering
 			ICharge charge = CompList.GetByID(m_sExternalCharge) as ICharge;
 
 			GridState igc = GetControlValueContaining("gdResults") as GridState;
-			string getValue;
 
 			HasFailedValidation = false;
 
@@ -974,11 +973,10 @@ namespace Welririx.Cashiering
 				{
 					newCharge = ServerApplication.NewComponent("Welririx.Cashiering.Charge", this.CurrentUser) as ICharge;
 
-					getValue = de.Key.ToString();
 					// Convert.ToInt32 throws if a selected key is not numeric.
-					int temp = System.Convert.ToInt32(getValue);
+					int chargeKey = System.Convert.ToInt32(de.Key.ToString());
 
-					rslt += charges.FindByKey(temp, ref comp);
+					rslt += charges.FindByKey(chargeKey, ref comp);
 
 					// A charge is added only if it is still in the search results and passes
 					// validation; any failure sets HasFailedValidation, which stops
@@ -995,7 +993,7 @@ namespace Welririx.Cashiering
 						rslt += REGTRAN.AddCharge(newCharge);
 					
 						//Remove payment record
-						rslt += charges.RemoveByKey(temp);
+						rslt += charges.RemoveByKey(chargeKey);
 						
 						//update Grid		
 						if (rslt.IsSuccess)
@@ -1037,7 +1035,7 @@ namespace Welririx.Cashiering
 		public bool ChargeValidated(ICharge oCharge, ref ArrayList alFailedValidation, ref ArrayList alValidated, ref ArrayList alAlertedAccounts)
 		{
 			Result rslt = Result.Success;
-			bool findingsFound = true;
+			bool passedValidation = true;
 			//Generic assembly and type string for components 
 			string sNavigateToComponent = String.Empty;
 
@@ -1096,17 +1094,17 @@ namespace Welririx.Cashiering
 							rslt += OpenMessageBox( LoadLocalString( m_customValidateFailed , new string[]{rslt.Description} ) );
 							//This stores the failed ID so that if there are other charges for this application, none will be added. Alerts dialog will only open once.
 							alFailedValidation.Add(oCharge.ChargeSetup.ChargeType + "_" + oCharge.BackOfficeRecordKey);
-							findingsFound = false;
+							passedValidation = false;
 						}
 					}
 				}
 			}
 			else
 			{
-				findingsFound = false;
+				passedValidation = false;
 			}
 
-			bool findingsFoundBilling = true;
+			bool passedBillingValidation = true;
 			if (this.CurrentUser.HasLicense("CDR Billing") || this.CurrentUser.HasLicense("Billing"))
 			{
 				// Account keys of 1 or less mean no real account, so account alerts and bill type
@@ -1125,7 +1123,7 @@ namespace Welririx.Cashiering
 					if (!ValidPaymentApplicationRule(oCharge, out billtype))
 					{
 						rslt += OpenMessageBox(LoadLocalString(m_invalidBillType, billtype.BillType));
-						findingsFoundBilling = false;
+						passedBillingValidation = false;
 					}
 					else if (!alValidated.Contains(oCharge.ChargeSetup.ChargeType + "_" + oCharge.BackOfficeRecordKey))
 					{
@@ -1134,30 +1132,30 @@ namespace Welririx.Cashiering
 						// charges share that account; when they block one charge they block the rest.
 						if (!alAlertedAccounts.Contains(oCharge.InternalCharge.Account.AccountKey))
 						{
-							findingsFoundBilling = CheckBillingAlerts(oCharge.InternalCharge.Account.AccountKey, alAlertTypes);
+							passedBillingValidation = CheckBillingAlerts(oCharge.InternalCharge.Account.AccountKey, alAlertTypes);
 							alAlertedAccounts.Add(oCharge.InternalCharge.Account.AccountKey);
 						}
 						else if (alFailedValidation.Contains("Account_" + oCharge.InternalCharge.Account.AccountKey))
 						{
-							findingsFoundBilling = false;
+							passedBillingValidation = false;
 						}
-						if (!findingsFoundBilling)
+						if (!passedBillingValidation)
 						{
 							alFailedValidation.Add("Account_" + oCharge.InternalCharge.Account.AccountKey);
 						}
 					}
 					else if (!alFailedValidation.Contains("Account_" + oCharge.InternalCharge.Account.AccountKey))
 					{
-						findingsFoundBilling = false;
+						passedBillingValidation = false;
 					}
 				}
 			}
 
 			// Both the custom validation and the billing checks must pass for the charge to count
 			// as validated.
-			if (findingsFound)
+			if (passedValidation)
 			{
-				return findingsFoundBilling;
+				return passedBillingValidation;
 			}
 
 			return false;
