@@ -366,7 +366,7 @@ namespace Welririx.Cashiering
                     // The subtotal is quantity times unit price for quantity charges, otherwise
                     // the unit price. Tax is rounded to cents. Example: 3 × 10.00 at a rate of
                     // 0.075 gives 30.00, tax 2.25, total 32.25.
-                    oCharge.Subtotal = (decimal)oCharge.Quantity * oCharge.UnitPrice;
+                    oCharge.Subtotal = oCharge.Quantity * oCharge.UnitPrice;
                 }
                 else
                 {
@@ -2697,7 +2697,7 @@ namespace Welririx.Cashiering
 
                             ICharge charge = (ICharge)oLineItemToUpdate;
                             charge.PaymentAmount += dDifferenceInDistro;
-                            res += ((ICharge)oLineItemToUpdate).Update();
+                            res += charge.Update();
                         }
                         else
                         {
@@ -2790,7 +2790,7 @@ namespace Welririx.Cashiering
                                     //update the charge table and reduce it by the old distribution amount
                                     ICharge charge = (ICharge)lCharge;
                                     charge.PaymentAmount -= distributionAmt;
-                                    res += ((ICharge)lCharge).Update();
+                                    res += charge.Update();
                                 }
                             }
                         }
@@ -3017,7 +3017,7 @@ namespace Welririx.Cashiering
             if (enabledFunctions > 0)
             {
                 // Each button is enabled when its flag bit is set in the combined value.
-                if ((short)(((int)AvailableRegisterFunctions.Receipt)) == ((short)(((int)AvailableRegisterFunctions.Receipt) & enabledFunctions)))
+                if ((int)AvailableRegisterFunctions.Receipt == ((int)AvailableRegisterFunctions.Receipt & enabledFunctions))
                 {
                     res += Page.AddCommand(new CmdSetControlAttribute("btnReceipt", "enabled", true));
                 }
@@ -3026,7 +3026,7 @@ namespace Welririx.Cashiering
                     res += Page.AddCommand(new CmdSetControlAttribute("btnReceipt", "enabled", false));
                 }
 
-                if ((short)(((int)AvailableRegisterFunctions.NoSale)) == ((short)(((int)AvailableRegisterFunctions.NoSale) & enabledFunctions)))
+                if ((int)AvailableRegisterFunctions.NoSale == ((int)AvailableRegisterFunctions.NoSale & enabledFunctions))
                 {
                     res += Page.AddCommand(new CmdSetControlAttribute("btnNoSale", "enabled", true));
                 }
@@ -3035,7 +3035,7 @@ namespace Welririx.Cashiering
                     res += Page.AddCommand(new CmdSetControlAttribute("btnNoSale", "enabled", false));
                 }
 
-                if ((short)(((int)AvailableRegisterFunctions.Void)) == ((short)(((int)AvailableRegisterFunctions.Void) & enabledFunctions)))
+                if ((int)AvailableRegisterFunctions.Void == ((int)AvailableRegisterFunctions.Void & enabledFunctions))
                 {
                     res += Page.AddCommand(new CmdSetControlAttribute("btnVoid", "enabled", true));
                 }
@@ -3044,7 +3044,7 @@ namespace Welririx.Cashiering
                     res += Page.AddCommand(new CmdSetControlAttribute("btnVoid", "enabled", false));
                 }
 
-                if ((short)(((int)AvailableRegisterFunctions.Suspend)) == ((short)(((int)AvailableRegisterFunctions.Suspend) & enabledFunctions)))
+                if ((int)AvailableRegisterFunctions.Suspend == ((int)AvailableRegisterFunctions.Suspend & enabledFunctions))
                 {
                     res += Page.AddCommand(new CmdSetControlAttribute("btnSuspend", "enabled", true));
                 }
@@ -3053,7 +3053,7 @@ namespace Welririx.Cashiering
                     res += Page.AddCommand(new CmdSetControlAttribute("btnSuspend", "enabled", false));
                 }
 
-                if ((short)(((int)AvailableRegisterFunctions.CashCheck)) == ((short)(((int)AvailableRegisterFunctions.CashCheck) & enabledFunctions)))
+                if ((int)AvailableRegisterFunctions.CashCheck == ((int)AvailableRegisterFunctions.CashCheck & enabledFunctions))
                 {
                     res += Page.AddCommand(new CmdSetControlAttribute("btnCashCheck", "enabled", true));
                 }
@@ -3061,7 +3061,7 @@ namespace Welririx.Cashiering
                 {
                     res += Page.AddCommand(new CmdSetControlAttribute("btnCashCheck", "enabled", false));
                 }
-                if ((short)(((int)AvailableRegisterFunctions.LogOut)) == ((short)(((int)AvailableRegisterFunctions.LogOut) & enabledFunctions)))
+                if ((int)AvailableRegisterFunctions.LogOut == ((int)AvailableRegisterFunctions.LogOut & enabledFunctions))
                 {
                     // The log out button uses a "disabled" command, so its boolean is the inverse
                     // of the others.
@@ -3658,7 +3658,7 @@ namespace Welririx.Cashiering
         {
             Result res = Result.Success;
             // Only the OK reply cancels; No and Cancel leave the transaction alone.
-            if (vals.Length > 0 && vals[0].ToString() == ((CmdShowMessageBox.MessageBoxButton)CmdShowMessageBox.MessageBoxButton.OK).ToString())
+            if (vals.Length > 0 && vals[0].ToString() == CmdShowMessageBox.MessageBoxButton.OK.ToString())
             {
                 res = this.CancelTransaction();
                 if (res.IsSuccess)
@@ -3973,7 +3973,7 @@ namespace Welririx.Cashiering
                 DBOperativeCollection operatives = new DBOperativeCollection();
                 // The drawer transaction type is stored as its first letter, so the enum name's
                 // first character is compared.
-                string sTran = ((CashDrawerTranType)CashDrawerTranType.Transaction).ToString();
+                string sTran = CashDrawerTranType.Transaction.ToString();
                 string transType = sTran.Substring(0, 1);
 
                 // Without a register number above 1, no filters are added and every drawer
@@ -4019,7 +4019,7 @@ namespace Welririx.Cashiering
                 DBOperativeCollection operatives = new DBOperativeCollection();
                 // Looks for ChangeFund entries on this register transaction, again by the enum
                 // name's first letter.
-                string sTran = ((CashDrawerTranType)CashDrawerTranType.ChangeFund).ToString();
+                string sTran = CashDrawerTranType.ChangeFund.ToString();
                 string transType = sTran.Substring(0, 1);
 
                 if (iRegTran > 1)
@@ -4447,7 +4447,7 @@ namespace Welririx.Cashiering
         public Result EndorseCurrentCheck()
         {
             Result res = Result.Success;
-            string endorsementMessage = ((IRegisterGroupSetupBase)this.oCashDrawer.CashRegister.RegisterGroupSetupKey).Endorsement + "\n\n";
+            string endorsementMessage = this.oCashDrawer.CashRegister.RegisterGroupSetupKey.Endorsement + "\n\n";
             endorsementMessage += "              trn#" + this.oRegisterTransaction.RegisterTransactionNumber + "  " + oDrawerTransaction.TransactionDateTime.ToString() + "\n";
             // The amount is rounded to cents and shown with a dollar sign and thousands
             // separators, e.g. 1234.5 becomes "$1,234.50".
@@ -4526,7 +4526,7 @@ namespace Welririx.Cashiering
         {
             Result res = Result.Success;
             string returnVal = "\n\n";
-            returnVal += (((IRegisterGroupSetupBase)((ICashRegisterBase)oDrawerTran.CashRegister).RegisterGroupSetupKey)).ReceiptHeader;
+            returnVal += oDrawerTran.CashRegister.RegisterGroupSetupKey.ReceiptHeader;
             returnVal += "\n\n";
             returnVal = returnVal + "  " + oDrawerTran.CardType + "\n";
             // Only the last four digits are printed. Numbers shorter than four skip both the
@@ -4543,7 +4543,7 @@ namespace Welririx.Cashiering
 
             returnVal += "  Customer Signature \n\n\n\n";
             returnVal += "  __________________________________\n \n \n ";
-            returnVal = returnVal + (((IRegisterGroupSetupBase)(( ICashRegisterBase)oDrawerTran.CashRegister).RegisterGroupSetupKey)).ReceiptFooter + "\n";
+            returnVal = returnVal + oDrawerTran.CashRegister.RegisterGroupSetupKey.ReceiptFooter + "\n";
             if (isCustomerCopy == true)
             {
                 returnVal += "     *** Customer Copy ***";

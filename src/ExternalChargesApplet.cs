@@ -180,7 +180,7 @@ namespace Welririx.Cashiering {
                 if (!_charge.ChargeSetup.IsEscrowDeposit) {
 
                     if (_charge.ChargeSetup.IsSoldByQuantity) {
-                        _charge.Subtotal = (decimal)_charge.Quantity * _charge.UnitPrice;
+                        _charge.Subtotal = _charge.Quantity * _charge.UnitPrice;
 
                         string subTotalControlName = this.GetDecoratedName("ebECSubTotal");
                         if (subTotalControlName != null) {
@@ -210,7 +210,7 @@ namespace Welririx.Cashiering {
                     }
 
                     if (result.IsSuccess) {
-                        _charge.Total = System.Math.Round((decimal)(_charge.Subtotal + _charge.Tax), 2);
+                        _charge.Total = System.Math.Round(_charge.Subtotal + _charge.Tax, 2);
 
                         string totalDueControlName = this.GetDecoratedName("ebECTotalDue");
                         if (totalDueControlName != null) {

@@ -177,7 +177,7 @@ namespace Welririx.Cashiering
             }
             else
             {
-                result += new Result(-1L, ResultSeverity.Error, "Charge Group could not be loaded.");
+                result += new Result(-1, ResultSeverity.Error, "Charge Group could not be loaded.");
                 result += CloseApplet(false);
             }
             return result;
@@ -366,10 +366,10 @@ namespace Welririx.Cashiering
         public void CalculateChargeAmount()
         {
             this.Charge.ChargeDetails = GetChargeDetails();
-            // Quantity and TaxRate are cast to decimal so the money stays in decimal arithmetic.
+            // TaxRate is cast to decimal so the money stays in decimal arithmetic.
             // Example: unit price 12.50 × quantity 3 = 37.50, at a rate of 0.08 the tax is 3.00,
             // and the total is 40.50. TaxRate is therefore a fraction, not a percent.
-            this.Charge.Subtotal = (this.Charge.UnitPrice * (decimal)this.Charge.Quantity);
+            this.Charge.Subtotal = (this.Charge.UnitPrice * this.Charge.Quantity);
             this.Charge.Tax = Decimal.Round(this.Charge.Subtotal * (decimal)this.Charge.TaxRate, 2);
             this.Charge.Total = this.Charge.Subtotal + this.Charge.Tax;
         }

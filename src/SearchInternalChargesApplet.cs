@@ -314,7 +314,7 @@ namespace Welririx.Cashiering
 			string firstFocusId = String.Empty;
 			CmdSwapView swapView = null;
 			//Setup the panel based upon which selection was made
-			switch ((ProductFamily)item)
+			switch (item)
 			{
 				case ProductFamily.ACCOUNT:
 					//Allow search specific only for Accounts
@@ -500,7 +500,7 @@ namespace Welririx.Cashiering
 					// Retrieve the search criteria if search criteria is specified
                     rslt += addressApplet.GetSearchParams(opList, nestedList, true);
                     Property.IAddress address = Core.ServerApplication.NewComponent<Property.IAddress>();
-                    SchemaTable addressST = ((IComponent)address).GetTheSchemaTable();
+                    SchemaTable addressST = address.GetTheSchemaTable();
 
                     // Follows the first member of each nested group down to its first non-group
                     // operand; an empty group stops the walk and yields no operand.

@@ -142,13 +142,9 @@ namespace Welririx.Cashiering
         Result LoadActiveDrawers(ICashieringSetup setup, IAccessUser user, object[] statuses);
     }
 
-    public interface ICashRegisterBase : IComponent
+    public interface ICashRegister : IComponent
     {
         IRegisterGroupSetup RegisterGroupSetupKey { get; set; }
-    }
-
-    public interface ICashRegister : ICashRegisterBase
-    {
         string RegisterID { get; set; }
         string MachineName { get; set; }
         string CPUSerial { get; set; }
@@ -194,15 +190,11 @@ namespace Welririx.Cashiering
         bool IsEnabled { get; set; }
     }
 
-    public interface IRegisterGroupSetupBase : IComponent
+    public interface IRegisterGroupSetup : IComponent
     {
         string Endorsement { get; set; }
         string ReceiptHeader { get; set; }
         string ReceiptFooter { get; set; }
-    }
-
-    public interface IRegisterGroupSetup : IRegisterGroupSetupBase
-    {
         string RegisterGroup { get; set; }
         bool IsEffective { get; set; }
     }
