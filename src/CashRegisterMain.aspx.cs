@@ -295,8 +295,7 @@ namespace Welririx.Cashiering
                 object oButton = this.FindControl("Selection_" + i.ToString());
                 if (oButton != null)
                 {
-                    Button buttonToClear = (Button)oButton;
-                    buttonToClear.Visible = false;
+                    ((Button)oButton).Visible = false;
                 }
             }
             int iMenu = 1;
@@ -503,12 +502,10 @@ namespace Welririx.Cashiering
         private bool HasDonationSetup()
         {
             bool returnVal = false;
-            Result res = Result.Success;
             ILineItemSetup oLines = ServerApplication.NewComponent("Welririx.Billing.LineItemSetup", CurrentUser) as ILineItemSetup;
             if (oLines != null)
             {
                 oLines.LoadDonationOneoffChargeLineItemSetup();
-                LineItemSetupOneOffOption option = oLines.OneOffTypeIndicator;
                 if (oLines.OneOffTypeIndicator == LineItemSetupOneOffOption.Multiple)
                 {
                     returnVal = true;
@@ -1545,9 +1542,6 @@ namespace Welririx.Cashiering
             Hashtable selectedChargesTable = null;
             if (isUserSelection == true)
             {
-                // The new Hashtable is replaced on the next line. Only the grid's selected list is
-                // used.
-                selectedChargesTable = new System.Collections.Hashtable();
                 selectedChargesTable = chargeGrid.GetSelectedList();
             }
             dPayment = 0.00m;
@@ -1696,7 +1690,6 @@ namespace Welririx.Cashiering
                         break;
                     case CashDrawerTender.Credit:
                         res += SwapView(Prefix + IDC_PAYMENT, this.PagePath + "/PageControls/" + _CONTROL_PAYMENT_CREDIT);
-                        IRegisterHardwareSetup instaLink = oCashDrawer.CashRegister.GetHardwareSetup(POSHardwaretype.CardReader, true);
                         break;
                     default:
                         // With no prefix yet, the payment panel is found by decorated name.
@@ -1830,7 +1823,6 @@ namespace Welririx.Cashiering
         {
             Result res = Result.Success;
             IContact oContact = null;
-            ArrayList contactList = new ArrayList();
             foreach (ICharge charge in this.oRegisterTransaction.Charges)
             {
                 foreach (IChargeContactLink chargeContact in charge.ChargeContacts)
@@ -1913,8 +1905,7 @@ namespace Welririx.Cashiering
                             {
                                 case CashDrawerTender.Credit:
                                     //remove dashes in from card number.
-                                    string CardNumber = oDrawerTransaction.CardNumber.Replace("-", "");
-                                    oDrawerTransaction.CardNumber = CardNumber;
+                                    oDrawerTransaction.CardNumber = oDrawerTransaction.CardNumber.Replace("-", "");
 
                                     bool valid = true;
                                     bool notExpired = true;
@@ -1972,8 +1963,7 @@ namespace Welririx.Cashiering
                                     break;
                                 case CashDrawerTender.Debit:
                                     //remove dashes in from card number.
-                                    string cardNumber = oDrawerTransaction.CardNumber.Replace("-", "");
-                                    oDrawerTransaction.CardNumber = cardNumber;
+                                    oDrawerTransaction.CardNumber = oDrawerTransaction.CardNumber.Replace("-", "");
                                     break;
 
                                 case CashDrawerTender.Cash:
@@ -2260,7 +2250,6 @@ namespace Welririx.Cashiering
 
             //enable or disable function button
             GridState paymentGrid = this.GetControlValueContaining(_PAYMENTS_GRID) as GridState;
-            Hashtable selectedList = new Hashtable();
 
             // The grid state is assumed present; a null grid would throw here.
             if (paymentGrid.SelectedKey != null)
@@ -2682,10 +2671,6 @@ namespace Welririx.Cashiering
                         break;
                     }
 
-                    IDrawerTransaction oDrawerTransInQuestion = ((IPaymentDistribution)oPayDist).DrawerTransaction;
-
-                    decimal dCurrentDistributionAmount = (decimal)0;
-
                     decimal dDifferenceInDistro = dNewDistributionAmt - ((IPaymentDistribution)oPayDist).DistributionAmount;
                     if (VerifyDistributionAmount((IPaymentDistribution)oPayDist, dNewDistributionAmt, dDifferenceInDistro))
                     {
@@ -2974,7 +2959,6 @@ namespace Welririx.Cashiering
 
         public short GetAvailableFunctions()
         {
-            ArrayList afl = new ArrayList();
             //find charge always available.
             int availableFunctions = (int)AvailableRegisterFunctions.FindCharge + (int)AvailableRegisterFunctions.Functions;
 
@@ -4524,7 +4508,6 @@ namespace Welririx.Cashiering
         /// <returns></returns>
         public string PrintSignatureSlips(IDrawerTransaction oDrawerTran, bool isCustomerCopy)
         {
-            Result res = Result.Success;
             string returnVal = "\n\n";
             returnVal += oDrawerTran.CashRegister.RegisterGroupSetupKey.ReceiptHeader;
             returnVal += "\n\n";

@@ -85,8 +85,7 @@ namespace Welririx.Cashiering
         {
             get 
             {
-                string s = this.GetStateValue(m_sRadioButtonChoice) as string;
-                return s;
+                return this.GetStateValue(m_sRadioButtonChoice) as string;
             }
             set { this.SaveStateValue(m_sRadioButtonChoice, value); }
         }
@@ -123,8 +122,7 @@ namespace Welririx.Cashiering
         {
             get
             {
-                ICharge ex = this.GetStateValue(m_sExternalCharge) as ICharge;
-                return ex;
+                return this.GetStateValue(m_sExternalCharge) as ICharge;
             }
             set { this.SaveStateValue(m_sExternalCharge, value); }
         }
@@ -137,8 +135,7 @@ namespace Welririx.Cashiering
         {
             get
             {
-                IAccount a = this.GetStateValue(m_sAccount) as IAccount;
-                return a;
+                return this.GetStateValue(m_sAccount) as IAccount;
             }
             set { this.SaveStateValue(m_sAccount, value); }
         }
@@ -152,8 +149,7 @@ namespace Welririx.Cashiering
         {
             get
             {
-                ILineItemSetup l = this.GetStateValue(m_sLineItemSetup) as ILineItemSetup;
-                return l;
+                return this.GetStateValue(m_sLineItemSetup) as ILineItemSetup;
             }
             set { this.SaveStateValue(m_sLineItemSetup, value); }
         }

@@ -76,8 +76,7 @@ namespace Welririx.Cashiering
 		{
 			get
 			{
-				ProductFamily oFamily = (ProductFamily) GetStateValue(m_sProductFamily);
-				return oFamily;
+				return (ProductFamily) GetStateValue(m_sProductFamily);
 			}
 			set
 			{
