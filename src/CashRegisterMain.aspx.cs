@@ -1551,7 +1551,7 @@ namespace Welririx.Cashiering
             {
                 // Stays 0 (None) for CashDrawerTender.None or any unmapped tender. Every charge is
                 // then deselected and dPayment ends at 0.
-                CashieringTenderType oTenderType = 0;
+                CashieringTenderType oTenderType = CashieringTenderType.None;
 
                 switch (p_SelectedType)
                 {
